@@ -1,0 +1,48 @@
+using System;
+using BrideMex.Core;
+
+namespace CaltaVex.Models.Server.Notifications
+{
+    public class DdNotification : INotificationType
+    {
+        public string Id { get; set; }
+
+        public DateTime CreateUtc { get; set; }
+
+        public int Type { get; set; }
+
+        public int TypeId { get; set; }
+
+        public int Priority { get; set; }
+
+        public string Message { get; set; }
+
+        public DateTime? ExpiresUtc { get; set; }
+
+        public bool Viewed { get; set; }
+
+
+        public string Link { get; set; }
+
+        public bool IsRequireDismiss()
+        {
+            // Priority is a bit set: bit 1 means dismiss and bit 2 means support, so Priority 3
+            // requires both.
+            return (Priority & 1) == 1;
+        }
+
+        public bool IsRequireSupport()
+        {
+            return (Priority & 2) == 2;
+        }
+
+        public bool IsExpired()
+        {
+            // Only a UTC-kind expiry counts. Null, Local or Unspecified expiries never report
+            // expired.
+            return ExpiresUtc.HasValue
+                && ExpiresUtc.Value.Kind == DateTimeKind.Utc
+                && ExpiresUtc.Value < DateTime.UtcNow;
+        }
+    }
+}

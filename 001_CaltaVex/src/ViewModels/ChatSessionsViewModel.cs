@@ -1,0 +1,347 @@
+using System;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using Caliburn.Micro;
+using BrideMex.Common;
+using BrideMex.Messaging.ServiceModel;
+using BrideMex.Messaging.ServiceModel.Chat;
+using BrideMex.Messaging.ServiceModel.Types;
+using CaltaVex.Messaging;
+using CaltaVex.Models.Messaging;
+using CaltaVex.Repository;
+using CaltaVex.Views;
+using ServiceStack;
+using ServiceStack.Logging;
+
+namespace CaltaVex.ViewModels
+{
+    /// <summary>
+    /// Conducts the open chat sessions, at most one active at a time. Items are rebuilt from the
+    /// server's room subscription list, and ShowPanel is kept equal to whether a session is active.
+    /// </summary>
+    public class ChatSessionsViewModel : Conductor<ChatSessionViewModel>.Collection.OneActive,
+        IHandle<UserSubsUpdated>,
+        IHandle<ClientJoinTicketChatResponse>,
+        IHandle<ActivateChatSession>,
+        IHandle<ConnectionStateChanged>,
+        IChatSessionContainer
+    {
+        private readonly IEventAggregator _aggregator;
+        private ServerConfig _config;
+        private MessagingEngine _engine;
+        private bool _showPanel;
+        private ChatSessionsIndicator _indicator;
+        private ICache _cache;
+
+        private readonly Timer _refreshTimer;
+
+        public ChatSessionsViewModel()
+        {
+            Items.CollectionChanged += OnItemsChanged;
+
+            // The first refresh fires 15 minutes after construction and then every 15 minutes on a
+            // thread-pool thread, not the UI thread.
+            _refreshTimer = new Timer(OnRefreshTimer, null, TimeSpan.FromMinutes(15), TimeSpan.FromMinutes(15));
+        }
+
+        private void OnRefreshTimer(object state)
+        {
+            // Runs off the UI thread, so any exception must be caught inside; an unhandled one
+            // would end the process.
+            UpdateSubscriptionsAvoidSpam();
+        }
+
+        /// <summary>
+        /// Subscribing registers this instance with the aggregator, so it receives the four message
+        /// types it handles. A null aggregator leaves it unsubscribed.
+        /// </summary>
+        public ChatSessionsViewModel(IEventAggregator aggregator) : this()
+        {
+            _aggregator = aggregator;
+            if (aggregator != null) aggregator.Subscribe(this);
+        }
+
+        public ICache Cache
+        {
+            get { return _cache ?? (_cache = IoC.Get<ICache>()); }
+        }
+
+        public ChatSessionsIndicator Indicator
+        {
+            get { return _indicator ?? (_indicator = IoC.Get<ChatSessionsIndicator>()); }
+        }
+
+        public MessagingEngine Engine
+        {
+            get { return _engine ?? (_engine = IoC.Get<MessagingEngine>()); }
+        }
+
+        public ServerConfig Config
+        {
+            get { return _config ?? (_config = IoC.Get<ServerConfig>()); }
+        }
+
+        public bool ShowPanel
+        {
+            get { return _showPanel; }
+            set
+            {
+                if (_showPanel == value) return;
+
+                _showPanel = value;
+                // The shared indicator mirrors this flag so other views can bind to panel
+                // visibility.
+                Indicator.ShowPanel = value;
+
+                NotifyOfPropertyChange(() => ShowPanel);
+                OnShowPanelChanged();
+            }
+        }
+
+        public bool HasContent
+        {
+            get { return Items.Count > 0; }
+        }
+
+        public IChatSessionsContainer Container
+        {
+            get { return Parent as IChatSessionsContainer; }
+            set
+            {
+                Parent = value;
+                NotifyOfPropertyChange(() => Container);
+            }
+        }
+
+        public void ClosePanel()
+        {
+            // Activating null deactivates the current session, and the override then sets
+            // ShowPanel to false.
+            ActivateItem(null);
+        }
+
+        public override void ActivateItem(ChatSessionViewModel item)
+        {
+            base.ActivateItem(item);
+            // Derived after the base call, because the base may refuse the change or close the
+            // item.
+            ShowPanel = ActiveItem != null;
+        }
+
+        public override void DeactivateItem(ChatSessionViewModel item, bool close)
+        {
+            base.DeactivateItem(item, close);
+            ShowPanel = ActiveItem != null;
+        }
+
+        private void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            var container = Container;
+            if (container == null) return;
+
+            container.HasContentUpdated();
+        }
+
+        private void OnShowPanelChanged()
+        {
+            var container = Container;
+            if (container == null) return;
+
+            container.ShowPanelUpdated();
+        }
+
+        /// <summary>
+        /// Unlike the base, a null item passes through so ClosePanel can clear the active session.
+        /// Items already present are not added twice.
+        /// </summary>
+        protected override ChatSessionViewModel EnsureItem(ChatSessionViewModel newItem)
+        {
+            
+            if (newItem != null)
+            {
+                var existingItem = Items.IndexOf(newItem);
+                if (existingItem == -1) //new item
+                {
+                    Items.Add(newItem);
+                }
+            }
+
+            var child = newItem as IChild;
+
+            if (child != null && child.Parent != this)
+            {
+                child.Parent = this;
+            }
+
+            return newItem;
+        }
+
+        protected override void OnActivate()
+        {
+            OnShowPanelChanged();
+            base.OnActivate();
+        }
+
+        public void Select(object context)
+        {
+            var session = context as ChatSessionViewModel;
+            if (session == null)
+            {
+                Log.Warn("Chat sessions select session fail, context is not session. Type: " + (context == null ? (Type)null : context.GetType()));
+                return;
+            }
+
+            if (!Items.Contains(session)) return;
+
+            // Selecting the active session again toggles the panel closed.
+            if (ActiveItem == session) ClosePanel();
+            else ActivateItem(session);
+        }
+
+        private static readonly ILog Log = LogManager.GetLogger(typeof (ChatSessionsViewModel));
+
+        private static void RetrieveSubscriptionFail(Exception ex)
+        {
+            Log.Error("Retrieve room subscription list fail.", ex);
+        }
+
+        private void RetrieveSubscriptionSuccess(RoomSubscriptionsResponse res)
+        {
+            if (res == null) return;
+
+            // The refreshed mark is set before the UI update runs, so the timer skips its next
+            // tick even if the update has not yet been applied.
+            Cache.SetSubRoomsRefreshed();
+
+            // An empty list changes nothing: existing sessions are kept, not closed.
+            if (res.Rooms.IsEmpty())
+            {
+                Log.Info("Retrieved room subscription, result is empty");
+            }
+            else
+                Execute.BeginOnUIThread(() =>
+                {
+                    // Each room left in this map after the loop is no longer subscribed and is
+                    // closed below.
+                    var current = Items.ToDictionaryEx(vm => vm.RoomId);
+
+                    // Null rooms or rooms with an empty id are skipped, so they neither add a
+                    // session nor keep one alive.
+                    foreach(var room in res.Rooms.Where(r => r != null && !string.IsNullOrEmpty(r.RoomId)))
+                    {
+                        ChatSessionViewModel model;
+                        current.TryGetValue(room.RoomId, out model);
+                        if (model == null)
+                        {
+                            var session = new ChatSessionViewModel(room, _aggregator, Engine, Config);
+                            Items.Add(session);
+                        }
+                        else current.Remove(model.RoomId);
+                    }
+
+                    foreach (var removedSession in current.Values)
+                    {
+                        removedSession.TryClose();
+                    }
+                });
+        }
+
+        public void Handle(UserSubsUpdated message)
+        {
+            UpdateSubscriptions();
+        }
+
+        public void Handle(ConnectionStateChanged message)
+        {
+            // Runs only on a transition to connected. The refreshed mark is cleared so the timer
+            // will not skip a refresh after reconnect.
+            if (!message.IsConnectedChanged || !message.IsConnected) return;
+
+            Cache.RemoveSubRoomsRefreshed();
+
+            UpdateSubscriptions();
+        }
+
+        private void UpdateSubscriptionsAvoidSpam()
+        {
+            try
+            {
+                var hasRefreshed = Cache.GetSubRoomsRefreshed();
+                // If a refresh was already recorded, this tick is skipped to avoid repeated server
+                // calls.
+                if (hasRefreshed) return;
+
+                UpdateSubscriptions();
+            }
+            catch (Exception e)
+            {
+                Log.Error("Timed update subscriptions encounter error", e);
+            }
+        }
+
+        private void UpdateSubscriptions()
+        {
+            var client = Engine.ServiceClient;
+            // When there is no service client there is nothing to post to, so the refresh is
+            // skipped silently.
+            if (client == null) return;
+            client.PostAsync(new RoomSubscriptions())
+            .Success(RetrieveSubscriptionSuccess)
+            .Error(RetrieveSubscriptionFail);
+        }
+
+        public void Handle(ClientJoinTicketChatResponse message)
+        {
+            if (message.Room == null)
+            {
+                return;
+            }
+
+            Execute.BeginOnUIThread(() =>
+            {
+                // A room not yet in Items gets a new session, which EnsureItem adds when it is
+                // activated.
+                var item = Items.FirstOrDefault(item1 => item1.RoomId == message.Room.RoomId)
+                    ?? new ChatSessionViewModel(message.Room, _aggregator, Engine, Config);
+
+                item.PopulateQueueState(message);
+
+                ActivateItem(item);
+            });
+        }
+
+        public void Handle(ActivateChatSession message)
+        {
+            if (message.RoomId == null) return;
+
+            Execute.BeginOnUIThread(() =>
+            {
+                var session = Items.FirstOrDefault(item => item.RoomId == message.RoomId);
+                if (session == null) return;
+                ActivateItem(session);
+            });
+        }
+
+        public void MemberJoinChat(ChatSessionViewModel session)
+        {            
+            if (session == null) return;
+
+            // Joins never take over a session already open. Otherwise the joined session opens and
+            // the window flashes.
+            if (ActiveItem != null) return;
+
+            ActivateItem(session);
+
+            // Application.Current can be null, for example during shutdown; the flash is then
+            // skipped.
+            if (Application.Current == null) return;
+
+            var window = Application.Current.MainWindow as IDdWindow;
+            if (window == null) return;
+
+            window.FlashIfNotActive();
+        }
+    }
+}

@@ -1,0 +1,170 @@
+using System;
+using System.Linq;
+using Caliburn.Micro;
+using CaltaVex.Models;
+using CaltaVex.Models.Server.General;
+using CaltaVex.Models.Server.RESTful;
+using CaltaVex.Repository;
+using CaltaVex.Repository.Server;
+using ServiceStack.Logging;
+using ServiceStack;
+
+namespace CaltaVex.ViewModels
+{
+    /// <summary>
+    /// Lets the user edit their own name, title and phone numbers; the edits go straight into the
+    /// ClientInfo that is later sent back to the server.
+    /// </summary>
+    public class EditMyDetailsViewModel : Screen
+    {
+        private static readonly ILog Log = LogManager.GetLogger(typeof(EditMyDetailsViewModel));
+
+        private ClientInfo _info;
+        private RadioGroup<PhoneDetailViewModel> _phoneGroup;
+
+        /// <summary>
+        /// These setters change _info directly, so edits are kept even if the load replaces _info
+        /// later, and then they are lost.
+        /// </summary>
+        public string FirstName
+        {
+            get
+            {
+                return _info.FirstName;
+            }
+            set
+            {
+                _info.FirstName = value;
+                NotifyOfPropertyChange(() => FirstName);
+            }
+        }
+
+        public string LastName
+        {
+            get
+            {
+                return _info.LastName;
+            }
+            set
+            {
+                _info.LastName = value;
+                NotifyOfPropertyChange(() => LastName);
+            }
+        }
+
+        public string Title
+        {
+            get
+            {
+                return _info.Title;
+            }
+            set
+            {
+                _info.Title = value;
+                NotifyOfPropertyChange(() => Title);
+            }
+        }
+
+        public RadioGroup<PhoneDetailViewModel> PhoneGroup
+        {
+            get { return _phoneGroup; }
+            private set { _phoneGroup = value; }
+        }
+
+        /// <summary>
+        /// Starts with an empty ClientInfo so the bindings have something to read before the server
+        /// load finishes.
+        /// </summary>
+        public EditMyDetailsViewModel()
+        {
+            DisplayName = "Edit My Details";
+
+            PhoneGroup = new RadioGroup<PhoneDetailViewModel>("Phone");
+
+            PopulateClientInfo(null);
+        }
+
+        /// <summary>
+        /// A null info or a null phone list becomes empty values, so the bindings never read
+        /// through null.
+        /// </summary>
+        private void PopulateClientInfo(ClientInfo info)
+        {
+            _info = info ?? new ClientInfo();
+            if (_info.Phones == null) _info.Phones = PhoneDetail.EmptyArray;
+
+            // The phone options are rebuilt from scratch, so view models from an earlier load are
+            // dropped.
+            PhoneGroup.SetOptions(_info.Phones.Select(phoneDetail => new PhoneDetailViewModel(phoneDetail)));
+
+            NotifyOfPropertyChange(() => FirstName);
+            NotifyOfPropertyChange(() => LastName);
+            NotifyOfPropertyChange(() => Title);
+        }
+
+        protected override void OnActivate()
+        {
+            LoadClientInfoAsync();
+            base.OnActivate();
+        }
+
+        private void LoadClientInfoAsync()
+        {
+            var serverApi = IoC.Get<HttpGeneralApi>();
+            serverApi.GetClientInfoAsync()
+                .Success(OnClientInfoSuccess)
+                .Error(OnClientInfoError);
+        }
+
+        private void OnClientInfoSuccess(ClientInfo respond)
+        {
+            Execute.BeginOnUIThread(() =>
+                 {
+                     //populate client info to show
+                     PopulateClientInfo(respond);
+                 });
+        }
+
+        private static void OnClientInfoError(Exception ex)
+        {
+            NetEx.ErrorByTask(Log, "Retrieve Client Info from Server Fail", ex);
+        }
+
+        public void SaveClientInfo()
+        {
+            SaveClientInfoAsync();
+        }
+
+        private void SaveClientInfoAsync()
+        {
+            // The load failing still leaves the empty ClientInfo made in the constructor, so in
+            // that case an empty record would be sent.
+            if (_info == null) return;
+
+            var serverApi = IoC.Get<HttpGeneralApi>();
+            serverApi.UpdateClientInfoAsync(new UpdateClientInfoRequest{Info = _info})
+                    .Success(OnClientInfoUpdateSuccess)
+                    .Error(OnClientInfoUpdateError);
+        }
+
+        /// <summary>
+        /// The user config is updated from the server's reply before the dialog closes.
+        /// </summary>
+        private void OnClientInfoUpdateSuccess(UpdateClientInfoRespond respond)
+        {
+            var serverConfig = IoC.Get<ServerConfig>();
+            serverConfig.UpdateUserConfig(respond);
+            Execute.BeginOnUIThread(() => this.TryClose());
+        }
+
+        /// <summary>
+        /// The dialog closes on failure as well; the error is only logged, and the user's edits are
+        /// gone.
+        /// </summary>
+        private void OnClientInfoUpdateError(Exception ex)
+        {
+            NetEx.ErrorByTask(Log, "Update client Info error", ex);
+            Execute.BeginOnUIThread(() => this.TryClose());
+        }
+    }
+}

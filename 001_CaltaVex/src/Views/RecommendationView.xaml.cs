@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+
+namespace CaltaVex.Views
+{
+	// ReSharper disable once UnusedMember.Global
+	public partial class RecommendationView : UserControl
+	{
+		/// <summary>
+		/// Code-behind only loads the XAML, whose root grid is empty.
+		/// </summary>
+		public RecommendationView()
+		{
+			InitializeComponent();
+		}
+
+	}
+}

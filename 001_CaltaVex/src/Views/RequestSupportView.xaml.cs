@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace CaltaVex.Views
+{
+	// ReSharper disable once UnusedMember.Global
+	public partial class RequestSupportView : UserControl
+	{
+		/// <summary>
+		/// Code-behind only loads the XAML, whose root grid is empty.
+		/// </summary>
+		public RequestSupportView()
+		{
+			InitializeComponent();
+		}
+	}
+}
