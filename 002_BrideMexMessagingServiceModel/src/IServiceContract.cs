@@ -1,4 +1,3 @@
-using BrideMex.Common.Context;
 using BrideMex.Messaging.ServiceModel.Types;
 
 namespace BrideMex.Messaging.ServiceModel
