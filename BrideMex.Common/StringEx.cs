@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 
 namespace BrideMex.Common
@@ -17,6 +18,30 @@ namespace BrideMex.Common
         public static string TrimToLowerInvariant(this string value)
         {
             return value == null ? null : value.Trim().ToLowerInvariant();
+        }
+
+        /// <summary>Trimmed; null stays null.</summary>
+        public static string TrimEx(this string value)
+        {
+            return value == null ? null : value.Trim();
+        }
+
+        /// <summary>The text, or an empty string for null.</summary>
+        public static string OrEmpty(this string value)
+        {
+            return value ?? string.Empty;
+        }
+
+        /// <summary>Whether both are equal, ignoring case unless told otherwise; two nulls are equal.</summary>
+        public static bool EqualsEx(this string value, string other, StringComparison comparison = StringComparison.OrdinalIgnoreCase)
+        {
+            return string.Equals(value, other, comparison);
+        }
+
+        /// <summary>Whether the text starts with the prefix, ignoring case unless told otherwise; false when either is null.</summary>
+        public static bool StartsWithEx(this string value, string prefix, StringComparison comparison = StringComparison.OrdinalIgnoreCase)
+        {
+            return value != null && prefix != null && value.StartsWith(prefix, comparison);
         }
     }
 }

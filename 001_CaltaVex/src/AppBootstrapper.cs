@@ -5,6 +5,8 @@ using CaltaVex.Common;
 using CaltaVex.Repository;
 using CaltaVex.Repository.Server;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 using CaltaVex.Classes;
 using CaltaVex.Classes.Cache;
 using CaltaVex.Common.Browser;
@@ -83,6 +85,7 @@ namespace CaltaVex
                     HandleUnobservedException(eventArgs.Exception);
                 };
 
+                Config.InitializeConfig();
                 var shell = new ShellViewModel(IoC.Get<IEventAggregator>(), deepLinkingActions);
                 // A minimize deep-link action starts the shell hidden and minimised, so the app
                 // comes up in the tray only.

@@ -5,6 +5,8 @@ using System.Web;
 using Caliburn.Micro;
 using CaltaVex.Classes;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 
 namespace CaltaVex

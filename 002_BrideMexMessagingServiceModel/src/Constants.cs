@@ -145,7 +145,7 @@ namespace BrideMex.Messaging.ServiceModel
         /// Maps the State* constants to display text; any other value, including negatives, gives
         /// "Unknown".
         /// </summary>
-        public static string TranslateState(int state)
+        public static string TranslateState(this int state)
         {
             switch (state)
             {

@@ -10,15 +10,11 @@ using Caliburn.Micro;
 using BrideMex.Common;
 using CaltaVex.Models;
 using CaltaVex.Models.Messaging;
-using CaltaVex.Properties;
 using CaltaVex.Repository;
 using CaltaVex.ViewModels;
 using CaltaVex.Views;
 
-using NLog;
-using NLog.Fluent;
 
-using Telerik.Windows.Controls;
 
 namespace CaltaVex.Classes {
     /// <summary>
@@ -192,7 +188,7 @@ namespace CaltaVex.Classes {
         if (null == svm.EventAggregator)
           return;
 
-        svm.EventAggregator.Publish(new MsgOpenEditMyDetail());
+        svm.EventAggregator.PublishOnUIThreadAsync(new MsgOpenEditMyDetail());
       };
 
       /// <summary>

@@ -13,6 +13,8 @@ namespace CaltaVex.Classes
     using CaltaVex.Models.Server.General;
 
     using ServiceStack.Logging;
+    using ILog = ServiceStack.Logging.ILog;
+    using LogManager = ServiceStack.Logging.LogManager;
 
     /// <summary>
     ///  The service client factory.

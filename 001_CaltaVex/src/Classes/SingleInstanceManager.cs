@@ -121,7 +121,7 @@ namespace CaltaVex.Classes
             {
                 var pipeName = GetPipeName();
                 Log.Debug(string.Format("Try to open pipe server: {0}", pipeName));
-                using (var pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 10, PipeTransmissionMode.Message,
+                using (var pipeServer = NamedPipeServerStreamAcl.Create(pipeName, PipeDirection.InOut, 10, PipeTransmissionMode.Message,
                     PipeOptions.None, 0, 0, null, HandleInheritability.None, PipeAccessRights.ChangePermissions))
                 {
                     var ps = pipeServer.GetAccessControl();

@@ -15,6 +15,8 @@ using BrideMex.Messaging.ServiceModel;
 using BrideMex.Messaging.ServiceModel.Chat;
 using BrideMex.Messaging.ServiceModel.Types;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 using Color = System.Windows.Media.Color;
 using FontFamily = System.Windows.Media.FontFamily;
 using Paragraph = System.Windows.Documents.Paragraph;
@@ -108,7 +110,7 @@ namespace CaltaVex.Controls {
         }
 
         private static void AddHistoriesToFront(this FlowDocument doc, Dictionary<string, TempDailyHistory> daySectionLookup) {
-            var groups = daySectionLookup.OrderBy(pair => pair.Key).Select(pair => new Pair<string, TempDailyHistory>(pair.Key, pair.Value)).ToArray();
+            var groups = daySectionLookup.OrderBy(pair => pair.Key).Select(pair => new Models.TokenValuePair<string, TempDailyHistory>(pair.Key, pair.Value)).ToArray();
 
             if (groups.IsEmpty()) return;
 
@@ -116,13 +118,13 @@ namespace CaltaVex.Controls {
             var firstDaySection = doc.Blocks.FirstBlock as Section;
             var firstDaySectionTag = firstDaySection == null ? null : firstDaySection.Tag as DailySectionTag;
 
-            if (firstDaySectionTag != null && firstDaySectionTag.DateKey == last.Key) {
+            if (firstDaySectionTag != null && firstDaySectionTag.DateKey == last.Token) {
                 firstDaySection.AddBlocksToFront(last.Value.Sections);
                 groups[groups.Length - 1] = null;
             }
 
             var dailySections = groups.Where(pair => pair != null)
-                                      .Select(pair => pair.Value.Sections.ConvertToDailySection(pair.Key, pair.Value.Date)).ToArray();
+                                      .Select(pair => pair.Value.Sections.ConvertToDailySection(pair.Token, pair.Value.Date)).ToArray();
 
             if (dailySections.IsEmpty()) return;
 
@@ -160,11 +162,11 @@ namespace CaltaVex.Controls {
 
             if (ShouldCreate(lastTag, pair.UserId, message.Time)) {
                 var section = CreateSection(pair.UserId, message.Time);
-                section.AddMessageToSection(message.Time, pair.UserName ?? "Unknown", message.Message, isOwnMessage, Constants.IsMember(pair.Type));
+                section.AddMessageToSection(message.Time, pair.UserName ?? "Unknown", message.Message, isOwnMessage, BrideMex.Messaging.ServiceModel.Constants.IsMember(pair.Type));
                 sections.Add(section);
             }
             else {
-                lastDailySection.AddMessageToSection(message.Time, pair.UserName ?? "Unknown", message.Message, isOwnMessage, Constants.IsMember(pair.Type));
+                lastDailySection.AddMessageToSection(message.Time, pair.UserName ?? "Unknown", message.Message, isOwnMessage, BrideMex.Messaging.ServiceModel.Constants.IsMember(pair.Type));
             }
         }
 
@@ -262,7 +264,7 @@ namespace CaltaVex.Controls {
         }
 
         public static bool IsSystem(this ChatMessageToRoom message) {
-            return message.From == null || message.MsgType == ChatMessageType.System;
+            return message.From == null || message.MsgType == BrideMex.Messaging.ServiceModel.Constants.MsgTypeSys;
         }
 
         public static void AddChatMessage(this FlowDocument doc, ChatMessageToRoom message) {
@@ -274,7 +276,7 @@ namespace CaltaVex.Controls {
                 Log.Error("ChatMessage's message is empty.");
                 return;
             }
-            if (message.From == null || message.MsgType == ChatMessageType.System) {
+            if (message.From == null || message.MsgType == BrideMex.Messaging.ServiceModel.Constants.MsgTypeSys) {
                 doc.AddSysMsg(message, null);
                 return;
             }
@@ -530,7 +532,7 @@ namespace CaltaVex.Controls {
                 if (obj == null) return;
                 var ea = IoC.Get<IEventAggregator>();
                 if (ea == null) return;
-                ea.Publish(obj);
+                ea.PublishOnUIThreadAsync(obj);
                 e.Handled = true;
             };
             link.Foreground = MemberBrush;

@@ -2,7 +2,6 @@ using System.Linq;
 using Caliburn.Micro;
 using BrideMex.Common;
 using CaltaVex.Classes;
-using Telerik.Windows.Controls;
 using Application = System.Windows.Application;
 
 namespace CaltaVex.Messaging

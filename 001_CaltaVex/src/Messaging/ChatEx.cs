@@ -14,7 +14,7 @@ namespace CaltaVex.Messaging
         }
 
 
-        public static string RemoveSysPrefix(string sysMsg)
+        public static string RemoveSysPrefix(this string sysMsg)
         {
             if (!IsSysMessage(sysMsg)) return sysMsg;
             return sysMsg.Length > 6 ? sysMsg.Substring(5).TrimEx() : string.Empty;

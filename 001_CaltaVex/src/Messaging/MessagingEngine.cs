@@ -2,14 +2,14 @@ using Caliburn.Micro;
 using BrideMex.Messaging;
 using CaltaVex.Classes;
 using CaltaVex.Common;
-using CaltaVex.Extensions.EventAggregator;
 using CaltaVex.Models.Messaging;
 using CaltaVex.Repository;
-using CaltaVex.Services;
 using BrideMex.Messaging.ServiceModel;
 using BrideMex.Messaging.ServiceModel.Chat;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 using System;
 using System.Linq;
 using System.Net;
@@ -49,7 +49,7 @@ namespace CaltaVex.Messaging
             IsUserActive = IdleDetection.IsUserActive();
 
             if (_eventAggregator != null)
-                _eventAggregator.Subscribe(this);
+                _eventAggregator.SubscribeOnPublishedThread(this);
 
             // Starts the 30-second sync loop at construction, before any connection exists; until
             // a subscription id is known each pass sends nothing.
@@ -113,29 +113,31 @@ namespace CaltaVex.Messaging
         /// Idle results change only the local activity flag; the resulting state is pushed to the
         /// server through the State setter when it differs.
         /// </summary>
-        public void Handle(IdleCheckResult message)
+        public Task HandleAsync(IdleCheckResult message, CancellationToken cancellationToken)
         {
             IsUserActive = message.IsUserActive;
             int newState = CalculateState(IsConnected());
             State = newState;
+            return Task.CompletedTask;
         }
 
         /// <summary>
         /// A null IsAvailable means availability is unknown, so a normal start is attempted only
         /// when not connected; an explicit true forces a restart and false is ignored.
         /// </summary>
-        public void Handle(NetworkAvailable message)
+        public Task HandleAsync(NetworkAvailable message, CancellationToken cancellationToken)
         {
             if (message.IsAvailable.HasValue)
             {
-                if (!message.IsAvailable.Value) return;
+                if (!message.IsAvailable.Value) return Task.CompletedTask;
                 Start(true);
-                return;
+                return Task.CompletedTask;
             }
 
             bool connected = IsConnected();
-            if (connected) return;
+            if (connected) return Task.CompletedTask;
             Start(false);
+            return Task.CompletedTask;
         }
 
         /// <summary>
@@ -163,8 +165,7 @@ namespace CaltaVex.Messaging
 
             // Subscribers are invoked on a new task so the caller, often the timer or a pool
             // thread, is not blocked by UI handlers.
-            _eventAggregator.Publish(e, (action) =>
-                                        Task.Factory.StartNew(action));
+            _eventAggregator.PublishOnBackgroundThreadAsync(e);
         }
 
         public string StateInWord()
@@ -773,9 +774,9 @@ namespace CaltaVex.Messaging
             var res = webEx.ResponseDto as UserSendMsgToRoomResponse;
             if (res == null) return;
             if (res.Message == null) return;
-            if (res.Message.MsgType != MessageTypes.Badges) return;
+            if (res.Message.MsgType != ChatMessageType.Badges) return;
 
-            _eventAggregator.Publish(res.Message);
+            _eventAggregator.PublishOnUIThreadAsync(res.Message);
         }
 
         /// <summary>
@@ -790,8 +791,8 @@ namespace CaltaVex.Messaging
                 return;
             }
             if (res.Message == null) return;
-            if (res.Message.MsgType != MessageTypes.Badges) return;
-            _eventAggregator.Publish(res.Message);
+            if (res.Message.MsgType != ChatMessageType.Badges) return;
+            _eventAggregator.PublishOnUIThreadAsync(res.Message);
         }
 
         public void LeaveRoom(string roomId)

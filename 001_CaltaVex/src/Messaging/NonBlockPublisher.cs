@@ -5,6 +5,8 @@ using System.Reactive.Subjects;
 using Caliburn.Micro;
 using BrideMex.Messaging.ServiceModel.Chat;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.Messaging
 {
@@ -59,7 +61,7 @@ namespace CaltaVex.Messaging
             if (obj == null) return;
             try
             {
-                _aggregator.Publish(obj);
+                _aggregator.PublishOnUIThreadAsync(obj).Wait();
             }
             catch (Exception ex)
             {

@@ -6,6 +6,8 @@ using CaltaVex.Repository.Server;
 using CaltaVex.ViewModels;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -17,6 +17,8 @@ using CaltaVex.Repository.Server;
 using BrideMex.Common;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.Repository
 {
@@ -292,7 +294,7 @@ namespace CaltaVex.Repository
     {
       // Without an aggregator, updates are stored but nobody is notified.
       if(_eventAggregator == null)return;
-      _eventAggregator.Publish(new ServerConfigUpdated());
+      _eventAggregator.PublishOnUIThreadAsync(new ServerConfigUpdated());
     }
   }
 }

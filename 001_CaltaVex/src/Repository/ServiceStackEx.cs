@@ -5,7 +5,7 @@ namespace CaltaVex.Repository
 {
     public static class ServiceStackEx
     {
-        public static Uri GetQueryUri(string path, NameValueCollection param = null)
+        public static Uri GetQueryUri(this string path, NameValueCollection param = null)
         {
             Uri uri = Config.GetServiceUrl().ToUri();
             if (uri == null) return null;

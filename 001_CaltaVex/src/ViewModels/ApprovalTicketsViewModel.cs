@@ -9,6 +9,8 @@ using CaltaVex.Repository;
 using CaltaVex.Repository.Server;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 using Caliburn.Micro;
 
 namespace CaltaVex.ViewModels
@@ -24,15 +26,15 @@ namespace CaltaVex.ViewModels
 
         public ApprovalTicketsViewModel()
         {
-            DisplayName = ClientUiSettingCache.GetMenuItem(UiSettingToken.Approval).Name;
+            DisplayName = ClientUiSettingCache.GetMenuItem(Constants.MenuItemApproval).Name;
         }
 
 
         #region imenugroup
         
         private int _menuGroup = 0;
-        public override string IconName { get { return ClientUiSettingCache.GetMenuItem(UiSettingToken.Approval).Icon; } }
-        public override string DefaultIconName { get { return Constants.DefaultMenuItemInfos[UiSettingToken.Approval].Icon; } }
+        public override string IconName { get { return ClientUiSettingCache.GetMenuItem(Constants.MenuItemApproval).Icon; } }
+        public override string DefaultIconName { get { return Constants.DefaultMenuItemInfos[Constants.MenuItemApproval].Icon; } }
 
         public override int MenuGroup
         {
@@ -115,7 +117,7 @@ namespace CaltaVex.ViewModels
             // Only a heavy refresh queries the server for the approval count.
             if(heavy) UpdateApprovalTicketCount();
 
-            DisplayName = ClientUiSettingCache.GetMenuItem(UiSettingToken.Approval).Name;
+            DisplayName = ClientUiSettingCache.GetMenuItem(Constants.MenuItemApproval).Name;
             NotifyOfPropertyChange(()=>IconName);
         }
     }

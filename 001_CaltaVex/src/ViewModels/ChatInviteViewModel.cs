@@ -1,5 +1,6 @@
 using System;
 using System.Reactive.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
 using CaltaVex.Messaging;
@@ -8,6 +9,8 @@ using CaltaVex.Repository;
 using BrideMex.Messaging.ServiceModel;
 using BrideMex.Messaging.ServiceModel.Chat;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.ViewModels
 {
@@ -117,7 +120,7 @@ namespace CaltaVex.ViewModels
             });
 
             Engine.LeaveInvite(RoomId);
-            TryClose();
+            TryCloseAsync();
         }
 
         public void RepeatInvite(SseUser from)
@@ -179,8 +182,8 @@ namespace CaltaVex.ViewModels
 
             if (Aggregator == null) return;
 
-            Aggregator.Publish(obj);
-            TryClose();
+            Aggregator.PublishOnUIThreadAsync(obj);
+            TryCloseAsync();
             // Restores the main window after joining. This is queued on the UI thread because the
             // callback may arrive on another thread.
             Execute.BeginOnUIThread(() => AppBootstrapper.ChangeRootViewStatus(WindowState.Normal, false));
@@ -199,12 +202,12 @@ namespace CaltaVex.ViewModels
             });
 
             Engine.LeaveInvite(RoomId);
-            TryClose();
+            TryCloseAsync();
         }
 
-        public override void TryClose()
+        public override async Task TryCloseAsync(bool? dialogResult = null)
         {
-            base.TryClose();
+            await base.TryCloseAsync(dialogResult);
             var container = Parent as IChatInviteContainer;
             // The invite is removed from its parent only when the parent implements
             // IChatInviteContainer.

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Reactive.Linq;
 using System.Windows;
 using Caliburn.Micro;
@@ -16,10 +18,11 @@ using CaltaVex.Models.Messaging;
 using CaltaVex.Models.Server.RESTful;
 using CaltaVex.Repository;
 using CaltaVex.Repository.Server;
-using CaltaVex.Utils;
 using CaltaVex.Views;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 using UserSendMsgToRoom = BrideMex.Messaging.ServiceModel.UserSendMsgToRoom;
 
 namespace CaltaVex.ViewModels
@@ -60,11 +63,11 @@ namespace CaltaVex.ViewModels
 			_aggregator = aggregator;
 			_engine = engine;
 			_config = config;
-			room.PopulateWithRoom(this);
+			this.PopulateWithRoom(room);
 			RoomId = room.RoomId;
 			Subs.AddRange(room.Subs.OrEmpty().Select(sub => new ChatUserViewModel(sub)));
 
-			if (aggregator != null) aggregator.Subscribe(this);
+			if (aggregator != null) aggregator.SubscribeOnPublishedThread(this);
 
 			// Hooked after the initial AddRange, so the constructor fill raises no notification.
 			Subs.CollectionChanged += OnCollectionChanged;
@@ -252,7 +255,7 @@ namespace CaltaVex.ViewModels
 				foreach (var sub in Subs)
 				{
 					if (sub.UserId == currUser) isJoined = true;
-					else if (sub.IsMember && sub.State != ChatUserState.Leaved)
+					else if (sub.IsMember && sub.State != BrideMex.Messaging.ServiceModel.Constants.StateOffline)
 						hasMember = true;
 
 					if (isJoined && hasMember) return true;
@@ -275,7 +278,7 @@ namespace CaltaVex.ViewModels
 				foreach (var sub in Subs)
 				{
 					if (sub.UserId == currUser) isJoined = true;
-					else if (sub.IsMember && sub.State != ChatUserState.Leaved)
+					else if (sub.IsMember && sub.State != BrideMex.Messaging.ServiceModel.Constants.StateOffline)
 						hasMember = true;
 
 					if (isJoined && hasMember) return "Message";
@@ -345,19 +348,20 @@ namespace CaltaVex.ViewModels
 			get { return IsMouseOver || IsActive; }
 		}
 
-		public void Handle(AppFocusChanged message)
+		public Task HandleAsync(AppFocusChanged message, CancellationToken cancellationToken)
 		{
 			Execute.BeginOnUIThread(() =>
 			{
 				if (message.IsActive && IsActive)
 					HasUnread = false;
 			});
+			return Task.CompletedTask;
 		}
 
-		public void Handle(ChatMessageToRoom message)
+		public Task HandleAsync(ChatMessageToRoom message, CancellationToken cancellationToken)
 		{
 			// Messages for other rooms or with empty text are ignored.
-			if (message.ToRoomId != RoomId || string.IsNullOrEmpty(message.Message)) return;
+			if (message.ToRoomId != RoomId || string.IsNullOrEmpty(message.Message)) return Task.CompletedTask;
 			var from = message.From;
 			if (from != null)
 			{
@@ -380,6 +384,7 @@ namespace CaltaVex.ViewModels
 			}
 
 			ReceiveMessageOnUiThread(message);
+			return Task.CompletedTask;
 		}
 
 		private void IsChattingChanged()
@@ -388,11 +393,11 @@ namespace CaltaVex.ViewModels
 			NotifyOfPropertyChange(() => NewMessageTooltip);
 		}
 
-		public void Handle(RoomSubsChanged message)
+		public Task HandleAsync(RoomSubsChanged message, CancellationToken cancellationToken)
 		{
 			// Nothing to apply when both lists are empty.
-			if (message.Enters.IsEmpty() && message.Leaves.IsEmpty()) return;
-			if (RoomId != message.ToRoomId) return;
+			if (message.Enters.IsEmpty() && message.Leaves.IsEmpty()) return Task.CompletedTask;
+			if (RoomId != message.ToRoomId) return Task.CompletedTask;
 
 			Execute.BeginOnUIThread(() =>
 			{
@@ -426,6 +431,7 @@ namespace CaltaVex.ViewModels
 				if (hasMemberJoinChat)
 					MemberJoined();
 			});
+			return Task.CompletedTask;
 		}
 
 		private void SysMessageJoinedList(List<string> join)
@@ -436,7 +442,7 @@ namespace CaltaVex.ViewModels
 				{
 					From = null,
 					Message = string.Format("{0} has joined the room", string.Join("; ", join)),
-					MsgType = ChatMessageType.System,
+					MsgType = BrideMex.Messaging.ServiceModel.Constants.MsgTypeSys,
 					Time = DateTime.UtcNow,
 					ToRoomId = RoomId
 				});
@@ -450,13 +456,13 @@ namespace CaltaVex.ViewModels
 				{
 					From = null,
 					Message = string.Format("{0} has left the room", string.Join("; ", removes.Select(user => user.Name))),
-					MsgType = ChatMessageType.System,
+					MsgType = BrideMex.Messaging.ServiceModel.Constants.MsgTypeSys,
 					Time = DateTime.UtcNow,
 					ToRoomId = RoomId
 				});
 		}
 
-		public void Handle(UserStateUpdated message)
+		public Task HandleAsync(UserStateUpdated message, CancellationToken cancellationToken)
 		{
 			Execute.BeginOnUIThread(() =>
 				{
@@ -474,24 +480,25 @@ namespace CaltaVex.ViewModels
 						{
 							From = null,
 							Message = string.Format("{0} is now {1}", sub.Name, message.State.TranslateState()),
-							MsgType = ChatMessageType.System,
+							MsgType = BrideMex.Messaging.ServiceModel.Constants.MsgTypeSys,
 							Time = DateTime.UtcNow,
 							ToRoomId = RoomId
 						});
 					}
 				});
+			return Task.CompletedTask;
 		}
 
-		public void Handle(UserTyping message)
+		public Task HandleAsync(UserTyping message, CancellationToken cancellationToken)
 		{
-			if (RoomId != message.ToRoomId) return;
+			if (RoomId != message.ToRoomId) return Task.CompletedTask;
 
 			// Typing from a user not in Subs is logged and dropped.
 			var user = Subs.FirstOrDefault(sub => sub.UserId == message.FromUserId);
 			if (user == null)
 			{
 				Log.WarnFormat("Typing event received for room {0}, but user does not exist within room's subscription list {1}", message.ToRoomId, message.FromUserId);
-				return;
+				return Task.CompletedTask;
 			}
 
 			// The key pairs the sender with the UTC time in round-trip format, so two events from
@@ -503,9 +510,10 @@ namespace CaltaVex.ViewModels
 					_typingThrottle.OnNext(key);
 					TypingName = user.Name;
 				});
+			return Task.CompletedTask;
 		}
 
-		public void Handle(ConnectionStateChanged message)
+		public Task HandleAsync(ConnectionStateChanged message, CancellationToken cancellationToken)
 		{
 			Execute.BeginOnUIThread(() =>
 				{
@@ -519,12 +527,13 @@ namespace CaltaVex.ViewModels
 
 			// Only the transition to connected triggers a resync. Clearing the cached flag lets
 			// CanSyncChatRoom return true again.
-			if (!message.IsConnectedChanged || !message.IsConnected) return; //reconnected and sync
+			if (!message.IsConnectedChanged || !message.IsConnected) return Task.CompletedTask; //reconnected and sync
 			Cache.RemoveRoomUsersRetrieved(RoomId);
 			// Inactive sessions resync on their next OnActivate instead.
-			if (!IsActive) return;
+			if (!IsActive) return Task.CompletedTask;
 			//reconnected and sync this section again if it is active 
 			SyncChatRoomAsync();
+			return Task.CompletedTask;
 		}
 
 		public void PopulateQueueState(IQueueState state)
@@ -577,7 +586,7 @@ namespace CaltaVex.ViewModels
 
 			// Normal messages that arrive before the screen is initialized are not added to the
 			// document; they only flash the window.
-			if (message.MsgType == ChatMessageType.Normal && !IsInitialized)
+			if (message.MsgType == BrideMex.Messaging.ServiceModel.Constants.MsgTypeDefault && !IsInitialized)
 			{
 				FlashAndPlaySound();
 				return;
@@ -644,7 +653,7 @@ namespace CaltaVex.ViewModels
 		public void LeaveRoom()
 		{
 			_engine.LeaveRoom(RoomId);
-			TryClose();
+			TryCloseAsync();
 		}
 		#endregion
 
@@ -663,7 +672,7 @@ namespace CaltaVex.ViewModels
 			{
 				From = null,
 				Message = "Your message could not be sent, please try again later",
-				MsgType = ChatMessageType.System,
+				MsgType = BrideMex.Messaging.ServiceModel.Constants.MsgTypeSys,
 				Time = DateTime.UtcNow,
 				ToRoomId = RoomId
 			});
@@ -793,7 +802,7 @@ namespace CaltaVex.ViewModels
 			// HasMoreSubs.
 			Subs.Clear();
 			Subs.AddRange(room.Subs.OrEmpty().Select(user => new ChatUserViewModel(user)));
-			room.PopulateWithRoom(this);
+			this.PopulateWithRoom(room);
 			IsChattingChanged();
 		}
 
@@ -803,7 +812,7 @@ namespace CaltaVex.ViewModels
 			GetChatRoomAsync(InitialMessageLoadLimit, false);
 		}
 
-		protected override void OnActivate()
+		protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
 		{
 			HasUnread = false;
 			// The first activation loads InitialMessageLoadLimit messages with room detail. Later
@@ -813,17 +822,18 @@ namespace CaltaVex.ViewModels
 			else
 				SyncChatRoomAsync();
 
-			base.OnActivate();
+			await base.OnActivatedAsync(cancellationToken);
 			NotifyOfPropertyChange(() => MouseOverOrActive);
 		}
 
-		protected override void OnDeactivate(bool close)
+		protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
 		{
-			base.OnDeactivate(close);
-			NotifyOfPropertyChange(() => MouseOverOrActive);
+			await base.OnDeactivateAsync(close, cancellationToken);
+			// IsActive turns false only after this returns, so the change is raised from the queue.
+			Execute.BeginOnUIThread(() => NotifyOfPropertyChange(() => MouseOverOrActive));
 		}
 
-		public override void TryClose()
+		public override Task TryCloseAsync(bool? dialogResult = null)
 		{
 			// Unhooks from the collection and the aggregator so this closed screen gets no more
 			// events.
@@ -839,14 +849,14 @@ namespace CaltaVex.ViewModels
 			}
 
 			Execute.BeginOnUIThread(TryCloseView); //avoid known exception
-			base.TryClose();
+			return base.TryCloseAsync(dialogResult);
 		}
 
 		private void TryCloseView()
 		{
 			var closeableView = this.GetView() as IClose;
 			if (closeableView == null) return;
-			closeableView.TryClose();
+			closeableView.TryCloseAsync();
 		}
 
 		public void ScrollChanged()
@@ -885,7 +895,7 @@ namespace CaltaVex.ViewModels
 			{
 				From = null,
 				Message = "No one has answered your chat request. [LeaveNote], or try again later",
-				MsgType = ChatMessageType.System,
+				MsgType = BrideMex.Messaging.ServiceModel.Constants.MsgTypeSys,
 				Time = DateTime.UtcNow,
 				ToRoomId = RoomId
 			};
@@ -899,10 +909,11 @@ namespace CaltaVex.ViewModels
 			ReceiveMessageOnUiThread(sysMessage, link);
 		}
 
-		public void Handle(AddNoteForKey message)
+		public Task HandleAsync(AddNoteForKey message, CancellationToken cancellationToken)
 		{
-			if (message.Key != RoomId) return;
+			if (message.Key != RoomId) return Task.CompletedTask;
 			Execute.BeginOnUIThread(CreateNote);
+			return Task.CompletedTask;
 		}
 
 		private void CreateNote()
@@ -938,7 +949,7 @@ namespace CaltaVex.ViewModels
 			{
 				From = null,
 				Message = "Note created",
-				MsgType = ChatMessageType.System,
+				MsgType = BrideMex.Messaging.ServiceModel.Constants.MsgTypeSys,
 				Time = DateTime.UtcNow,
 				ToRoomId = RoomId
 			});

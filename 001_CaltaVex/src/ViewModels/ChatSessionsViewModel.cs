@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
 using BrideMex.Common;
@@ -14,6 +15,8 @@ using CaltaVex.Repository;
 using CaltaVex.Views;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.ViewModels
 {
@@ -60,7 +63,7 @@ namespace CaltaVex.ViewModels
         public ChatSessionsViewModel(IEventAggregator aggregator) : this()
         {
             _aggregator = aggregator;
-            if (aggregator != null) aggregator.Subscribe(this);
+            if (aggregator != null) aggregator.SubscribeOnPublishedThread(this);
         }
 
         public ICache Cache
@@ -119,20 +122,20 @@ namespace CaltaVex.ViewModels
         {
             // Activating null deactivates the current session, and the override then sets
             // ShowPanel to false.
-            ActivateItem(null);
+            ActivateItemAsync(null);
         }
 
-        public override void ActivateItem(ChatSessionViewModel item)
+        public override async Task ActivateItemAsync(ChatSessionViewModel item, CancellationToken cancellationToken = default)
         {
-            base.ActivateItem(item);
+            await base.ActivateItemAsync(item, cancellationToken);
             // Derived after the base call, because the base may refuse the change or close the
             // item.
             ShowPanel = ActiveItem != null;
         }
 
-        public override void DeactivateItem(ChatSessionViewModel item, bool close)
+        public override async Task DeactivateItemAsync(ChatSessionViewModel item, bool close, CancellationToken cancellationToken = default)
         {
-            base.DeactivateItem(item, close);
+            await base.DeactivateItemAsync(item, close, cancellationToken);
             ShowPanel = ActiveItem != null;
         }
 
@@ -178,10 +181,10 @@ namespace CaltaVex.ViewModels
             return newItem;
         }
 
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             OnShowPanelChanged();
-            base.OnActivate();
+            return base.OnActivatedAsync(cancellationToken);
         }
 
         public void Select(object context)
@@ -197,7 +200,7 @@ namespace CaltaVex.ViewModels
 
             // Selecting the active session again toggles the panel closed.
             if (ActiveItem == session) ClosePanel();
-            else ActivateItem(session);
+            else ActivateItemAsync(session);
         }
 
         private static readonly ILog Log = LogManager.GetLogger(typeof (ChatSessionsViewModel));
@@ -243,25 +246,27 @@ namespace CaltaVex.ViewModels
 
                     foreach (var removedSession in current.Values)
                     {
-                        removedSession.TryClose();
+                        removedSession.TryCloseAsync();
                     }
                 });
         }
 
-        public void Handle(UserSubsUpdated message)
+        public Task HandleAsync(UserSubsUpdated message, CancellationToken cancellationToken)
         {
             UpdateSubscriptions();
+            return Task.CompletedTask;
         }
 
-        public void Handle(ConnectionStateChanged message)
+        public Task HandleAsync(ConnectionStateChanged message, CancellationToken cancellationToken)
         {
             // Runs only on a transition to connected. The refreshed mark is cleared so the timer
             // will not skip a refresh after reconnect.
-            if (!message.IsConnectedChanged || !message.IsConnected) return;
+            if (!message.IsConnectedChanged || !message.IsConnected) return Task.CompletedTask;
 
             Cache.RemoveSubRoomsRefreshed();
 
             UpdateSubscriptions();
+            return Task.CompletedTask;
         }
 
         private void UpdateSubscriptionsAvoidSpam()
@@ -292,11 +297,11 @@ namespace CaltaVex.ViewModels
             .Error(RetrieveSubscriptionFail);
         }
 
-        public void Handle(ClientJoinTicketChatResponse message)
+        public Task HandleAsync(ClientJoinTicketChatResponse message, CancellationToken cancellationToken)
         {
             if (message.Room == null)
             {
-                return;
+                return Task.CompletedTask;
             }
 
             Execute.BeginOnUIThread(() =>
@@ -308,20 +313,22 @@ namespace CaltaVex.ViewModels
 
                 item.PopulateQueueState(message);
 
-                ActivateItem(item);
+                ActivateItemAsync(item);
             });
+            return Task.CompletedTask;
         }
 
-        public void Handle(ActivateChatSession message)
+        public Task HandleAsync(ActivateChatSession message, CancellationToken cancellationToken)
         {
-            if (message.RoomId == null) return;
+            if (message.RoomId == null) return Task.CompletedTask;
 
             Execute.BeginOnUIThread(() =>
             {
                 var session = Items.FirstOrDefault(item => item.RoomId == message.RoomId);
                 if (session == null) return;
-                ActivateItem(session);
+                ActivateItemAsync(session);
             });
+            return Task.CompletedTask;
         }
 
         public void MemberJoinChat(ChatSessionViewModel session)
@@ -332,7 +339,7 @@ namespace CaltaVex.ViewModels
             // the window flashes.
             if (ActiveItem != null) return;
 
-            ActivateItem(session);
+            ActivateItemAsync(session);
 
             // Application.Current can be null, for example during shutdown; the flash is then
             // skipped.

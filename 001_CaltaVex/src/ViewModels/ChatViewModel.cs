@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
 using BrideMex.Common;
@@ -15,6 +17,8 @@ using CaltaVex.Repository;
 using CaltaVex.Views;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.ViewModels
 {
@@ -57,7 +61,7 @@ namespace CaltaVex.ViewModels
             _eventAggregator = aggregator;
             // With no aggregator, this view model receives no room, state or connection events.
             if (aggregator != null)
-                aggregator.Subscribe(this);
+                aggregator.SubscribeOnPublishedThread(this);
         }
 
         public BindableCollection<ChatUserViewModel> Subs { get; private set; }
@@ -143,7 +147,7 @@ namespace CaltaVex.ViewModels
                     // the user and another member in Free or Busy state have been seen. An empty
                     // or null user id always gives false.
                     if (sub.UserId == userId) hasSelf = true;
-                    else if (sub.IsMember && (sub.State == ChatState.Free || sub.State == ChatState.Busy))
+                    else if (sub.IsMember && (sub.State == BrideMex.Messaging.ServiceModel.Constants.StateAvailable || sub.State == BrideMex.Messaging.ServiceModel.Constants.StateDoNotDisturb))
                         hasMembers = true;
                     if (hasSelf && hasMembers) return true;
                 }
@@ -233,11 +237,11 @@ namespace CaltaVex.ViewModels
             NotifyOfPropertyChange(() => LoadHistoryVisible);
         }
 
-        public void Handle(ChatMessageToRoom message)
+        public Task HandleAsync(ChatMessageToRoom message, CancellationToken cancellationToken)
         {
             // Messages for other rooms and empty messages are ignored, so they never add a sender
             // or flash the window.
-            if (message.ToRoomId != RoomId || string.IsNullOrEmpty(message.Message) ) return;
+            if (message.ToRoomId != RoomId || string.IsNullOrEmpty(message.Message) ) return Task.CompletedTask;
             if (message.From != null && !Subs.Any(sub => sub.UserId == message.From.UserId))
             {
                 Subs.Add(new ChatUserViewModel(message.From));
@@ -253,12 +257,13 @@ namespace CaltaVex.ViewModels
                 NotifyOfPropertyChange(() => IsChatting);
             });
             ReceiveMessageOnUiThread(message);
+            return Task.CompletedTask;
         }
 
-        public void Handle(RoomSubsChanged message)
+        public Task HandleAsync(RoomSubsChanged message, CancellationToken cancellationToken)
         {
-            if (message.Enters.IsEmpty() && message.Leaves.IsEmpty()) return;
-            if (RoomId != message.ToRoomId) return;
+            if (message.Enters.IsEmpty() && message.Leaves.IsEmpty()) return Task.CompletedTask;
+            if (RoomId != message.ToRoomId) return Task.CompletedTask;
 
             Execute.BeginOnUIThread(() =>
             {
@@ -289,7 +294,7 @@ namespace CaltaVex.ViewModels
                     {
                         From = null,
                         Message = string.Format("{0} join room", string.Join("; ", joins)),
-                        MsgType = MessageType.Info,
+                        MsgType = ChatMessageType.Info,
                         Time = DateTime.UtcNow,
                         ToRoomId = RoomId
                     });
@@ -301,15 +306,16 @@ namespace CaltaVex.ViewModels
                         From = null,
                         Message = string.Format("{0} left room",
                             string.Join("; ", removed.Select(user => user.Name))),
-                        MsgType = MessageType.Info,
+                        MsgType = ChatMessageType.Info,
                         Time = DateTime.UtcNow,
                         ToRoomId = RoomId
                     });
                 }
             });
+            return Task.CompletedTask;
         }
 
-        public void Handle(UserStateUpdated message)
+        public Task HandleAsync(UserStateUpdated message, CancellationToken cancellationToken)
         {
             Execute.BeginOnUIThread(() =>
             {
@@ -324,17 +330,19 @@ namespace CaltaVex.ViewModels
                     {
                         From = null,
                         Message = string.Format("{0} state change to {1}", sub.Name, message.State.TranslateState()),
-                        MsgType = MessageType.Info,
+                        MsgType = ChatMessageType.Info,
                         Time = DateTime.UtcNow,
                         ToRoomId = RoomId
                     });
                 }
             });
+            return Task.CompletedTask;
         }
 
-        public void Handle(ConnectionStateChanged message)
+        public Task HandleAsync(ConnectionStateChanged message, CancellationToken cancellationToken)
         {
             Execute.BeginOnUIThread(() => NotifyOfPropertyChange(() => CanJoinChat));
+            return Task.CompletedTask;
         }
 
         private void ReceiveMessageOnUiThread(ChatMessageToRoom message)
@@ -381,7 +389,7 @@ namespace CaltaVex.ViewModels
             if (string.IsNullOrWhiteSpace(msg)) return;
             ReceiveMessageOnUiThread(new ChatMessageToRoom
             {
-                MsgType = MessageType.Info, Time = DateTime.UtcNow, Message = msg
+                MsgType = ChatMessageType.Info, Time = DateTime.UtcNow, Message = msg
             });
         }
 
@@ -400,7 +408,7 @@ namespace CaltaVex.ViewModels
             {
                 RefreshRoom(obj.Room);
                 if (_eventAggregator == null) return;
-                _eventAggregator.Publish(obj);
+                _eventAggregator.PublishOnUIThreadAsync(obj);
             });
         }
 
@@ -507,14 +515,14 @@ namespace CaltaVex.ViewModels
             return view == null || view.IsAtTop();
         }
 
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             // Only the first load asks for room detail. Later pages from LoadHistory and
             // RefreshChatHistory leave it out.
             if (!Initialized) GetChatRoomAsync(InitialMessageLoadLimit, true);
             GetEngineerState();
             NotifyOfPropertyChange(() => LoadHistoryVisible);
-            base.OnActivate();
+            return base.OnActivatedAsync(cancellationToken);
         }
 
         public void LoadHistory()
@@ -539,19 +547,19 @@ namespace CaltaVex.ViewModels
             GetChatRoomAsync(InitialMessageLoadLimit, false);
         }
 
-        public override void TryClose()
+        public override Task TryCloseAsync(bool? dialogResult = null)
         {
             // Unsubscribing first stops handlers from touching a closing view.
             if (_eventAggregator != null) _eventAggregator.Unsubscribe(this);
             Execute.BeginOnUIThread(TryCloseView);
-            base.TryClose();
+            return base.TryCloseAsync(dialogResult);
         }
 
         private void TryCloseView()
         {
             var view = GetView() as IClose;
             if (view == null) return;
-            view.TryClose();
+            view.TryCloseAsync();
         }
     }
 }

@@ -1,15 +1,17 @@
 using Caliburn.Micro;
 using CaltaVex.Classes;
 using CaltaVex.Models;
-using CaltaVex.Models.RecordCall;
 using CaltaVex.Models.Server.RESTful;
 using CaltaVex.Repository;
 using CaltaVex.Repository.Server;
-using CaltaVex.Repository.Server.Hubs;
 using CaltaVex.Views;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Reactive.Linq;
 using System.Windows;
 
@@ -59,8 +61,8 @@ namespace CaltaVex.ViewModels
             }
         }
 
-        public string IconName => ClientUiSettingCache.GetMenuItem(MenuItemKeys.ConnectBooster).Icon;
-        public string DefaultIconName => Constants.DefaultMenuItemInfos[MenuItemKeys.ConnectBooster].Icon;
+        public string IconName => ClientUiSettingCache.GetMenuItem(Constants.MenuItemConnectBooster).Icon;
+        public string DefaultIconName => Constants.DefaultMenuItemInfos[Constants.MenuItemConnectBooster].Icon;
 
         public IIcon Icon => this;
 
@@ -84,19 +86,20 @@ namespace CaltaVex.ViewModels
             }
         }
 
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             SetUpConnectBooster();
+            return Task.CompletedTask;
         }
       
         /// <summary>
         /// Clearing the URL unloads the portal page, so the next activation navigates and loads it
         /// fresh.
         /// </summary>
-        protected override void OnDeactivate(bool close)
+        protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
             ConnectBoosterUrl = null;
-            base.OnDeactivate(close);
+            return base.OnDeactivateAsync(close, cancellationToken);
         }
 
         /// <summary>
@@ -172,7 +175,7 @@ namespace CaltaVex.ViewModels
         /// </summary>
         public void UiRefresh(Boolean heavy = false)
         {
-            DisplayName = ClientUiSettingCache.GetMenuItem(MenuItemKeys.ConnectBooster).Name;
+            DisplayName = ClientUiSettingCache.GetMenuItem(Constants.MenuItemConnectBooster).Name;
             NotifyOfPropertyChange(() => IconName);
         }
     }

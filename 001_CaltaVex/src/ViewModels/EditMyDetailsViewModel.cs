@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Linq;
 using Caliburn.Micro;
 using CaltaVex.Models;
@@ -7,6 +9,8 @@ using CaltaVex.Models.Server.RESTful;
 using CaltaVex.Repository;
 using CaltaVex.Repository.Server;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 using ServiceStack;
 
 namespace CaltaVex.ViewModels
@@ -102,10 +106,10 @@ namespace CaltaVex.ViewModels
             NotifyOfPropertyChange(() => Title);
         }
 
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             LoadClientInfoAsync();
-            base.OnActivate();
+            return base.OnActivatedAsync(cancellationToken);
         }
 
         private void LoadClientInfoAsync()
@@ -154,7 +158,7 @@ namespace CaltaVex.ViewModels
         {
             var serverConfig = IoC.Get<ServerConfig>();
             serverConfig.UpdateUserConfig(respond);
-            Execute.BeginOnUIThread(() => this.TryClose());
+            Execute.BeginOnUIThread(() => this.TryCloseAsync());
         }
 
         /// <summary>
@@ -164,7 +168,7 @@ namespace CaltaVex.ViewModels
         private void OnClientInfoUpdateError(Exception ex)
         {
             NetEx.ErrorByTask(Log, "Update client Info error", ex);
-            Execute.BeginOnUIThread(() => this.TryClose());
+            Execute.BeginOnUIThread(() => this.TryCloseAsync());
         }
     }
 }

@@ -92,7 +92,7 @@ Keytar twee blog, culpa messenger bag marfa whatever delectus food truck. Sapien
         public void  Ok()
         {
             // Caliburn.Micro's TryClose asks the owning conductor or window to close this dialog.
-            TryClose();
+            TryCloseAsync();
         }
 
     }

@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Linq.Expressions;
@@ -13,6 +15,8 @@ using CaltaVex.Repository;
 using CaltaVex.Repository.Server;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.ViewModels
 {
@@ -42,31 +46,32 @@ namespace CaltaVex.ViewModels
 
         public ChatSessionsIndicator Indicator { get { return _indicator ?? (_indicator = IoC.Get<ChatSessionsIndicator>()); } }
 
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             InvoiceUrl = GetInvoiceUrl();
 
             // With resizing disabled the window keeps its current state and no original state is
             // published.
-            if (Config.DisableResizeScreen) return;
+            if (Config.DisableResizeScreen) return Task.CompletedTask;
 
             // The current state is published before maximizing, so it can be restored later.
             PublishWindowState();
             AppBootstrapper.ChangeRootViewStatus(WindowState.Maximized);
+            return Task.CompletedTask;
         }
 
         private static void PublishWindowState()
         {
             var events = IoC.Get<IEventAggregator>();
-            events.Publish(new SetupOriginWindowState { OriginalState = Application.Current.MainWindow.WindowState });
+            events.PublishOnUIThreadAsync(new SetupOriginWindowState { OriginalState = Application.Current.MainWindow.WindowState });
         }
 
-        protected override void OnDeactivate(bool close)
+        protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
             // Clearing the URL on deactivate drops the loaded PDF; OnActivate rebuilds it, so each
             // activation fetches the document again.
             InvoiceUrl = null;
-            base.OnDeactivate(close);
+            return base.OnDeactivateAsync(close, cancellationToken);
         }
 
         public Invoice Invoice

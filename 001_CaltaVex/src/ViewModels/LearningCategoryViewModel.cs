@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 using CaltaVex.Models;
@@ -10,6 +12,8 @@ using CaltaVex.Repository.Server;
 using Caliburn.Micro;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.ViewModels
 {
@@ -61,9 +65,10 @@ namespace CaltaVex.ViewModels
             }
         }
 
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             ResetCollection();
+            return Task.CompletedTask;
         }
 
         protected override LearningLessonViewModel DetermineNextItemToActivate(IList<LearningLessonViewModel> list, int lastIndex)
@@ -73,17 +78,17 @@ namespace CaltaVex.ViewModels
             return null;
         }
 
-        public override void DeactivateItem(LearningLessonViewModel item, bool close)
+        public override Task DeactivateItemAsync(LearningLessonViewModel item, bool close, CancellationToken cancellationToken = default)
         {
             // Without a category nothing is reloaded and the window state is not restored.
-            if (LearningCategory == null) return;
+            if (LearningCategory == null) return Task.CompletedTask;
 			if (LearningCategory.IsAutoNavigate)
 				_avoidAutoNavigate = true;
 
             ResetCollection();
 
             var eventAgg = IoC.Get<IEventAggregator>();
-            eventAgg.Publish(new BackToOriginWindowState());
+            return eventAgg.PublishOnUIThreadAsync(new BackToOriginWindowState());
         }
 
         public void LoadLessons()
@@ -121,7 +126,7 @@ namespace CaltaVex.ViewModels
 				// The skip flag is consumed by one load: it prevents a single auto-open, then is
 				// cleared.
 				if (LearningCategory.IsAutoNavigate && !_avoidAutoNavigate)
-                    ActivateItem(Items.FirstOrDefault());
+                    ActivateItemAsync(Items.FirstOrDefault());
                 else
                     _avoidAutoNavigate = false;
             });
@@ -171,7 +176,7 @@ namespace CaltaVex.ViewModels
         public void BackAction()
         {
             if (Parent is ShellViewModel) return;
-            TryClose();
+            TryCloseAsync();
         }
 
         public struct VersionFilter

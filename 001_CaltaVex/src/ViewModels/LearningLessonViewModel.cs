@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using CaltaVex.Models;
 using CaltaVex.Models.Messaging;
 using CaltaVex.Models.Server.Learnings;
@@ -7,6 +9,8 @@ using CaltaVex.Repository.Server;
 using Caliburn.Micro;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.ViewModels
 {
@@ -38,15 +42,16 @@ namespace CaltaVex.ViewModels
 	    }
 
 
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             LoadLearningDetails();
+            return Task.CompletedTask;
         }
 
 		private static void PublishWindowState()
 	    {
 	        var eventAgg = IoC.Get<IEventAggregator>();
-	        eventAgg.Publish(new SetupOriginWindowState
+	        eventAgg.PublishOnUIThreadAsync(new SetupOriginWindowState
 	        {
 	            OriginalState = System.Windows.Application.Current.MainWindow.WindowState
 	        });

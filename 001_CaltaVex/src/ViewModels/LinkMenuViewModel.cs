@@ -1,13 +1,15 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using BrideMex.Messaging.ServiceModel.ConnectBooster;
 using CaltaVex.Models;
 using CaltaVex.Models.Server.General;
 using CaltaVex.Models.Server.RESTful;
 using CaltaVex.Repository.Server;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.ViewModels
 {
@@ -118,13 +120,13 @@ namespace CaltaVex.ViewModels
             }
         }
 
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             // Load runs on every activation, so the address is re-fetched each time the menu
             // opens.
             Load();
 
-            base.OnActivate();
+            return base.OnActivatedAsync(cancellationToken);
         }
 
         private void Load()
@@ -186,7 +188,7 @@ namespace CaltaVex.ViewModels
                 var view = GetView() as IClose;
 
                 if (view != null)
-                    view.TryClose();
+                    view.TryCloseAsync();
             }
 
             _disposed = true;

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -319,7 +320,7 @@ namespace CaltaVex.ViewModels {
                 ServiceClientFactory.SetCookiesForDdService(SavePassword);
 
                 // Closing the screen triggers OnDeactivate, which publishes LoginResult.
-                TryClose();
+                TryCloseAsync();
             });
         }
 
@@ -452,7 +453,7 @@ namespace CaltaVex.ViewModels {
 
                 ServiceClientFactory.SetCookiesForDdService(SavePassword);
 
-                TryClose();
+                TryCloseAsync();
             });
         }
 
@@ -513,16 +514,16 @@ namespace CaltaVex.ViewModels {
         /// Publishes on every deactivation, not only on close. Listeners receive the current
         /// LoginResult, which is false if the user never logged in.
         /// </summary>
-        protected override void OnDeactivate(bool close) {
+        protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken) {
             if (_eventAggregator != null) {
-                _eventAggregator.Publish(new LoginWindowClosed {
+                _eventAggregator.PublishOnUIThreadAsync(new LoginWindowClosed {
                     Result = LoginResult
                 });
             }
-            base.OnDeactivate(close);
+            return base.OnDeactivateAsync(close, cancellationToken);
         }
 
-        protected override void OnActivate() {
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken) {
             var view = GetView() as LoginView;
             if (view != null) {
                 view.Activate();
@@ -534,7 +535,7 @@ namespace CaltaVex.ViewModels {
 
             adDao.InitializeAsync();
 
-            base.OnActivate();
+            return base.OnActivatedAsync(cancellationToken);
         }
 
         /// <summary>

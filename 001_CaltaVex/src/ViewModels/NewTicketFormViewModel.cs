@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Linq.Expressions;
 using Caliburn.Micro;
 using CaltaVex.Models;
@@ -39,7 +41,7 @@ namespace CaltaVex.ViewModels
             const string about = "about:blank";
             // A missing service address or a blank path or query shows an empty page and leaves
             // the previous query unchanged.
-            if (url==null || new[] {path, query}.AnyNullOrWhiteSpace())
+            if (url==null || NetEx.AnyNullOrWhiteSpace(path, query))
                 return about;
 
             // Stored so GetFormQuery can hand the same query, with the added fields, to later
@@ -55,7 +57,7 @@ namespace CaltaVex.ViewModels
 
         private string AdditionalQuery(string query)
         {
-            var formVariables = query.GetHttpNameValueCollection();
+            var formVariables = System.Web.HttpUtility.ParseQueryString(query);
             // When the query cannot be parsed as name/value pairs it is used unchanged, without
             // machine name, IP or summary.
             if (formVariables == null)
@@ -80,17 +82,17 @@ namespace CaltaVex.ViewModels
             }
         }
 
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             if (_ticketConfig == null)
             {
                 Url = "about:blank";
-                return;
+                return Task.CompletedTask;
             }
 
             Url = GetBrideMexUrl(_ticketConfig.FormUrlPath, _ticketConfig.FormUrlQuery);
             
-            base.OnActivate();
+            return base.OnActivatedAsync(cancellationToken);
         }
 
         public string GetFormQuery()

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
@@ -20,6 +21,8 @@ using CaltaVex.Repository.Server;
 using Microsoft.Win32;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.ViewModels
 {
@@ -172,7 +175,7 @@ namespace CaltaVex.ViewModels
         /// Every activation resets the form. Template text replaces anything typed earlier, and
         /// attachments and screenshot are cleared.
         /// </summary>
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             IsBusy = false;
             if (TicketConfig != null)
@@ -183,6 +186,7 @@ namespace CaltaVex.ViewModels
             Attachments.Clear();
             Screenshot = null;
             NotifyOfPropertyChange(() => AllowScreenShot);
+            return Task.CompletedTask;
         }
 
         /// <summary>
@@ -280,7 +284,7 @@ namespace CaltaVex.ViewModels
             // If the main window's DataContext is not a ShellViewModel, navigation is skipped, but
             // the form still closes.
             if (shell != null) shell.NavigateToTicketId(ticketid);
-            TryClose();
+            TryCloseAsync();
         }
 
         /// <summary>

@@ -67,7 +67,7 @@ namespace CaltaVex.ViewModels {
             if (!this.CanAddNote) return;                            // bad case
 
             // Closing with true reports the dialog as confirmed to the caller.
-            TryClose(true);                                         // all done
+            TryCloseAsync(true);                                    // all done
         }
 
         public string GetNote() {

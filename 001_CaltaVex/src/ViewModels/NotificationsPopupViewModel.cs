@@ -5,13 +5,12 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Caliburn.Micro;
 using BrideMex.Common;
 using BrideMex.Messaging.ServiceModel.Chat;
 using BrideMex.Messaging.ServiceModel.Notify;
-using CaltaVex.Messages.Chat;
-using CaltaVex.Messages.Notifications;
 using CaltaVex.Models.Server.Notifications;
 
 #endregion
@@ -48,7 +47,7 @@ namespace CaltaVex.ViewModels
 		public NotificationsPopupViewModel(IEventAggregator aggregator) : this()
 		{
 			// A null aggregator is allowed and skips the subscription.
-			aggregator?.Subscribe(this);
+			aggregator?.SubscribeOnPublishedThread(this);
 		}
 
 		public bool IsMouseOver { get; set; }
@@ -71,14 +70,14 @@ namespace CaltaVex.ViewModels
 		{
 			if (target == null)
 			{
-				TryClose();
+				TryCloseAsync();
 				return;
 			}
 
 			// The invite is disposed before it leaves the collection.
 			target.Dispose();
 			ChatInvites.Remove(target);
-			TryClose();
+			TryCloseAsync();
 		}
 
 		/// <summary>   Releases unmanaged and - optionally - managed resources. </summary>
@@ -162,7 +161,7 @@ namespace CaltaVex.ViewModels
 			ICollection<NotificationViewModel> toRemove = Notifications.Where(n => ids.Contains(n.Id)).ToArray();
 			if (toRemove.IsEmpty()) return;
 			Notifications.RemoveRange(toRemove);
-			TryClose();
+			TryCloseAsync();
 		}
 
 		/// -------------------------------------------------------------------------------------------------
@@ -172,7 +171,7 @@ namespace CaltaVex.ViewModels
 		{
 			Notifications.Clear();
 			// The list is always cleared, but the popup only closes when it is active.
-			if (IsActive) TryClose();
+			if (IsActive) TryCloseAsync();
 		}
 
 		/// -------------------------------------------------------------------------------------------------
@@ -196,14 +195,14 @@ namespace CaltaVex.ViewModels
 			var parent = Parent as NotificationsViewModel;
 			if (parent == null)
 			{
-				TryClose();
+				TryCloseAsync();
 				return;
 			}
 			// The parent marks the item read before it is removed locally. True is passed only
 			// when isRight is zero.
 			parent.MarkRead(notificationViewModel, isRight==0);
 			Notifications.Remove(notificationViewModel);
-			TryClose();
+			TryCloseAsync();
 		}
 
 		/// -------------------------------------------------------------------------------------------------
@@ -217,33 +216,34 @@ namespace CaltaVex.ViewModels
 			if (toRemove.Count > 0) Notifications.RemoveRange(toRemove);
 			// This runs even when nothing was removed; the guard in TryClose decides whether to
 			// close.
-			TryClose();
+			TryCloseAsync();
 		}
 
 		/// <summary>   Try to close this object. </summary>
-		public override void TryClose()
+		public override Task TryCloseAsync(bool? dialogResult = null)
 		{
 			// The popup stays open while any notification or invite remains. This is why callers
 			// can call TryClose after every removal.
-			if (ContainChild) return;
-			base.TryClose();
+			if (ContainChild) return Task.CompletedTask;
+			return base.TryCloseAsync(dialogResult);
 		}
 
 		/// <summary>   The on activate. </summary>
-		protected override void OnActivate()
+		protected override Task OnActivatedAsync(CancellationToken cancellationToken)
 		{
 			// Activating resets the deadline, so a popup that has just been shown lasts at least
 			// 10 seconds.
 			ExtendTimer();
-			base.OnActivate();
+			return base.OnActivatedAsync(cancellationToken);
 		}
 
 		/// <summary>   The on de activate. </summary>
 		/// <param name="close">    True to close. </param>
-		protected override void OnDeactivate(bool close)
+		protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
 		{
 			// Only notifications are cleared here; chat invites survive deactivation.
 			Notifications.Clear();
+			return Task.CompletedTask;
 		}
 
 		/// -------------------------------------------------------------------------------------------------

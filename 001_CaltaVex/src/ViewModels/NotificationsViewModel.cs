@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -8,7 +9,6 @@ using Caliburn.Micro;
 using BrideMex.Common;
 using BrideMex.Messaging.ServiceModel.Chat;
 using BrideMex.Messaging.ServiceModel.Notify;
-using CaltaVex.Extension.Service;
 using CaltaVex.Models;
 using CaltaVex.Models.Messaging;
 using CaltaVex.Models.Server.Notifications;
@@ -17,6 +17,8 @@ using CaltaVex.Repository;
 using CaltaVex.Repository.Server;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.ViewModels
 {
@@ -93,7 +95,7 @@ namespace CaltaVex.ViewModels
             : this()
         {
             _eventAggregator = eventAggregator;
-            eventAggregator.Subscribe(this);
+            eventAggregator.SubscribeOnPublishedThread(this);
             _globals = global;
             _popupViewModel = new NotificationsPopupViewModel(eventAggregator) { Parent = this };
         }
@@ -102,12 +104,12 @@ namespace CaltaVex.ViewModels
 
         public string IconName
         {
-            get { return ClientUiSettingCache.GetMenuItem(MenuItemCodingType.Notifications).Icon; }
+            get { return ClientUiSettingCache.GetMenuItem(Constants.MenuItemNotifications).Icon; }
         }
 
         public string DefaultIconName
         {
-            get { return Constants.DefaultMenuItemInfos[MenuItemCodingType.Notifications].Icon; }
+            get { return Constants.DefaultMenuItemInfos[Constants.MenuItemNotifications].Icon; }
         }
 
         public IIcon Icon { get { return this; } }
@@ -188,10 +190,10 @@ namespace CaltaVex.ViewModels
             }
         }
 
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             ListRefresh();
-            base.OnActivate();
+            return base.OnActivatedAsync(cancellationToken);
         }
 
         public void ListRefresh(MouseButtonEventArgs args)
@@ -502,9 +504,9 @@ namespace CaltaVex.ViewModels
 
         #region event handlers
 
-        public void Handle(NewNotification message)
+        public Task HandleAsync(NewNotification message, CancellationToken cancellationToken)
         {
-            if (message.New == null) return;
+            if (message.New == null) return Task.CompletedTask;
 
             Execute.BeginOnUIThread(() =>
             {
@@ -517,9 +519,10 @@ namespace CaltaVex.ViewModels
                 LaunchPopupOnUiThread();
                 PublishNotificationCount();
             });
+            return Task.CompletedTask;
         }
 
-        public void Handle(NotificationExpired message)
+        public Task HandleAsync(NotificationExpired message, CancellationToken cancellationToken)
         {
             Execute.BeginOnUIThread(() =>
             {
@@ -531,6 +534,7 @@ namespace CaltaVex.ViewModels
                 CountOnMenu = CountOnMenu > 1 ? CountOnMenu - 1 : null;
                 PublishNotificationCount();
             });
+            return Task.CompletedTask;
         }
 
         #endregion
@@ -566,7 +570,7 @@ namespace CaltaVex.ViewModels
             // case.
             if (_eventAggregator == null) return;
             var msg = new NotificationCountMsg { Total = total, Broadcast = globals };
-            _eventAggregator.Publish(msg);
+            _eventAggregator.PublishOnUIThreadAsync(msg);
         }
 
         #region style UI
@@ -574,7 +578,7 @@ namespace CaltaVex.ViewModels
         public void UiRefresh(bool heavy = false)
         {
             NotifyOfPropertyChange(() => IconName);
-            DisplayName = ClientUiSettingCache.GetMenuItem(MenuItemCodingType.Notifications).Name;
+            DisplayName = ClientUiSettingCache.GetMenuItem(Constants.MenuItemNotifications).Name;
         }
 
         #endregion
@@ -610,13 +614,13 @@ namespace CaltaVex.ViewModels
         #endregion
 
 
-        public void Handle(ChatRoomInvite message)
+        public Task HandleAsync(ChatRoomInvite message, CancellationToken cancellationToken)
         {
             // Invites missing either the sender or the room are logged and ignored.
             if (message.From == null || message.Room == null)
             {
                 Log.Warn("Received room invite, but From and Room object been missing.");
-                return;
+                return Task.CompletedTask;
             }
 
             Execute.BeginOnUIThread(() =>
@@ -625,11 +629,13 @@ namespace CaltaVex.ViewModels
                 // This already runs on the UI thread, so the popup is launched directly.
                 LaunchPopup();
             });
+            return Task.CompletedTask;
         }
 
-        public void Handle(CancelChatRoomInvite message)
+        public Task HandleAsync(CancelChatRoomInvite message, CancellationToken cancellationToken)
         {
             Execute.BeginOnUIThread(() => _popupViewModel.RemoveChatInvite(message));
+            return Task.CompletedTask;
         }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
@@ -13,6 +15,8 @@ using CaltaVex.Repository.Server;
 using CaltaVex.Views;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.ViewModels
 {
@@ -66,7 +70,7 @@ namespace CaltaVex.ViewModels
             DisplayName = ClientUiSettingCache.GetMenuItem(0).Name;
             _editMyDetailVm = new EditMyDetailsViewModel { Parent = this };
             if (eventAggregator != null)
-                eventAggregator.Subscribe(this);
+                eventAggregator.SubscribeOnPublishedThread(this);
             // Shown as up until the first server version check answers.
             IsInternetUp = true;
             ConnectionCheckAsync();
@@ -173,11 +177,11 @@ namespace CaltaVex.ViewModels
             }
         }
 
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             // The connection is rechecked every time the screen is activated.
             ConnectionCheckAsync();
-            base.OnActivate();
+            return base.OnActivatedAsync(cancellationToken);
         }
 
         public void ResetCollection() { }
@@ -185,14 +189,16 @@ namespace CaltaVex.ViewModels
         /// <summary>
         /// Messages may arrive off the UI thread, so property notifications are marshalled to it.
         /// </summary>
-        public void Handle(ServerConfigUpdated message)
+        public Task HandleAsync(ServerConfigUpdated message, CancellationToken cancellationToken)
         {
             Execute.BeginOnUIThread(() => UiRefresh());
+            return Task.CompletedTask;
         }
 
-        public void Handle(MsgOpenEditMyDetail message)
+        public Task HandleAsync(MsgOpenEditMyDetail message, CancellationToken cancellationToken)
         {
             Execute.BeginOnUIThread(OpenEditProfile);
+            return Task.CompletedTask;
         }
 
         public void OpenSetting()
@@ -255,14 +261,15 @@ namespace CaltaVex.ViewModels
             DisplayName = ClientUiSettingCache.GetMenuItem(0).Name;
         }
 
-        public void Handle(NetworkAvailable message)
+        public Task HandleAsync(NetworkAvailable message, CancellationToken cancellationToken)
         {
             // The IP address is re-read and the server check repeated whenever the network becomes
             // available.
             Execute.BeginOnUIThread(() => NotifyOfPropertyChange(() => IPAddress));
             ConnectionCheckAsync();
+            return Task.CompletedTask;
         }
-        public void Handle(NotificationCountMsg message)
+        public Task HandleAsync(NotificationCountMsg message, CancellationToken cancellationToken)
         {
             Execute.BeginOnUIThread(() =>
             {
@@ -271,6 +278,7 @@ namespace CaltaVex.ViewModels
                 TotalBroadcast = message.Broadcast;
                 TotalNotice = message.Total;
             });
+            return Task.CompletedTask;
         }
     }
 }

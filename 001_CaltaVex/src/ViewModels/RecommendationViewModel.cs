@@ -7,6 +7,7 @@ using CaltaVex.Repository.Server;
 using ServiceStack.Logging;
 
 using System;
+using System.Threading;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
@@ -48,8 +49,9 @@ namespace CaltaVex.ViewModels {
             }
         }
 
-        protected override void OnActivate() {
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken) {
             LoadRecommendationDetails();
+            return Task.CompletedTask;
         }
 
         /// <summary>
@@ -57,16 +59,16 @@ namespace CaltaVex.ViewModels {
         /// </summary>
         private static void PublishWindowState() {
             var aggregator = IoC.Get<IEventAggregator>();
-            aggregator.Publish(
+            aggregator.PublishOnUIThreadAsync(
                 new SetupOriginWindowState {
                     OriginalState = Application.Current.MainWindow.WindowState
                 });
         }
 
-        protected override void OnDeactivate(bool close) {
+        protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken) {
             // Clearing Url when the screen deactivates unloads the quote page.
             Url = null;
-            base.OnDeactivate(close);
+            return base.OnDeactivateAsync(close, cancellationToken);
         }
         public void LoadRecommendationDetails() {
             if (Recommendation == null) return;

@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Linq;
 using System.Collections.Generic;
 using CaltaVex.Models;
@@ -8,6 +10,8 @@ using ServiceStack;
 using CaltaVex.Models.Server.Recommendations;
 using CaltaVex.Repository.Server;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 using Caliburn.Micro;
 
 namespace CaltaVex.ViewModels
@@ -70,7 +74,7 @@ namespace CaltaVex.ViewModels
 
         public bool ByPass { get => _byPass; set => _byPass = value; }
 
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
 		{
 		    // Clears any open recommendation so activation always shows the list.
 		    ActiveItem = null;
@@ -80,10 +84,11 @@ namespace CaltaVex.ViewModels
 		    if (ByPass)
             {
                 ByPass = false;
-                return;
+                return Task.CompletedTask;
             }
 
 		    MoveToFirstPage();
+		    return Task.CompletedTask;
 		}
 
 		protected override RecommendationViewModel DetermineNextItemToActivate(IList<RecommendationViewModel> list, int lastIndex)
@@ -93,14 +98,14 @@ namespace CaltaVex.ViewModels
 		    return null;
 		}
 
-        public override void DeactivateItem(RecommendationViewModel item, bool close)
+        public override Task DeactivateItemAsync(RecommendationViewModel item, bool close, CancellationToken cancellationToken = default)
 		{
 		    // Closing a recommendation returns to the list, and the published message restores the
 		    // window state saved before it opened.
 		    ActiveItem = null;
 
 		    var eventAgg = IoC.Get<IEventAggregator>();
-		    eventAgg.Publish(new Models.Messaging.BackToOriginWindowState());
+		    return eventAgg.PublishOnUIThreadAsync(new Models.Messaging.BackToOriginWindowState());
 		}
 
         public override void LoadFunction(int newpageindex)
@@ -211,7 +216,7 @@ namespace CaltaVex.ViewModels
                 ShowFlag = showFlag
             };
 
-            ActivateItem(vm);
+            ActivateItemAsync(vm);
 	    }
 
         public void UiRefresh(bool heavy = false)

@@ -1,23 +1,19 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Caliburn.Micro;
-using BrideMex.Common.ServerClasses.Interfaces;
-using BrideMex.Common.ServerClasses.RestApi.Archive;
-using BrideMex.Common.ServerClasses.RestApi.Tickets;
-using BrideMex.Messaging.ServiceModel.Enums;
-using BrideMex.Messaging.ServiceModel.Messages.Folders;
 using CaltaVex.Models;
-using CaltaVex.Models.Agent;
 using CaltaVex.Models.Server;
-using CaltaVex.Models.Server.Archive;
 using CaltaVex.Models.Server.Tickets;
-using CaltaVex.MVVMSidekick;
 using CaltaVex.Repository;
 using CaltaVex.Repository.Server;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.ViewModels
 {
@@ -39,8 +35,8 @@ namespace CaltaVex.ViewModels
 
     public RequestSupportViewModel()
     {
-      _menuGroup = (int)Group.NotSet;
-      DisplayName = ClientUiSettingCache.GetMenuItem((int)MenuItem.RequestSupport).Name;
+      _menuGroup = Constants.MenuGroupMain;
+      DisplayName = ClientUiSettingCache.GetMenuItem(Constants.MenuItemRequest).Name;
     }
     private int _menuGroup;
 
@@ -66,7 +62,7 @@ namespace CaltaVex.ViewModels
 
     public string DefaultIconName
     {
-      get { return Constants.DefaultMenuItemInfos[(int) MenuItem.RequestSupport].Icon; }
+      get { return Constants.DefaultMenuItemInfos[Constants.MenuItemRequest].Icon; }
     }
 
     public IIcon Icon
@@ -86,12 +82,12 @@ namespace CaltaVex.ViewModels
       return null;
     }
 
-    public override void DeactivateItem(Screen item, bool close)
+    public override Task DeactivateItemAsync(Screen item, bool close, CancellationToken cancellationToken = default)
     {
       ActiveItem = null;
       // Closing is always passed as false, so a deactivated request screen stays in Items and can
       // be reopened; clearing ActiveItem first leaves nothing active.
-      base.DeactivateItem(item, false);
+      return base.DeactivateItemAsync(item, false, cancellationToken);
     }
 
     public int? CountOnMenu
@@ -114,7 +110,7 @@ namespace CaltaVex.ViewModels
       }
     }
 
-    protected override void OnActivate()
+    protected override Task OnActivatedAsync(CancellationToken cancellationToken)
     {
       // Clearing before the load removes entries from an earlier activation while the new request
       // runs.
@@ -124,6 +120,7 @@ namespace CaltaVex.ViewModels
       // views refresh on each activation.
       Globals.ShowNotification = false;
       Globals.ShowNotification = true;
+      return Task.CompletedTask;
     }
 
     private void LoadTicketConfigGroups()
@@ -189,7 +186,7 @@ namespace CaltaVex.ViewModels
     private void CreateDefaultNewTicket()
     {
       var item = new NewTicketViewModel();
-      ActivateItem(item);
+      ActivateItemAsync(item);
     }
 
     public void ResetCollection()
@@ -200,7 +197,7 @@ namespace CaltaVex.ViewModels
     public void UiRefresh(bool heavy = false)
     {
       NotifyOfPropertyChange(() => IconName);
-      DisplayName = ClientUiSettingCache.GetMenuItem((int) MenuItem.RequestSupport).Name;
+      DisplayName = ClientUiSettingCache.GetMenuItem(Constants.MenuItemRequest).Name;
     }
   }
 
@@ -220,18 +217,18 @@ namespace CaltaVex.ViewModels
       return null;
     }
 
-    public override void DeactivateItem(Screen item, bool close)
+    public override Task DeactivateItemAsync(Screen item, bool close, CancellationToken cancellationToken = default)
     {
       ActiveItem = null;
-      base.DeactivateItem(item, false);
+      return base.DeactivateItemAsync(item, false, cancellationToken);
     }
 
-    protected override void OnDeactivate(bool close)
+    protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
     {
       // Dropping ActiveItem on deactivation makes the group open with no config selected next
       // time.
       ActiveItem = null;
-      base.OnDeactivate(close);
+      return base.OnDeactivateAsync(close, cancellationToken);
     }
   }
 

@@ -15,12 +15,13 @@ using CaltaVex.Common;
 using CaltaVex.Common.LowLevelHooks;
 using CaltaVex.Models;
 using CaltaVex.Models.Messaging;
-using CaltaVex.Models.RESTful;
 using CaltaVex.Models.Server.RESTful;
 using CaltaVex.Repository;
 using CaltaVex.Repository.Server;
 using CaltaVex.Views;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.ViewModels
 {
@@ -53,7 +54,7 @@ namespace CaltaVex.ViewModels
 
 			if (eventAggregator != null)
 			{
-				eventAggregator.Subscribe(this);
+				eventAggregator.SubscribeOnPublishedThread(this);
 			}
 
 			// Arguments forwarded from a second launch arrive here; they are ignored until the
@@ -139,51 +140,58 @@ namespace CaltaVex.ViewModels
 
 		private ActiveDirectoryProfile ActiveDirectoryUser { get { return GetActiveDirectoryProfile(); } }
 
-		public void Handle(BackToOriginWindowState message)
+		public Task HandleAsync(BackToOriginWindowState message, CancellationToken cancellationToken)
 		{
 			AutoResizeScreen();
+			return Task.CompletedTask;
 		}
 
-		public void Handle(KeyMsg message)
+		public Task HandleAsync(KeyMsg message, CancellationToken cancellationToken)
 		{
 			// Only key-down events count, so one press of the activation combination restores the
 			// window once rather than on both down and up.
-			if (message.KeyboardEventName == KeyboardEventNames.KeyUp || message.KeyboardEventName == KeyboardEventNames.SystemKeyUp) return;
+			if (message.KeyboardEventName == KeyboardEventNames.KeyUp || message.KeyboardEventName == KeyboardEventNames.SystemKeyUp) return Task.CompletedTask;
 
 			if (message.Modifier == Config.ActivateKeyModifier && message.Key == Config.ActivateKey)
 			{
 				Execute.BeginOnUIThread(() => AppBootstrapper.ChangeRootViewStatus(WindowState.Normal, false));
 			}
+			return Task.CompletedTask;
 		}
 
-		public void Handle(LoginWindowClosed message)
+		public Task HandleAsync(LoginWindowClosed message, CancellationToken cancellationToken)
 		{
           // A null or unsuccessful login result shuts the whole application down; only a
           // successful manual login continues to load the user config.
           if (message == null || !message.Result) Execute.BeginOnUIThread(() => System.Windows.Application.Current.Shutdown());
           else GetUserConfig(isManualLogin: true);
+          return Task.CompletedTask;
 		}
 
-		public void Handle(NotificationCountMsg message)
+		public Task HandleAsync(NotificationCountMsg message, CancellationToken cancellationToken)
 		{
 			var view = GetView() as IShellView;
-			if (view == null) return;
+			if (view == null) return Task.CompletedTask;
 			Execute.BeginOnUIThread(() => view.DisplayCount(message.Total));
+			return Task.CompletedTask;
 		}
 
-		public void Handle(ServerConfigUpdated message)
+		public Task HandleAsync(ServerConfigUpdated message, CancellationToken cancellationToken)
 		{
 			Execute.BeginOnUIThread(() => UpdateAction());
+			return Task.CompletedTask;
 		}
 
-		public void Handle(SetupOriginWindowState message)
+		public Task HandleAsync(SetupOriginWindowState message, CancellationToken cancellationToken)
 		{
 			_originWindowState = message.OriginalState;
+			return Task.CompletedTask;
 		}
 
-		public void Handle(ConnectionStateChanged message)
+		public Task HandleAsync(ConnectionStateChanged message, CancellationToken cancellationToken)
 		{
 			Execute.BeginOnUIThread(() => SetupDisplayName(message.IsConnected));
+			return Task.CompletedTask;
 		}
 
 		private void SetupDisplayName(bool connected)
@@ -236,7 +244,7 @@ namespace CaltaVex.ViewModels
 		/// Otherwise a passwordless deep link takes priority, then saved token, then directory
 		/// login, falling back to the login window.
 		/// </summary>
-		protected override void OnActivate()
+		protected override Task OnActivatedAsync(CancellationToken cancellationToken)
 		{
 			var clientUiSettingCache = IoC.Get<ClientUiSettingCache>();
 			clientUiSettingCache.Initialize();
@@ -258,7 +266,7 @@ namespace CaltaVex.ViewModels
 						// run again when the menu is built and the remaining actions execute.
 						_onStartActions = _onStartActions.Where(a => !a.IsPasswordless()).ToArray();
 						PasswordlessAction(pwdlessAction);
-						return;
+						return Task.CompletedTask;
 					}
 				}
 				//First Time Login.
@@ -280,6 +288,7 @@ namespace CaltaVex.ViewModels
 					else Execute.BeginOnUIThread(() => AppBootstrapper.WindowManager.ShowWindow(_loginViewModel));
 				});
 			}
+			return Task.CompletedTask;
 		}
 
       private void PasswordlessAction(DeepLinkingAction action)
@@ -450,7 +459,7 @@ namespace CaltaVex.ViewModels
 			var removes = Items.Where(item => !updates.Any(update=> update == item)).ToArray();
          foreach (var item in removes)
 			{
-				item.TryClose();
+				item.TryCloseAsync();
 			}
 			Items.Clear();
 			Items.AddRange(updates);
@@ -468,7 +477,7 @@ namespace CaltaVex.ViewModels
 			_onStartActions = null;
 			IsBusy = false;
 			RefreshChildrenViewModels(true);
-			ChatSessions.TryActivate();
+			ScreenExtensions.TryActivateAsync(ChatSessions);
 		}
 		/// <summary>
 		/// Builds the ordered tab list, reusing existing view models so their state survives a
@@ -702,7 +711,7 @@ namespace CaltaVex.ViewModels
 			{
 				Menus.MoveCurrentTo(categoryVm);
 				var lesson = new LearningLessonViewModel(respond.Learning);
-				categoryVm.ActivateItem(lesson);
+				categoryVm.ActivateItemAsync(lesson);
 			});
 			return true;
 		}
@@ -730,10 +739,10 @@ namespace CaltaVex.ViewModels
 		/// <summary>
 		/// The global keyboard hook is released before the shell closes.
 		/// </summary>
-		public override void TryClose()
+		public override Task TryCloseAsync(bool? dialogResult = null)
 		{
 			if (GlobalKeyHook != null) GlobalKeyHook.Dispose();
-			base.TryClose();
+			return base.TryCloseAsync(dialogResult);
 		}
 
 		public void HasContentUpdated()

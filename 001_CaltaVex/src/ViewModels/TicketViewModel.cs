@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using BrideMex.Messaging.ServiceModel.Notify;
 using BrideMex.Messaging.ServiceModel.Types;
 using CaltaVex.Models.Server;
 using CaltaVex.Models.Server.RESTful;
-using CaltaVex.Models.Server.TicketApprovals;
 using CaltaVex.Models.Server.Tickets;
 using CaltaVex.Repository.Server;
 using ServiceStack;
@@ -41,7 +42,7 @@ namespace CaltaVex.ViewModels
         {
             TimeLine = new TicketTimelineViewModel();
 
-            if (aggregator != null) aggregator.Subscribe(this);
+            if (aggregator != null) aggregator.SubscribeOnPublishedThread(this);
 
             Ticket = t;
 
@@ -85,30 +86,31 @@ namespace CaltaVex.ViewModels
                 // The previous chat is closed before being replaced, so only one chat screen stays
                 // open per ticket view.
                 var chat = _ticketChat;
-                chat?.TryClose();
+                chat?.TryCloseAsync();
 
                 _ticketChat = value;
                 NotifyOfPropertyChange(() => TicketChat);
             }
         }
 
-        public void Handle(NewNotification message)
+        public Task HandleAsync(NewNotification message, CancellationToken cancellationToken)
         {
-            if (message.New == null) return;
+            if (message.New == null) return Task.CompletedTask;
 
             // Only alert types 1 and 2 concern tickets, and any other type is ignored even if its
             // TypeId matches.
             if (message.New.Type != 1 &&
-                message.New.Type != 2) return;
+                message.New.Type != 2) return Task.CompletedTask;
 
-            if (_ticket == null) return;
+            if (_ticket == null) return Task.CompletedTask;
 
-            if (message.New.TypeId != _ticket.TicketId) return;
+            if (message.New.TypeId != _ticket.TicketId) return Task.CompletedTask;
 
             // The alert may arrive off the UI thread, so the flag is set through the dispatcher.
             // Only the flag is raised here, and the actual reload is left to whoever watches
             // RequireRefresh.
             Execute.BeginOnUIThread(() => RequireRefresh = true);
+            return Task.CompletedTask;
         }
 
         private void SetupDisplayName(Ticket ticket)
@@ -120,7 +122,7 @@ namespace CaltaVex.ViewModels
             DisplayName = $"Ticket {(string.IsNullOrEmpty(ticket.TicketNumber) ? ticket.TicketId.ToString(CultureInfo.InvariantCulture) : ticket.TicketNumber)}";
         }
 
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             // This runs before the reload and assumes Ticket is set. A view built with a null
             // ticket or by the parameterless constructor throws here.
@@ -128,15 +130,15 @@ namespace CaltaVex.ViewModels
             // Every activation fetches the ticket again, so the details are current when the user
             // drills in.
             LoadTicketDetails(); // reload this ticket as user just drilled in
-            base.OnActivate();
+            return base.OnActivatedAsync(cancellationToken);
         }
 
-        protected override void OnDeactivate(bool close)
+        protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
             // The timeline is reactivated before leaving, so the view reopens on the timeline and
             // not on the chat.
-            ActivateItem(TimeLine);
-            base.OnDeactivate(close);
+            await ActivateItemAsync(TimeLine, cancellationToken);
+            await base.OnDeactivateAsync(close, cancellationToken);
 
             var parent = Parent as ITicketsContainer;
             if (parent == null) return;
@@ -279,7 +281,7 @@ namespace CaltaVex.ViewModels
             // nothing until it is in Items.
             if (!Items.Contains(context)) return;
 
-            ActivateItem(context as Screen);
+            ActivateItemAsync(context as Screen);
         }
 
         public void SortTicketNotesAsc(bool isAscending)
@@ -413,7 +415,7 @@ namespace CaltaVex.ViewModels
                 Items.Remove(vm);
                 // Removing the chat may remove the active item, so the timeline is activated to
                 // keep a screen showing.
-                ActivateItem(TimeLine);
+                ActivateItemAsync(TimeLine);
             }
         }
 
@@ -588,13 +590,13 @@ namespace CaltaVex.ViewModels
             Log.ErrorByTask("Flag ticket fail", ex);
         }
 
-        public override void TryClose()
+        public override Task TryCloseAsync(bool? dialogResult = null)
         {
             // The chat is closed first, so its resources are released along with this view.
             var chat = TicketChat;
-            chat?.TryClose();
+            chat?.TryCloseAsync();
 
-            base.TryClose();
+            return base.TryCloseAsync(dialogResult);
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using BrideMex.Common;
 using CaltaVex.Common;
 using CaltaVex.Common.Interface;
@@ -11,6 +13,8 @@ using CaltaVex.Repository;
 using CaltaVex.Repository.Server;
 using ServiceStack;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 using Caliburn.Micro;
 using System.Linq;
 
@@ -50,7 +54,7 @@ namespace CaltaVex.ViewModels
 
         public TicketsViewModel()
         {
-            DisplayName = ClientUiSettingCache.GetMenuItem(UiSettingToken.Tickets).Name;
+            DisplayName = ClientUiSettingCache.GetMenuItem(Constants.MenuItemTickets).Name;
 
             // The owner list always yields "My tickets" first, so the default is never the empty
             // struct. The first status entry is "Open".
@@ -75,8 +79,8 @@ namespace CaltaVex.ViewModels
         #endregion
         #region IIcon
 
-        public virtual string IconName { get { return ClientUiSettingCache.GetMenuItem(UiSettingToken.Tickets).Icon; } }
-        public virtual string DefaultIconName { get { return Constants.DefaultMenuItemInfos[UiSettingToken.Tickets].Icon; } }
+        public virtual string IconName { get { return ClientUiSettingCache.GetMenuItem(Constants.MenuItemTickets).Icon; } }
+        public virtual string DefaultIconName { get { return Constants.DefaultMenuItemInfos[Constants.MenuItemTickets].Icon; } }
 
         #endregion
 
@@ -110,7 +114,7 @@ namespace CaltaVex.ViewModels
             return LoadUtc.Kind == DateTimeKind.Utc && Math.Abs((DateTime.UtcNow - LoadUtc).TotalSeconds) < 60;
         }
 
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             // Entering the screen drops any open ticket detail.
             ActiveItem = null;
@@ -126,7 +130,7 @@ namespace CaltaVex.ViewModels
                 IsSearchMode = false;
                 MoveToFirstPage();
             }
-
+            return Task.CompletedTask;
         }
 
         /// <summary>
@@ -138,9 +142,10 @@ namespace CaltaVex.ViewModels
             return null;
         }
 
-        public override void DeactivateItem(TicketViewModel item, bool close)
+        public override Task DeactivateItemAsync(TicketViewModel item, bool close, CancellationToken cancellationToken = default)
         {
             ActiveItem = null;
+            return Task.CompletedTask;
         }
 
         public void ShowTicketById(int ticketid)
@@ -153,7 +158,7 @@ namespace CaltaVex.ViewModels
             bool showFlag = config.UserConfig != null && config.UserConfig.ShowFlag;
 
             var detail = new TicketViewModel(new Ticket { TicketId = ticketid }, IoC.Get<IEventAggregator>()) { ShowFlag = showFlag, DisableNavigate = true, BoardName = UiHelper.GetName(UiNameToken.Board), ContactName = UiHelper.GetName(UiNameToken.Contact) };
-            ActivateItem(detail);
+            ActivateItemAsync(detail);
 
         }
 
@@ -233,7 +238,7 @@ namespace CaltaVex.ViewModels
             // Items is cleared before the old items are closed.
             foreach (var item in olds.Where(item => item != null))
             {
-                item.TryClose();
+                item.TryCloseAsync();
             }
         }
         private void SetSearchMode(bool isSearchMode)
@@ -368,7 +373,7 @@ namespace CaltaVex.ViewModels
 
         public virtual void UiRefresh(bool heavy = false)
         {
-            DisplayName = ClientUiSettingCache.GetMenuItem(UiSettingToken.Tickets).Name;
+            DisplayName = ClientUiSettingCache.GetMenuItem(Constants.MenuItemTickets).Name;
             NotifyOfPropertyChange(()=>IconName);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -15,9 +16,10 @@ using CaltaVex.Classes;
 using CaltaVex.Models.Server.RESTful;
 using CaltaVex.Repository;
 using CaltaVex.Repository.Server;
-using CaltaVex.StateMachine;
 using Microsoft.Win32;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 using ServiceStack.Text;
 
 namespace CaltaVex.ViewModels
@@ -128,7 +130,7 @@ namespace CaltaVex.ViewModels
         {
             // The root window is minimized first so it is not in the capture. The one-second wait
             // lets the minimize finish before the screen is grabbed.
-            Execute.OnUIThreadAsync(() => AppBootstrapper.ChangeRootViewStatus(WindowState.Minimized))
+            Execute.OnUIThreadAsync(() => { AppBootstrapper.ChangeRootViewStatus(WindowState.Minimized); return Task.CompletedTask; })
                 .ContinueWith(task =>
                 {
                     Thread.Sleep(1000);
@@ -304,7 +306,7 @@ namespace CaltaVex.ViewModels
                 ProgressValue = 100;
                 ProgressMessage = "Complete";
                 IsBusy = false;
-                TryClose();
+                TryCloseAsync();
             };
 
             worker.RunWorkerAsync();
@@ -347,12 +349,12 @@ namespace CaltaVex.ViewModels
             return builder.ToString();
         }
 
-        public override void CanClose(Action<bool> callback)
+        public override Task<bool> CanCloseAsync(CancellationToken cancellationToken = default)
         {
             if (IsBusy)
-                callback(false);
+                return Task.FromResult(false);
             else
-                base.CanClose(callback);
+                return base.CanCloseAsync(cancellationToken);
         }
 
         public bool CanShowHelp

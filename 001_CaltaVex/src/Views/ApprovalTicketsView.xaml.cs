@@ -9,7 +9,7 @@ namespace CaltaVex.Views
     public partial class ApprovalTicketsView : UserControl
     {
         /// <summary>
-        /// Only loads the XAML; ListBoxTickets is bound by name through Caliburn.Micro conventions.
+        /// Only loads the XAML; ListBoxTickets is bound to the view model's Items in the XAML.
         /// </summary>
         public ApprovalTicketsView()
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -9,6 +10,8 @@ using BrideMex.Messaging.ServiceModel.Types;
 using CaltaVex.Controls;
 using CaltaVex.Models.Chat;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.Views
 {
@@ -29,7 +32,7 @@ namespace CaltaVex.Views
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
-            TryClose();
+            TryCloseAsync();
         }
 
         private void OnScrollChanged()
@@ -103,7 +106,7 @@ namespace CaltaVex.Views
             // was already there.
             var isAtBottom = IsAtBottom();
             ChatDocumentEx.AddChatMessage(ChatDoc.Document, message);
-            if (isAtBottom || message.MsgType == ChatMessageTypes.Normal)
+            if (isAtBottom || message.MsgType == BrideMex.Messaging.ServiceModel.Constants.MsgTypeDefault)
                 ChatScrollToBottom();
         }
         public void AddSystemMessage(ChatMessageToRoom message, BroadcastLink tokenLink)
@@ -170,19 +173,20 @@ namespace CaltaVex.Views
             return child as ScrollViewer;
         }
         #endregion
-        public void TryClose()
+        public Task TryCloseAsync(bool? dialogResult = null)
         {
-            if (ChatDoc == null) return;
+            if (ChatDoc == null) return Task.CompletedTask;
             ChatDoc.OnScrollChanged = null;
             // The callback is detached on any thread, but the document is cleared only on the UI
             // thread. From the finalizer, only the detach happens.
-            if (!CheckAccess()) return;
+            if (!CheckAccess()) return Task.CompletedTask;
             ClearChatDocument();
+            return Task.CompletedTask;
         }
 
         ~ChatSessionView()
         {
-            TryClose();
+            TryCloseAsync();
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -7,6 +8,8 @@ using BrideMex.Messaging.ServiceModel.Chat;
 using CaltaVex.Controls;
 using CaltaVex.Models.Chat;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.Views
 {
@@ -78,23 +81,24 @@ namespace CaltaVex.Views
             });
         }
 
-        public void TryClose()
+        public Task TryCloseAsync(bool? dialogResult = null)
         {
-            if (ChatDoc == null) return;
+            if (ChatDoc == null) return Task.CompletedTask;
 
             // The callback is detached even off the UI thread, so the view model stops getting
             // scroll calls.
             ChatDoc.OnScrollChanged = null;
 
             // Cannot clear the document on destroy, because it will cause the UI to lock up.
-            if (!CheckAccess()) return;
+            if (!CheckAccess()) return Task.CompletedTask;
 
             ClearChatDocument();
+            return Task.CompletedTask;
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
-            TryClose();
+            TryCloseAsync();
         }
 
         private static ScrollViewer GetScrollViewer(DependencyObject control)
@@ -135,7 +139,7 @@ namespace CaltaVex.Views
         {
             // The finalizer does not run on the UI thread, so CheckAccess fails and only the
             // callback is detached.
-            TryClose();
+            TryCloseAsync();
         }
 
         public void AddChatMessage(ChatMessageToRoom message)

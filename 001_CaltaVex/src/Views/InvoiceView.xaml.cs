@@ -6,7 +6,7 @@ namespace CaltaVex.Views
 	public partial class InvoiceView : UserControl
 	{
 		/// <summary>
-		/// Code-behind only loads the XAML, whose root grid is empty.
+		/// Code-behind only loads the XAML.
 		/// </summary>
 		public InvoiceView()
 		{

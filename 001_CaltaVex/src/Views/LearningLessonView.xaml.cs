@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using BrideMex.Common;
 using CaltaVex.Common.Browser;
 using CaltaVex.Models;
-using CaltaVex.Modules.Authentication;
-using CaltaVex.Modules.Authentication.Views;
 using EO.WebBrowser;
 
 namespace CaltaVex.Views

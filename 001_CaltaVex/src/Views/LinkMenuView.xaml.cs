@@ -1,6 +1,9 @@
+using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.Views
 {
@@ -36,10 +39,10 @@ namespace CaltaVex.Views
         /// <summary>
         /// Closes the embedded web view; a failure is logged and swallowed so unloading continues.
         /// </summary>
-        public void TryClose()
+        public Task TryCloseAsync(bool? dialogResult = null)
         {
             // The browser or its web view may already be gone when this is called.
-            if (EoBrowser == null || EoBrowser.WebView == null) return;
+            if (EoBrowser == null || EoBrowser.WebView == null) return Task.CompletedTask;
 
             try
             {
@@ -49,6 +52,7 @@ namespace CaltaVex.Views
             {
                 Log.Error("Close EO Browser WebView", ex);
             }
+            return Task.CompletedTask;
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using BrideMex.Shared.io;
 using CaltaVex.Common.Browser;
 using CaltaVex.Models;
 using EO.WebBrowser;

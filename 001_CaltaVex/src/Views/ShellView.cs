@@ -51,7 +51,7 @@ namespace CaltaVex.Views
 
         void BroadcastAppFocusChanged()
         {
-            Aggregator?.Publish(new AppFocusChanged{IsActive = IsActive});
+            Aggregator?.PublishOnUIThreadAsync(new AppFocusChanged{IsActive = IsActive});
         }
 
         public void LaunchHelpWindow(bool force = false)
@@ -79,7 +79,7 @@ namespace CaltaVex.Views
         void Window_Closing(object sender, CancelEventArgs e)
         {
             if (AppBootstrapper.IsShuttingDown) return;
-            AppBootstrapper.CloseApplication();
+            AppBootstrapper.CloseApplication(false);
             e.Cancel = true;
         }
 
@@ -122,7 +122,7 @@ namespace CaltaVex.Views
             {
                 ShowInTaskbar = true;
                 Visibility = Visibility.Visible;
-                Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
+                Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new System.Action(() =>
                 {
                     WindowState = state;
                     Activate();

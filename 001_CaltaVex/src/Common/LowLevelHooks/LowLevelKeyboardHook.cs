@@ -1,6 +1,8 @@
 using Caliburn.Micro;
 using BrideMex.Common;
 using ServiceStack.Logging;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
@@ -158,7 +160,7 @@ namespace CaltaVex.Common.LowLevelHooks
             if (_eventAggregator == null) return;
             // Handlers run on the thread pool so the hook callback returns quickly; failures are
             // logged, not rethrown.
-            _eventAggregator.Publish(message, action => Task.Factory.StartNew(action).Catch(aex => Log.Handle("Low Level Key hook publish Execute Fail", aex)));
+            _eventAggregator.PublishAsync(message, action => Task.Factory.StartNew(action).Unwrap().Catch(aex => Log.Handle("Low Level Key hook publish Execute Fail", aex)));
         }
 
         #endregion

@@ -1,4 +1,3 @@
-using BrideMex.Common.EnumModel;
 using ServiceStack.Logging;
 using System;
 using System.Linq;

@@ -5,7 +5,8 @@ using System.Web;
 using Caliburn.Micro;
 using ServiceStack;
 using ServiceStack.Logging;
-using ServiceStack.Web;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.Repository.Server
 {
@@ -21,7 +22,7 @@ namespace CaltaVex.Repository.Server
         {
             ServiceClient = new JsonServiceClient();
             // Every request carries the client assembly version in the DdVersion header.
-            ServiceClient.Headers["DdVersion"] =
+            ServiceClient.Headers[BrideMex.Messaging.ServiceModel.RequestAssist.DdVersionHeader] =
                 BrideMex.Messaging.ServiceModel.RequestAssist.GetClientVersion(
                     typeof(AppBootstrapper).Assembly);
 

@@ -1,7 +1,6 @@
 using System;
 using CaltaVex.Classes;
 using CaltaVex.Common;
-using CaltaVex.Constant;
 using CaltaVex.Models.Interface;
 using CaltaVex.Models.Server.Learnings;
 using CaltaVex.Models.Server.RESTful;

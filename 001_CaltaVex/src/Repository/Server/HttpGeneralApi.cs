@@ -7,10 +7,10 @@ using Caliburn.Micro;
 using BrideMex.Common;
 using CaltaVex.Models.Server.General;
 using CaltaVex.Models.Server.RESTful;
-using CaltaVex.Utilities;
 using ServiceStack;
 using ServiceStack.Logging;
-using ServiceStack.Web;
+using ILog = ServiceStack.Logging.ILog;
+using LogManager = ServiceStack.Logging.LogManager;
 
 namespace CaltaVex.Repository.Server
 {
@@ -80,13 +80,13 @@ namespace CaltaVex.Repository.Server
         }
 
         /// <summary>
-        /// Builds the config query string with DdVersion as the starting collection, plus IsSs set
-        /// to "True" and the current UI culture name (for example "en-US"). GetConfigAsync and
-        /// GetConfig both call this, so the two always send the same query.
+        /// Builds the config query string with IsSs set to "True" and the current UI culture name
+        /// (for example "en-US"); the client version goes in ContextBase's DdVersion header.
+        /// GetConfigAsync and GetConfig both call this, so the two always send the same query.
         /// </summary>
-        private static Uri GetConfigUri()
+        private Uri GetConfigUri()
         {
-            NameValueCollection query = WebEx.GetHttpNameValueCollection(StringConstants.DdVersion);
+            NameValueCollection query = _contextBase.GetHttpNameValueCollection();
             // bool.ToString() yields "True" with a capital letter, so the server gets exactly that
             // text.
             query.Add("IsSs", true.ToString());
@@ -117,7 +117,7 @@ namespace CaltaVex.Repository.Server
                 return TaskAsyncHelper.FromError<GetClientLinkMenuResponse>(new ArgumentNullException("menuId"));
             }
 
-            NameValueCollection query = WebEx.GetHttpNameValueCollection(StringConstants.DdVersion);
+            NameValueCollection query = _contextBase.GetHttpNameValueCollection();
             query.Add("Id", menuId.Trim());
 
             var queryUri = PathClientLinkMenu.GetQueryUri(query);
@@ -163,7 +163,7 @@ namespace CaltaVex.Repository.Server
                 return null;
             }
 
-            NameValueCollection query = WebEx.GetHttpNameValueCollection(StringConstants.DdVersion);
+            NameValueCollection query = _contextBase.GetHttpNameValueCollection();
             query.Add("memberId", memberId);
 
             var queryUri = PathDownloadMemberPhoto.GetQueryUri(query);
@@ -186,14 +186,14 @@ namespace CaltaVex.Repository.Server
         }
 
         /// <summary>
-        /// Attaches the cached cookie container to the raw request. Without it, the photo request
+        /// Adds the cached cookies for this URI to the raw request. Without them, the photo request
         /// would carry no session cookies and would not be authenticated the way ServiceClient
         /// calls are.
         /// </summary>
-        private static void RequestFilter(HttpWebRequest obj)
+        private static void RequestFilter(System.Net.Http.HttpRequestMessage obj)
         {
             var cache = IoC.Get<ICache>();
-            obj.CookieContainer = cache.Cookies;
+            obj.Headers.TryAddWithoutValidation("Cookie", cache.Cookies.GetCookieHeader(obj.RequestUri));
         }
 
         public Task<GetClientUiResponse> GetClientUiSettingsAsync(GetClientUiRequest req)
@@ -203,7 +203,7 @@ namespace CaltaVex.Repository.Server
 
             // Lang and ETag are added as given. A null value is passed straight to the
             // NameValueCollection, and no check is made here.
-            NameValueCollection query = WebEx.GetHttpNameValueCollection(StringConstants.DdVersion);
+            NameValueCollection query = _contextBase.GetHttpNameValueCollection();
             query.Add("Lang", req.Lang);
             query.Add("ETag", req.ETag);
 

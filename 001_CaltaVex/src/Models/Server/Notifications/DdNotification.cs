@@ -1,10 +1,14 @@
 using System;
-using BrideMex.Core;
 
 namespace CaltaVex.Models.Server.Notifications
 {
     public class DdNotification : INotificationType
     {
+        /// <summary>
+        /// Data contract namespace of the support-desk service DTOs.
+        /// </summary>
+        public const string Namespace = "http://vendor.example/v9.0/";
+
         public string Id { get; set; }
 
         public DateTime CreateUtc { get; set; }

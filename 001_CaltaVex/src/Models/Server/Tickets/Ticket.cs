@@ -1,4 +1,3 @@
-using BrideMex.Common.Client.Model.Responses;
 using CaltaVex.Common;
 using ServiceStack.DataAnnotations;
 using System;

@@ -1,5 +1,3 @@
-using BrideMex.Common.Client.Model.Responses;
-using CaltaVex.Models.Server.Boards;
 using ServiceStack.DataAnnotations;
 using System;
 

@@ -1,0 +1,71 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Autofac;
+using Caliburn.Micro;
+using CaltaVex.Models.Messaging;
+
+namespace CaltaVex.Classes
+{
+    /// <summary>
+    /// Checks on a timer how long ago the user last touched the keyboard or mouse and publishes
+    /// the result as IdleCheckResult; the messaging engine turns it into the presence state.
+    /// </summary>
+    public class IdleDetection : IStartable
+    {
+        /// <summary>
+        /// Without input for this long the user counts as away.
+        /// </summary>
+        private static readonly TimeSpan IdleThreshold = TimeSpan.FromMinutes(5);
+
+        private static readonly TimeSpan CheckPeriod = TimeSpan.FromSeconds(30);
+
+        private readonly IEventAggregator _eventAggregator;
+        private Timer _timer;
+
+        public IdleDetection(IEventAggregator eventAggregator)
+        {
+            _eventAggregator = eventAggregator;
+        }
+
+        public void Start()
+        {
+            _timer = new Timer(OnTimer, null, CheckPeriod, CheckPeriod);
+        }
+
+        /// <summary>
+        /// A result is published on every check; the engine changes and reports its state only when
+        /// the value differs.
+        /// </summary>
+        private void OnTimer(object state)
+        {
+            _eventAggregator.PublishOnBackgroundThreadAsync(new IdleCheckResult { IsUserActive = IsUserActive() });
+        }
+
+        /// <summary>
+        /// True when the last input of the session is more recent than the idle threshold.
+        /// </summary>
+        public static bool IsUserActive()
+        {
+            var info = new LASTINPUTINFO();
+            info.cbSize = (uint) Marshal.SizeOf(typeof (LASTINPUTINFO));
+            if (!GetLastInputInfo(ref info)) return true;
+
+            // Both counts are milliseconds since boot in 32 bits; unsigned subtraction stays right
+            // when the tick count wraps.
+            uint idleMilliseconds = unchecked((uint) Environment.TickCount - info.dwTime);
+            return idleMilliseconds < IdleThreshold.TotalMilliseconds;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct LASTINPUTINFO
+        {
+            public uint cbSize;
+            public uint dwTime;
+        }
+
+        [DllImport("user32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool GetLastInputInfo(ref LASTINPUTINFO plii);
+    }
+}

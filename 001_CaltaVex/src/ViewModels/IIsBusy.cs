@@ -1,0 +1,7 @@
+namespace CaltaVex.ViewModels
+{
+    public interface IIsBusy
+    {
+        bool IsBusy { get; }
+    }
+}
