@@ -20,13 +20,16 @@ namespace Caliburn.Micro
         }
 
         /// <summary>
-        /// A text argument is converted to the parameter's type when it is not of that type already. A method's returned
-        /// task is left to run.
+        /// Among overloads with as many parameters, the one whose parameter types take the arguments is preferred. A text
+        /// argument is converted to the parameter's type when it is not of that type already. A method's returned task is
+        /// left to run.
         /// </summary>
         internal static object CallMethod(object target, string methodName, object[] arguments)
         {
             MethodInfo method = target == null ? null : target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
-                .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == arguments.Length);
+                .Where(m => m.Name == methodName && m.GetParameters().Length == arguments.Length)
+                .OrderBy(m => m.GetParameters().Where((p, i) => arguments[i] == null || p.ParameterType.IsInstanceOfType(arguments[i])).Count() == arguments.Length ? 0 : 1)
+                .FirstOrDefault();
             if (method == null) throw new InvalidOperationException(string.Format("No target found for method {0}.", methodName));
 
             ParameterInfo[] parameterInfos = method.GetParameters();

@@ -10,14 +10,18 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Media;
+using System.Windows.Media.Media3D;
 
 namespace Caliburn.Micro
 {
     /// <summary>
     /// cal:Message.Attach="Save", "Open($dataContext)" or "[Event MouseDoubleClick] = [Action Open($dataContext, $eventArgs, $source, 'text')]",
     /// several separated by ';'. Without a named event a button or menu item uses Click; other elements must name it.
-    /// The method is called on the element's DataContext. A bool property CanMethod on it, if there is one, sets the
-    /// element's IsEnabled and is read again whenever the DataContext raises PropertyChanged for it.
+    /// The method is called on the target: the DataContext of the element or of its first ancestor (visual, else logical
+    /// parent) whose DataContext has a public method of that name taking that many parameters, so a list row reaches the
+    /// list's view model. A bool property CanMethod on the target, if there is one, sets the element's IsEnabled and is
+    /// read again whenever the target raises PropertyChanged for it.
     /// </summary>
     public static class Message
     {
@@ -117,7 +121,7 @@ namespace Caliburn.Micro
 
             private readonly FrameworkElement _element;
             private readonly List<ActionMessage> _messages;
-            private INotifyPropertyChanged _observed;
+            private readonly List<INotifyPropertyChanged> _observed = new List<INotifyPropertyChanged>();
 
             public MessageBinding(FrameworkElement element, List<ActionMessage> messages)
             {
@@ -133,16 +137,38 @@ namespace Caliburn.Micro
                     eventInfo.AddEventHandler(element, Delegate.CreateDelegate(eventInfo.EventHandlerType, trigger, FireMethod));
                 }
 
+                // The ancestors, and so the targets, are known only once the element is in its tree.
                 element.DataContextChanged += (sender, e) => Observe();
+                element.Loaded += (sender, e) => Observe();
                 Observe();
             }
 
             private void Observe()
             {
-                if (_observed != null) _observed.PropertyChanged -= OnTargetPropertyChanged;
-                _observed = _element.DataContext as INotifyPropertyChanged;
-                if (_observed != null) _observed.PropertyChanged += OnTargetPropertyChanged;
+                foreach (INotifyPropertyChanged observed in _observed) observed.PropertyChanged -= OnTargetPropertyChanged;
+                _observed.Clear();
+                _observed.AddRange(_messages.Select(message => FindTarget(_element, message)).OfType<INotifyPropertyChanged>().Distinct());
+                foreach (INotifyPropertyChanged observed in _observed) observed.PropertyChanged += OnTargetPropertyChanged;
                 UpdateGuards();
+            }
+
+            private static object FindTarget(FrameworkElement element, ActionMessage message)
+            {
+                for (DependencyObject node = element; node != null; node = GetParent(node))
+                {
+                    object dataContext = node is FrameworkElement ? ((FrameworkElement)node).DataContext
+                        : node is FrameworkContentElement ? ((FrameworkContentElement)node).DataContext : null;
+                    if (dataContext != null && dataContext.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                            .Any(m => m.Name == message.MethodName && m.GetParameters().Length == message.Parameters.Count))
+                        return dataContext;
+                }
+                return element.DataContext;
+            }
+
+            private static DependencyObject GetParent(DependencyObject node)
+            {
+                DependencyObject parent = node is Visual || node is Visual3D ? VisualTreeHelper.GetParent(node) : null;
+                return parent ?? LogicalTreeHelper.GetParent(node);
             }
 
             private void OnTargetPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -155,8 +181,9 @@ namespace Caliburn.Micro
             {
                 foreach (ActionMessage message in _messages)
                 {
-                    PropertyInfo guard = GetGuard(_element.DataContext, message);
-                    if (guard != null) _element.IsEnabled = (bool)guard.GetValue(_element.DataContext, null);
+                    object target = FindTarget(_element, message);
+                    PropertyInfo guard = GetGuard(target, message);
+                    if (guard != null) _element.IsEnabled = (bool)guard.GetValue(target, null);
                 }
             }
 
@@ -169,7 +196,7 @@ namespace Caliburn.Micro
 
             public void Fire(ActionMessage message, EventArgs eventArgs)
             {
-                object target = _element.DataContext;
+                object target = FindTarget(_element, message);
                 PropertyInfo guard = GetGuard(target, message);
                 if (guard != null && !(bool)guard.GetValue(target, null)) return;
 

@@ -73,8 +73,51 @@ namespace EO.WebBrowser
         public object[] Arguments { get; private set; }
     }
 
+    public enum JSDialogType
+    {
+        Alert,
+        Confirm,
+        Prompt,
+    }
+
+    /// <summary>
+    /// A page's alert, confirm or prompt; the handler answers it with OK or Cancel, which the browser passes back to
+    /// the page through the answer it gave.
+    /// </summary>
     public class JSDialogEventArgs : EventArgs
     {
+        private readonly Action<bool, string> _answer;
+
+        public JSDialogEventArgs(JSDialogType dialogType, string messageText, string defaultPromptText, Action<bool, string> answer)
+        {
+            DialogType = dialogType;
+            MessageText = messageText;
+            DefaultPromptText = defaultPromptText;
+            _answer = answer;
+        }
+
+        public JSDialogType DialogType { get; private set; }
+
+        public string MessageText { get; private set; }
+
+        /// <summary>The prompt's initial answer.</summary>
+        public string DefaultPromptText { get; private set; }
+
+        public void OK()
+        {
+            _answer(true, null);
+        }
+
+        /// <summary>Accepts a prompt with the text entered.</summary>
+        public void OK(string promptText)
+        {
+            _answer(true, promptText);
+        }
+
+        public void Cancel()
+        {
+            _answer(false, null);
+        }
     }
 
     public class CertificateErrorEventArgs : EventArgs

@@ -1,7 +1,7 @@
 // Stand-in for ServiceStack (not served here): the server-events client. It reads the server's text/event-stream
 // over HTTP (through its service client, so with the same cookies, headers and credentials), dispatches each
 // "[channel@]op.target json" message to cmd handlers or to the named receiver's method, keeps the connection info
-// from cmd.onConnect, posts heartbeats and stops.
+// from cmd.onConnect, posts heartbeats, reopens the stream after it fails or ends, and stops.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -77,6 +77,10 @@ namespace ServiceStack
         // The running connection; replaced by Start, cleared by Stop.
         private CancellationTokenSource _connection;
 
+        // The wait before reopening a failed or ended stream doubles from the first to the longest.
+        private static readonly TimeSpan FirstRetryDelay = TimeSpan.FromSeconds(1);
+        private static readonly TimeSpan LongestRetryDelay = TimeSpan.FromSeconds(30);
+
         public ServerEventsClient(string baseUri, params string[] channels)
         {
             Channels = channels;
@@ -128,7 +132,8 @@ namespace ServiceStack
         }
 
         /// <summary>
-        /// Opens the event stream and reads it on a background task; a connection already running is dropped.
+        /// Opens the event stream and reads it on a background task, reopening it whenever it fails or ends until
+        /// Stop; a connection already running is dropped.
         /// </summary>
         public ServerEventsClient Start()
         {
@@ -137,7 +142,7 @@ namespace ServiceStack
             if (previous != null)
                 previous.Cancel();
 
-            Task.Run(() => ReadStreamAsync(connection));
+            Task.Run(() => RunAsync(connection));
             return this;
         }
 
@@ -168,9 +173,44 @@ namespace ServiceStack
             return ReferenceEquals(Volatile.Read(ref _connection), connection);
         }
 
-        private async Task ReadStreamAsync(CancellationTokenSource connection)
+        /// <summary>
+        /// Reads the stream and, while this connection is neither stopped nor replaced, reopens it after a delay
+        /// that grows with each failed attempt and starts again from the first once a stream has connected.
+        /// </summary>
+        private async Task RunAsync(CancellationTokenSource connection)
         {
-            CancellationToken token = connection.Token;
+            TimeSpan delay = FirstRetryDelay;
+            while (true)
+            {
+                bool connected = await ReadStreamAsync(connection).ConfigureAwait(false);
+                if (connection.IsCancellationRequested)
+                    return;
+
+                if (connected)
+                    delay = FirstRetryDelay;
+                Log.Info("Event stream ended; reconnecting in " + delay.TotalSeconds + " s");
+                try
+                {
+                    await Task.Delay(delay, connection.Token).ConfigureAwait(false);
+                }
+                catch (OperationCanceledException)
+                {
+                    return;
+                }
+
+                delay = TimeSpan.FromTicks(Math.Min(delay.Ticks * 2, LongestRetryDelay.Ticks));
+            }
+        }
+
+        /// <summary>
+        /// Reads one opening of the stream to its end; true when it connected (cmd.onConnect).
+        /// </summary>
+        private async Task<bool> ReadStreamAsync(CancellationTokenSource connection)
+        {
+            // This opening's own token also ends its heartbeats when the stream ends.
+            CancellationTokenSource opening = CancellationTokenSource.CreateLinkedTokenSource(connection.Token);
+            CancellationToken token = opening.Token;
+            bool connected = false;
             try
             {
                 ServiceClientBase client = (ServiceClientBase)ServiceClient;
@@ -195,7 +235,7 @@ namespace ServiceStack
                             if (line.Length == 0)
                             {
                                 if (data != null)
-                                    Process(eventId, data.ToString(), connection);
+                                    Process(eventId, data.ToString(), connection, token);
                                 data = null;
                                 continue;
                             }
@@ -227,19 +267,25 @@ namespace ServiceStack
             }
             catch (Exception ex)
             {
-                if (!token.IsCancellationRequested)
+                if (!connection.IsCancellationRequested)
                     RaiseException(ex);
             }
             finally
             {
                 // The stream has ended: unless a newer connection has taken over, there is none any more.
-                connection.Cancel();
+                opening.Cancel();
+                opening.Dispose();
                 if (IsCurrent(connection))
+                {
+                    connected = ConnectionInfo != null;
                     ConnectionInfo = null;
+                }
             }
+
+            return connected;
         }
 
-        private void Process(long eventId, string data, CancellationTokenSource connection)
+        private void Process(long eventId, string data, CancellationTokenSource connection, CancellationToken streamToken)
         {
             ServerEventMessage message = Parse(eventId, data);
             try
@@ -248,7 +294,7 @@ namespace ServiceStack
                 {
                     if (message.Target == "onConnect")
                     {
-                        Connected(message, connection);
+                        Connected(message, connection, streamToken);
                         return;
                     }
 
@@ -295,7 +341,7 @@ namespace ServiceStack
             };
         }
 
-        private void Connected(ServerEventMessage message, CancellationTokenSource connection)
+        private void Connected(ServerEventMessage message, CancellationTokenSource connection, CancellationToken streamToken)
         {
             ServerEventConnect info = string.IsNullOrEmpty(message.Json)
                 ? new ServerEventConnect()
@@ -315,7 +361,7 @@ namespace ServiceStack
             ConnectionInfo = info;
 
             if (!string.IsNullOrEmpty(info.HeartbeatUrl) && info.HeartbeatIntervalMs > 0)
-                Task.Run(() => HeartbeatAsync(info, connection.Token));
+                Task.Run(() => HeartbeatAsync(info, streamToken));
 
             Action<ServerEventConnect> onConnect = OnConnect;
             if (onConnect != null)

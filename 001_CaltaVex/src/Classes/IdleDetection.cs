@@ -43,10 +43,12 @@ namespace CaltaVex.Classes
         }
 
         /// <summary>
-        /// True when the last input of the session is more recent than the idle threshold.
+        /// True when the last input of the session is more recent than the idle threshold. The
+        /// last input time is known only on Windows; elsewhere the user counts as active.
         /// </summary>
         public static bool IsUserActive()
         {
+            if (!OperatingSystem.IsWindows()) return true;
             var info = new LASTINPUTINFO();
             info.cbSize = (uint) Marshal.SizeOf(typeof (LASTINPUTINFO));
             if (!GetLastInputInfo(ref info)) return true;

@@ -18,12 +18,12 @@ namespace CaltaVex.Controls
         // Using a DependencyProperty as the backing store for GoForwardEnabled.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty GoForwardEnabledProperty =
             DependencyProperty.Register("GoForwardEnabled", typeof(bool), typeof(WebPage),
-                new FrameworkPropertyMetadata(null){} );
+                new FrameworkPropertyMetadata(false){} );
 
         // Using a DependencyProperty as the backing store for GoBackEnabled.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty GoBackEnabledProperty =
             DependencyProperty.Register("GoBackEnabled", typeof (bool), typeof (WebPage),
-                new FrameworkPropertyMetadata(null) {});
+                new FrameworkPropertyMetadata(false) {});
 
         public bool GoForwardEnabled
         {

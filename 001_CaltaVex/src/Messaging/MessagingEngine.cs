@@ -640,7 +640,6 @@ namespace CaltaVex.Messaging
         {
             if (State == dto.NewState) return;
             _state = dto.NewState;
-            _state = CalculateState(IsConnected());
             OnStateChanged(false);
         }
 

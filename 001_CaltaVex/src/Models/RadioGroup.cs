@@ -25,6 +25,7 @@ namespace CaltaVex.Models
 
         public RadioGroup(string groupName)
         {
+            GroupName = groupName;
             Items = new BindableCollection<TValue>();
         }
 

@@ -584,9 +584,9 @@ namespace CaltaVex.ViewModels
 			if (!ChatDocumentEx.CanAdd(message)) return;
 			SetUnread(); //show unread first
 
-			// Normal messages that arrive before the screen is initialized are not added to the
-			// document; they only flash the window.
-			if (message.MsgType == BrideMex.Messaging.ServiceModel.Constants.MsgTypeDefault && !IsInitialized)
+			// Normal messages that arrive before the first history page has loaded are not added to
+			// the document; they only flash the window.
+			if (message.MsgType == BrideMex.Messaging.ServiceModel.Constants.MsgTypeDefault && !Initialized)
 			{
 				FlashAndPlaySound();
 				return;

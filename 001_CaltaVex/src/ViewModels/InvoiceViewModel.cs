@@ -186,7 +186,7 @@ namespace CaltaVex.ViewModels
             var client = IoC.Get<HttpInvoiceApi>();
             var request = new FlagInvoiceRequest
             {
-                InvoiceNum = Invoice.Id.ToString(CultureInfo.InvariantCulture),
+                InvoiceNum = Invoice.InvoiceNumber,
                 EntityId = Invoice.Id.ToString(CultureInfo.InvariantCulture),
                 Note = note.GetNote(),
             };

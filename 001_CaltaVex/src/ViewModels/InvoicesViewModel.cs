@@ -56,7 +56,7 @@ namespace CaltaVex.ViewModels
         /// </summary>
         public bool ByPass { get; set; }
 
-        protected override Task OnActivateAsync(CancellationToken cancellationToken)
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             // Clears any open invoice so activation always shows the list.
             ActiveItem = null;
@@ -66,7 +66,7 @@ namespace CaltaVex.ViewModels
             else
                 MoveToFirstPage();
 
-            return base.OnActivateAsync(cancellationToken);
+            return base.OnActivatedAsync(cancellationToken);
         }
 
         /// <summary>

@@ -85,6 +85,9 @@ namespace CaltaVex.Views
 
         public void UpdateLayer(bool showChat, bool showPanel)
         {
+            // The chat sidebar shows while there are sessions; an opened session panel un-collapses it.
+            Sidebar.Visibility = showChat ? Visibility.Visible : Visibility.Collapsed;
+            if (showPanel) CollapseSidebarToggleButton.SetCurrentValue(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, false);
         }
 
         public void DisplayCount(int? count)

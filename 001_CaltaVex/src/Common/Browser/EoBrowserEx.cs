@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using Caliburn.Micro;
+using CaltaVex.Controls;
 using EO.WebBrowser;
 
 namespace CaltaVex.Common.Browser
@@ -66,11 +67,30 @@ namespace CaltaVex.Common.Browser
         }
 
         /// <summary>
-        /// JavaScript dialogs of a page, owned by the window that shows the page.
+        /// JavaScript dialogs of a page, owned by the window that shows the page: a prompt in the
+        /// JSPrompt window, an alert or confirm in a message box.
         /// </summary>
         public static void View_JSDialog(Window owner, JSDialogEventArgs e)
         {
             Log.Info("JavaScript dialog requested. Owner: " + (owner == null ? string.Empty : owner.Title));
+
+            if (e.DialogType == JSDialogType.Prompt)
+            {
+                var prompt = new JSPrompt { Owner = owner, Message = e.MessageText, Value = e.DefaultPromptText };
+                if (prompt.ShowDialog() == true) e.OK(prompt.Value);
+                else e.Cancel();
+                return;
+            }
+
+            if (e.DialogType == JSDialogType.Confirm)
+            {
+                if (MessageBox.Show(owner, e.MessageText, string.Empty, MessageBoxButton.OKCancel) == MessageBoxResult.OK) e.OK();
+                else e.Cancel();
+                return;
+            }
+
+            MessageBox.Show(owner, e.MessageText);
+            e.OK();
         }
 
         public static void LogFormUrl(string url)
