@@ -26,7 +26,7 @@ namespace CaltaVex.ViewModels
     /// Keeps the unread badge, the paged notification list and the popup queue in step with the
     /// server and with messages pushed through the event aggregator.
     /// </summary>
-    public class NotificationsViewModel : Screen, IMenu, IHandle<NewNotification>, 
+    public class NotificationsViewModel : Screen, IMenu, IRefresh, IHandle<NewNotification>, 
         IHandle<NotificationExpired>, IHandle<ChatRoomInvite>, IHandle<CancelChatRoomInvite>, IDisposable
     {
         #region consts etc

@@ -24,7 +24,7 @@ namespace CaltaVex.ViewModels
     /// Pages of tickets for the menu. Loads run through LoadFunction, which skips any request made
     /// while one is still in flight. Results replace Items and close the old item view models.
     /// </summary>
-    public class TicketsViewModel : ConductorPagedCollectionView<TicketViewModel>, IMenu, ITicketsContainer
+    public class TicketsViewModel : ConductorPagedCollectionView<TicketViewModel>, IMenu, ITicketsContainer, IRefresh
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(TicketsViewModel));
        
