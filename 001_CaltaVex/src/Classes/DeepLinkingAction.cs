@@ -15,11 +15,11 @@ namespace CaltaVex.Classes
             this.Value = value;
             this.Action = action;
         }
-        public void Excute(ShellViewModel svm, Boolean isQueryConfig = false)
+        public void Excute(ShellViewModel svm, Boolean startAction = false)
         {
             // The callback runs only when neither it nor the view model is reported null.
             if (!(NetEx.AnyNull(this.Action, svm)))
-                this.Action(this.Value, svm, isQueryConfig);
+                this.Action(this.Value, svm, startAction);
         }
         public bool IsMinimize()
         {

@@ -76,7 +76,7 @@ namespace CaltaVex.ViewModels
 					}
 
 					foreach (DeepLinkingAction action in deepLinkingActions)
-						action.Excute(this, isQueryConfig: false);
+						action.Excute(this, startAction: false);
 
 					AppBootstrapper.ChangeRootViewStatus(WindowState.Normal, false);
 				});
@@ -294,7 +294,7 @@ namespace CaltaVex.ViewModels
       private void PasswordlessAction(DeepLinkingAction action)
 		{
             Execute.BeginOnUIThread(() => AppBootstrapper.WindowManager.ShowWindow(_loginViewModel));
-			action.Excute(this, isQueryConfig: false);
+			action.Excute(this, startAction: false);
 		}
 
 		private Task<bool> AttemptLoginAsync()
@@ -471,7 +471,7 @@ namespace CaltaVex.ViewModels
 			{
 				foreach (var action in _onStartActions)
 				{
-					action.Excute(this, isQueryConfig: true);
+					action.Excute(this, startAction: true);
 				}
 			}
 			_onStartActions = null;
