@@ -50,11 +50,10 @@ namespace Caliburn.Micro
 
             Window window = view as Window;
             if (window == null)
-            {
                 window = new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight, DataContext = rootModel };
-                if (rootModel is IHaveDisplayName)
-                    window.SetBinding(Window.TitleProperty, new Binding("DisplayName") { Mode = BindingMode.OneWay });
-            }
+            // A window that names no title of its own shows the model's display name.
+            if (rootModel is IHaveDisplayName && string.IsNullOrEmpty(window.Title) && BindingOperations.GetBinding(window, Window.TitleProperty) == null)
+                window.SetBinding(Window.TitleProperty, new Binding("DisplayName") { Mode = BindingMode.OneWay });
 
             // A dialog belongs to the window the user is in, so it stays in front of it and opens centred on it.
             if (isDialog)

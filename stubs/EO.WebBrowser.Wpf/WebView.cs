@@ -1,8 +1,8 @@
 // Stand-in for EO.WebBrowser (not served here): the WebView members the program calls. There is no
 // browser engine behind it (a renderer is not rebuilt): it keeps the state the program reads (Url,
-// Title, the back/forward history, IsLoading) and raises the change events the program listens to
-// when that state changes. Events only an engine could raise (NewWindow, requests, downloads, JS
-// dialogs, certificate and console messages) are declared and never raised.
+// the back/forward history, IsLoading) and raises the change events the program listens to when
+// that state changes. What only an engine could know (the page title, NewWindow, requests,
+// downloads, JS dialogs, certificate and console messages) is declared and never raised.
 using System;
 using System.Collections.Generic;
 
@@ -132,11 +132,6 @@ namespace EO.WebBrowser
             _historyIndex = index;
 
             if (Url != oldUrl) Raise(UrlChanged);
-            if (Title != Url)
-            {
-                Title = Url;
-                Raise(TitleChanged);
-            }
             if (CanGoBack != couldGoBack) Raise(CanGoBackChanged);
             if (CanGoForward != couldGoForward) Raise(CanGoForwardChanged);
 

@@ -27,11 +27,6 @@ namespace ServiceStack
 
     public abstract class ServerEventReceiver : IReceiver
     {
-        /// <summary>The client that received the message.</summary>
-        public ServerEventsClient Client { get; set; }
-
-        /// <summary>The message being handled.</summary>
-        public ServerEventMessage Request { get; set; }
     }
 
     public class ServerEventMessage
@@ -235,7 +230,7 @@ namespace ServiceStack
                             if (line.Length == 0)
                             {
                                 if (data != null)
-                                    Process(eventId, data.ToString(), connection, token);
+                                    Process(eventId, data.ToString(), connection, opening);
                                 data = null;
                                 continue;
                             }
@@ -267,7 +262,7 @@ namespace ServiceStack
             }
             catch (Exception ex)
             {
-                if (!connection.IsCancellationRequested)
+                if (!token.IsCancellationRequested)
                     RaiseException(ex);
             }
             finally
@@ -285,7 +280,7 @@ namespace ServiceStack
             return connected;
         }
 
-        private void Process(long eventId, string data, CancellationTokenSource connection, CancellationToken streamToken)
+        private void Process(long eventId, string data, CancellationTokenSource connection, CancellationTokenSource opening)
         {
             ServerEventMessage message = Parse(eventId, data);
             try
@@ -294,7 +289,7 @@ namespace ServiceStack
                 {
                     if (message.Target == "onConnect")
                     {
-                        Connected(message, connection, streamToken);
+                        Connected(message, connection, opening);
                         return;
                     }
 
@@ -341,7 +336,7 @@ namespace ServiceStack
             };
         }
 
-        private void Connected(ServerEventMessage message, CancellationTokenSource connection, CancellationToken streamToken)
+        private void Connected(ServerEventMessage message, CancellationTokenSource connection, CancellationTokenSource opening)
         {
             ServerEventConnect info = string.IsNullOrEmpty(message.Json)
                 ? new ServerEventConnect()
@@ -361,7 +356,7 @@ namespace ServiceStack
             ConnectionInfo = info;
 
             if (!string.IsNullOrEmpty(info.HeartbeatUrl) && info.HeartbeatIntervalMs > 0)
-                Task.Run(() => HeartbeatAsync(info, streamToken));
+                Task.Run(() => HeartbeatAsync(info, opening));
 
             Action<ServerEventConnect> onConnect = OnConnect;
             if (onConnect != null)
@@ -379,13 +374,6 @@ namespace ServiceStack
                 return;
             }
 
-            ServerEventReceiver eventReceiver = receiver as ServerEventReceiver;
-            if (eventReceiver != null)
-            {
-                eventReceiver.Client = this;
-                eventReceiver.Request = message;
-            }
-
             Type parameterType = method.GetParameters()[0].ParameterType;
             object argument = string.IsNullOrEmpty(message.Json)
                 ? null
@@ -393,8 +381,12 @@ namespace ServiceStack
             method.Invoke(receiver, new[] { argument });
         }
 
-        private async Task HeartbeatAsync(ServerEventConnect info, CancellationToken token)
+        /// <summary>
+        /// A failed heartbeat ends this opening of the stream, so the connection is opened again.
+        /// </summary>
+        private async Task HeartbeatAsync(ServerEventConnect info, CancellationTokenSource opening)
         {
+            CancellationToken token = opening.Token;
             try
             {
                 while (true)
@@ -405,8 +397,16 @@ namespace ServiceStack
             }
             catch (Exception ex)
             {
-                if (!token.IsCancellationRequested)
-                    RaiseException(ex);
+                if (token.IsCancellationRequested) return;
+                RaiseException(ex);
+                try
+                {
+                    opening.Cancel();
+                }
+                catch (ObjectDisposedException)
+                {
+                    // The stream ended meanwhile.
+                }
             }
         }
 

@@ -14,8 +14,6 @@ using CaltaVex.Repository;
 using CaltaVex.ViewModels;
 using CaltaVex.Views;
 
-
-
 namespace CaltaVex.Classes {
     /// <summary>
     /// A facility to process CLI deep link mechanisms into the client for instructions or actions.

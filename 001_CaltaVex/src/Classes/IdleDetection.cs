@@ -22,6 +22,7 @@ namespace CaltaVex.Classes
 
         private readonly IEventAggregator _eventAggregator;
         private Timer _timer;
+        private bool? _lastResult;
 
         public IdleDetection(IEventAggregator eventAggregator)
         {
@@ -34,12 +35,15 @@ namespace CaltaVex.Classes
         }
 
         /// <summary>
-        /// A result is published on every check; the engine changes and reports its state only when
-        /// the value differs.
+        /// A result is published only when it differs from the last one, so a state the server
+        /// forced is not recalculated while the user's activity stays the same.
         /// </summary>
         private void OnTimer(object state)
         {
-            _eventAggregator.PublishOnBackgroundThreadAsync(new IdleCheckResult { IsUserActive = IsUserActive() });
+            bool isUserActive = IsUserActive();
+            if (_lastResult == isUserActive) return;
+            _lastResult = isUserActive;
+            _eventAggregator.PublishOnBackgroundThreadAsync(new IdleCheckResult { IsUserActive = isUserActive });
         }
 
         /// <summary>

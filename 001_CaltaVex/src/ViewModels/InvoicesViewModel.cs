@@ -23,8 +23,6 @@ namespace CaltaVex.ViewModels
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(InvoicesViewModel));
 
-        private int _menuGroup = Constants.MenuGroupInvoices;
-
         public InvoicesViewModel()
         {
             UiRefresh();
@@ -32,12 +30,7 @@ namespace CaltaVex.ViewModels
 
         public int MenuGroup
         {
-            get { return _menuGroup; }
-            set
-            {
-                _menuGroup = value;
-                NotifyOfPropertyChange(() => MenuGroup);
-            }
+            get { return Constants.MenuGroupInvoices; }
         }
 
         public string IconName

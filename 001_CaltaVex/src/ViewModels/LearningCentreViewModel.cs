@@ -22,7 +22,6 @@ namespace CaltaVex.ViewModels
         private static readonly ILog Log = LogManager.GetLogger(typeof(LearningCentreViewModel));
 
         private bool _isBusy;
-        private int _menuGroup = Constants.MenuGroupLearning;
 
         public LearningCentreViewModel()
         {
@@ -31,12 +30,7 @@ namespace CaltaVex.ViewModels
 
         public int MenuGroup
         {
-            get { return _menuGroup; }
-            set
-            {
-                _menuGroup = value;
-                NotifyOfPropertyChange(() => MenuGroup);
-            }
+            get { return Constants.MenuGroupLearning; }
         }
 
         public string IconName
@@ -120,7 +114,7 @@ namespace CaltaVex.ViewModels
         /// category keeps that lesson open instead of loading its list (AvoidLoad); going back
         /// from the lesson loads the category's lessons.
         /// </summary>
-        public void ShowLearning(LearningByIdRespond respond)
+        public async void ShowLearning(LearningByIdRespond respond)
         {
             if (respond == null || respond.Learning == null || respond.ParentCategory == null) return;
 
@@ -128,8 +122,8 @@ namespace CaltaVex.ViewModels
                            ?? new LearningCategoryViewModel(respond.ParentCategory);
             // An already open category is not activated again, so it would not use up the flag.
             if (category != ActiveItem) category.AvoidLoad = true;
-            ActivateItemAsync(category);
-            category.ActivateItemAsync(new LearningLessonViewModel(respond.Learning));
+            await ActivateItemAsync(category);
+            await category.ActivateItemAsync(new LearningLessonViewModel(respond.Learning));
         }
 
         public void UiRefresh(bool heavy = false)

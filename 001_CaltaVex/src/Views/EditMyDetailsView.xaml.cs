@@ -21,5 +21,10 @@ namespace CaltaVex.Views
 			HwndTarget hwndTarget = hwndSource.CompositionTarget;
 			hwndTarget.RenderMode = RenderMode.SoftwareOnly;
 		}
+
+		private void CancelButton_Click(object sender, RoutedEventArgs e)
+		{
+			Close();
+		}
 	}
 }

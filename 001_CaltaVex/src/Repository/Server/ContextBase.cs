@@ -22,7 +22,7 @@ namespace CaltaVex.Repository.Server
         {
             ServiceClient = new JsonServiceClient();
             // Every request carries the client assembly version in the DdVersion header.
-            ServiceClient.Headers[BrideMex.Messaging.ServiceModel.RequestAssist.DdVersionHeader] =
+            ServiceClient.Headers["DdVersion"] =
                 BrideMex.Messaging.ServiceModel.RequestAssist.GetClientVersion(
                     typeof(AppBootstrapper).Assembly);
 

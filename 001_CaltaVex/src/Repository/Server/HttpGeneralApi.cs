@@ -193,7 +193,8 @@ namespace CaltaVex.Repository.Server
         private static void RequestFilter(System.Net.Http.HttpRequestMessage obj)
         {
             var cache = IoC.Get<ICache>();
-            obj.Headers.TryAddWithoutValidation("Cookie", cache.Cookies.GetCookieHeader(obj.RequestUri));
+            string cookies = cache.Cookies.GetCookieHeader(obj.RequestUri);
+            if (cookies.Length > 0) obj.Headers.Add("Cookie", cookies);
         }
 
         public Task<GetClientUiResponse> GetClientUiSettingsAsync(GetClientUiRequest req)
