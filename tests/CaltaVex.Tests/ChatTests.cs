@@ -32,7 +32,7 @@ namespace CaltaVex.Tests
             };
         }
 
-        // J21: every chat event reaches the aggregator's handlers through ChatReceiver and NonBlockPublisher.
+        // Every chat event reaches the aggregator's handlers through ChatReceiver and NonBlockPublisher.
         [Fact]
         public void ChatEventsFromTheStreamReachTheHandlers()
         {
@@ -64,7 +64,7 @@ namespace CaltaVex.Tests
             }
         }
 
-        // J21: a forced state goes to the engine's own channel (not the aggregator), which keeps and republishes it
+        // A forced state goes to the engine's own channel (not the aggregator), which keeps and republishes it
         // and does not echo it to the server.
         [Fact]
         public void AForcedStateGoesToTheEngineWithoutAnEcho()
@@ -86,7 +86,7 @@ namespace CaltaVex.Tests
             }
         }
 
-        // J19: a joined ticket chat opens a session that takes the room's type, id, name and summary; a refresh
+        // A joined ticket chat opens a session that takes the room's type, id, name and summary; a refresh
         // takes them again from the same room only.
         [Fact]
         public void AJoinedTicketChatOpensASessionWithTheRoomsTypeIdNameAndSummary()
@@ -120,7 +120,7 @@ namespace CaltaVex.Tests
             }
         }
 
-        // J20: SendMessage sends the trimmed NewMessage while chatting and publishes a badges reply; blank text or
+        // SendMessage sends the trimmed NewMessage while chatting and publishes a badges reply; blank text or
         // no other member online sends nothing; the box is cleared each time.
         [Fact]
         public void SendMessageSendsTheTypedTextOnlyWhileChatting()
@@ -153,7 +153,7 @@ namespace CaltaVex.Tests
             }
         }
 
-        // J20: typing notices go out at most once per 3 s; leaving deletes the room subscription.
+        // Typing notices go out at most once per 3 s; leaving deletes the room subscription.
         [Fact]
         public void TypingIsSentAtMostEveryThreeSecondsAndLeavingDeletesTheRoom()
         {
@@ -177,7 +177,7 @@ namespace CaltaVex.Tests
             }
         }
 
-        // J20 (ChatEx): system and command lines carry a prefix, matched in any case after blanks; the system
+        // ChatEx: system and command lines carry a prefix, matched in any case after blanks; the system
         // prefix is stripped for display, and a bare prefix leaves nothing.
         [Fact]
         public void SystemAndCommandPrefixesAreAddedRecognisedAndStripped()

@@ -27,7 +27,7 @@ namespace CaltaVex.Tests
             Assert.Equal(new KeyValuePair<string, string>("learningid", "a+b c"), Parse("bridemex:learningid=a%2Bb+c"));
             Assert.Equal(new KeyValuePair<string, string>("requestsupport", null), Parse("bridemex:requestsupport="));
             Assert.Equal(new KeyValuePair<string, string>("minimize", null), Parse("minimize"));
-            // The line a second launch adds (J31) parses to a key no action knows.
+            // The line a second launch adds parses to a key no action knows.
             Assert.Equal(new KeyValuePair<string, string>("changeviewstate", "Normal"), Parse("/cmd: ChangeViewState=Normal"));
             // Nothing left to run: no key, so ParseSingleArg yields no action.
             Assert.Null(Parse("bridemex:").Key);

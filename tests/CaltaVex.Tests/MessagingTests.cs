@@ -231,7 +231,7 @@ namespace CaltaVex.Tests
     [Collection("Program")]
     public class MessagingTests
     {
-        // J36: the engine's own part of the start: the stream URL with the channels, the connection, the meta.
+        // The engine's own part of the start: the stream URL with the channels, the connection, the meta.
         [Fact]
         public void StartOpensTheStreamWithTheChannelsAndConnects()
         {
@@ -251,7 +251,7 @@ namespace CaltaVex.Tests
             }
         }
 
-        // J36: only a new key, URL, user or channel set replaces an open connection.
+        // Only a new key, URL, user or channel set replaces an open connection.
         [Fact]
         public void AConnectedEngineReconnectsOnlyWhenTheKeyOrChannelsChange()
         {
@@ -275,7 +275,7 @@ namespace CaltaVex.Tests
             }
         }
 
-        // J36: an incomplete key (no channel, blank key) starts nothing and keeps the reconnect request.
+        // An incomplete key (no channel, blank key) starts nothing and keeps the reconnect request.
         [Fact]
         public void AnIncompleteKeyOpensNoConnection()
         {
@@ -294,7 +294,7 @@ namespace CaltaVex.Tests
             }
         }
 
-        // J36: an unauthorized stream with a valid key signs in again with the key (MessagingEngine.OnException).
+        // An unauthorized stream with a valid key signs in again with the key (MessagingEngine.OnException).
         [Fact]
         public void AnUnauthorizedStreamSignsInAgainWithTheKey()
         {
@@ -311,7 +311,6 @@ namespace CaltaVex.Tests
             }
         }
 
-        // J18
         [Fact]
         public void NotificationEventsFromTheStreamReachTheHandlers()
         {
@@ -330,7 +329,7 @@ namespace CaltaVex.Tests
             }
         }
 
-        // J34: connected gives the active state, idle gives available; each change is posted as "def" with the
+        // Connected gives the active state, idle gives available; each change is posted as "def" with the
         // broadcast channel (none when the key has no broadcast channel).
         [Fact]
         public void ConnectingAndIdlenessSetTheStatePostedToTheServer()
@@ -358,7 +357,7 @@ namespace CaltaVex.Tests
             }
         }
 
-        // J34: a dropped stream is offline; state changes while offline are not posted.
+        // A dropped stream is offline; state changes while offline are not posted.
         [Fact]
         public void ADroppedStreamIsOfflineAndPostsNothing()
         {

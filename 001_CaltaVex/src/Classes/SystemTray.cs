@@ -8,8 +8,8 @@ using System.Windows.Forms;
 namespace CaltaVex.Classes
 {
     /// <summary>
-    /// The app's icon in the notification area: it brings the main window back when clicked and
-    /// shows balloon tips.
+    /// The app's icon in the notification area: it brings the main window back when clicked,
+    /// shows balloon tips, and its menu's Exit closes the app.
     /// </summary>
     public static class SystemTray
     {
@@ -27,6 +27,8 @@ namespace CaltaVex.Classes
                 Visible = true
             };
             _trayIcon.Click += (sender, e) => AppBootstrapper.ChangeRootViewStatus(WindowState.Normal);
+            _trayIcon.ContextMenuStrip = new ContextMenuStrip();
+            _trayIcon.ContextMenuStrip.Items.Add("Exit", null, (sender, e) => AppBootstrapper.CloseApplication(true));
             // The minimise balloon says "Click to not show again".
             _trayIcon.BalloonTipClicked += (sender, e) => Config.ShowBalloonTip = false;
         }

@@ -506,7 +506,7 @@ namespace CaltaVex.Controls {
                 var link = new Hyperlink(inlineContent) { NavigateUri = uri };
                 link.RequestNavigate += (send, e) => {
                     if (e.Uri != null && e.Uri.IsAbsoluteUri && !e.Uri.IsFile && !e.Uri.IsUnc) {
-                        Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+                        Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
                     }
                     e.Handled = true;
                 };

@@ -387,7 +387,7 @@ namespace CaltaVex.ViewModels
                     Log.Warn("Open link skipped, unsupported link: " + link);
                     return;
                 }
-                System.Diagnostics.Process.Start(uri.AbsoluteUri);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
