@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
 using CaltaVex.Models.Server.Learnings;
 using CaltaVex.Models.Server.RESTful;
 using CaltaVex.ViewModels;
@@ -53,6 +56,34 @@ namespace CaltaVex.Tests
                 Assert.Null(category.SelectedVersionFilter.DisplayName);
                 category.OnSuccess(null);
                 Assert.Single(category.Items);
+            }
+        }
+
+        [Fact]
+        public async Task ACategoryOpenedByALinkKeepsTheLinkedLessonThroughItsActivationOnce()
+        {
+            Func<Type, string, object> previous = IoC.GetInstance;
+            // A lesson load would ask IoC for the learning API.
+            IoC.GetInstance = (type, key) => throw new InvalidOperationException("load");
+            try
+            {
+                using (new RunningPlatform())
+                {
+                    var category = new LearningCategoryViewModel(new LearningCategory { Id = "c1", IsAutoNavigate = true }) { AvoidLoad = true };
+                    await ((IActivate)category).ActivateAsync();
+                    var lesson = new LearningLessonViewModel();
+                    await category.ActivateItemAsync(lesson);
+                    Assert.Same(lesson, category.ActiveItem);
+                    Assert.Equal(new[] { lesson }, category.Items);
+
+                    await ((IDeactivate)category).DeactivateAsync(false);
+                    await Assert.ThrowsAsync<InvalidOperationException>(() => ((IActivate)category).ActivateAsync());
+                    Assert.Null(category.ActiveItem);
+                }
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
             }
         }
     }

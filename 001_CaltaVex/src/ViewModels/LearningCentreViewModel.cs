@@ -53,9 +53,18 @@ namespace CaltaVex.ViewModels
             }
         }
 
+        /// <summary>
+        /// A one-shot skip: the next activation keeps the current categories instead of reloading
+        /// them (set before a deep link opens a lesson here).
+        /// </summary>
+        public bool ByPass { get; set; }
+
         protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            LoadCategories();
+            if (ByPass)
+                ByPass = false;
+            else
+                LoadCategories();
             return base.OnActivatedAsync(cancellationToken);
         }
 

@@ -709,6 +709,9 @@ namespace CaltaVex.ViewModels
 			if (categoryVm == null) return false;
          Execute.BeginOnUIThread(() =>
 			{
+				// Selecting the tab activates it, and its activation would load the lesson list
+				// over the linked lesson; an already active tab is not activated again.
+				if (ActiveItem != categoryVm) categoryVm.AvoidLoad = true;
 				Menus.MoveCurrentTo(categoryVm);
 				var lesson = new LearningLessonViewModel(respond.Learning);
 				categoryVm.ActivateItemAsync(lesson);
@@ -723,6 +726,8 @@ namespace CaltaVex.ViewModels
 				Log.Info("Load learning by id fail. Learning exist but there is no category fits for learning and learning centre not exist");
 				return;
 			}
+			// The centre's activation would reload its categories over the linked one.
+			if (ActiveItem != menu) menu.ByPass = true;
 			Menus.MoveCurrentTo(menu);
 			menu.ShowLearning(respond);
 		}

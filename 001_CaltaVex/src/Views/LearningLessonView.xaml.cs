@@ -15,6 +15,17 @@ namespace CaltaVex.Views
 		{
 			InitializeComponent();
 			EoBrowser.WebView.BeforeRequestLoad += OnBeforeRequestLoad;
+			EoBrowser.Closed += OnPageClosed;
+		}
+
+		/// <summary>
+		/// The lesson closes with its page (GoBack with no history), so its category shows the
+		/// lesson list again.
+		/// </summary>
+		private void OnPageClosed(object sender, EventArgs e)
+		{
+			var lesson = DataContext as Caliburn.Micro.IClose;
+			if (lesson != null) lesson.TryCloseAsync();
 		}
 
 		// ReSharper disable once InconsistentNaming
@@ -56,10 +67,12 @@ namespace CaltaVex.Views
 		}
 
 		/// <summary>
-		/// Closes the web view whenever this control leaves the visual tree.
+		/// Closes the web view whenever this control leaves the visual tree; the lesson itself
+		/// stays open.
 		/// </summary>
 		private void UserControl_Unloaded(object sender, RoutedEventArgs e)
 		{
+			EoBrowser.Closed -= OnPageClosed;
 			EoBrowser.WebView.Close(false);
 		}
 
