@@ -298,8 +298,11 @@ namespace CaltaVex
 
                 try
                 {
-                    var imageStream = File.OpenRead(iconPath);
-                    _icon = BitmapFrame.Create(imageStream);
+                    // Loaded whole, so the file is closed once read.
+                    using (var imageStream = File.OpenRead(iconPath))
+                    {
+                        _icon = BitmapFrame.Create(imageStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+                    }
                     return _icon;
                 }
                 catch

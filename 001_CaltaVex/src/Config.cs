@@ -41,7 +41,9 @@ namespace CaltaVex {
         /// </summary>
         private static RegistryKey LocalMachineReadKey {
             get {
-                return Registry.LocalMachine.OpenSubKeyRead("Software").OpenSubKeyRead(AppRegistName);
+                using (var software = Registry.LocalMachine.OpenSubKeyRead("Software")) {
+                    return software.OpenSubKeyRead(AppRegistName);
+                }
             }
         }
 
@@ -51,13 +53,17 @@ namespace CaltaVex {
         /// </summary>
         public static RegistryKey LocalUserWriteKey {
             get {
-                return Registry.CurrentUser.OpenSubKeyWrite("Software").OpenSubKeyWrite(AppRegistName);
+                using (var software = Registry.CurrentUser.OpenSubKeyWrite("Software")) {
+                    return software.OpenSubKeyWrite(AppRegistName);
+                }
             }
         }
 
         public static RegistryKey LocalUserReadKey {
             get {
-                return Registry.CurrentUser.OpenSubKeyRead("Software").OpenSubKeyRead(AppRegistName);
+                using (var software = Registry.CurrentUser.OpenSubKeyRead("Software")) {
+                    return software.OpenSubKeyRead(AppRegistName);
+                }
             }
         }
         #endregion

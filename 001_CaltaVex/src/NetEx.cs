@@ -105,12 +105,13 @@ namespace CaltaVex
         }
 
         /// <summary>
-        /// Replaces any existing path of the address with the given path.
+        /// Replaces any existing path of the address with the given path; a relative address gives
+        /// null.
         /// </summary>
         public static Uri ToUriWithPath(this string address, string path)
         {
             var uri = ToUri(address);
-            if (uri == null) return null;
+            if (uri == null || !uri.IsAbsoluteUri) return null;
 
             var builder = new UriBuilder(uri) {Path = path};
             return builder.Uri;

@@ -34,6 +34,7 @@ namespace BrideMex.Messaging.ServiceModel
         /// <summary>
         /// Duration (ms) that service actually process.
         /// </summary>
+        [DataMember]
         public double Duration { get; set; }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace BrideMex.Messaging.ServiceModel
     [Route("/{Msp}/chat/uninvite", Verbs = "DELETE POST", 
         Summary = "Remove target from room's invited list.", 
         Notes = "Authentication required")]
-    [Route("/msp/chat/uninvite", Verbs = "POST DELETE",
+    [Route("/msp/{Msp}/chat/uninvite", Verbs = "POST DELETE",
         Summary = "Remove target from room's invited list.",
         Notes = "Authentication required")]
     [ApiResponse(HttpStatusCode.NotFound, "If server cannot figure the target. Either subscription id is wrong or invite userid does not exist.")]

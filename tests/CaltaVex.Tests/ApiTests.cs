@@ -47,6 +47,8 @@ namespace CaltaVex.Tests
             AssertFailsThroughError<ArgumentNullException>(notifications.GetNotificationsAsync(null));
             AssertFailsThroughError<ArgumentNullException>(notifications.ReadNotificationAsync(null));
             AssertFailsThroughError<ArgumentNullException>(new HttpLearningApi(null).GetLearningsByCategoryAsync(""));
+            // A service address without a scheme gives no URL to build on.
+            Assert.Null("desk.example".ToUriWithPath("/api/Messaging/GetChatRoom"));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using BrideMex.Messaging.ServiceModel.Notify;
 using CaltaVex.Models.Server.Notifications;
@@ -65,10 +66,13 @@ namespace CaltaVex.Tests
 
             globals.Refresh(null);
             Assert.Equal(3, globals.Notifications.Count);
+            var changed = new List<string>();
+            globals.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
             globals.Refresh(new ClientNotificationsResponse { GlobalCount = 1 });
             Assert.Empty(globals.Notifications);
             Assert.Equal(1, globals.Count);
             Assert.False(globals.HasWarnings);
+            Assert.Contains("HasWarnings", changed);
         }
 
         [Fact]

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using Caliburn.Micro;
 using CaltaVex.Models;
 using CaltaVex.Models.Server.General;
 using CaltaVex.ViewModels;
@@ -42,6 +44,22 @@ namespace CaltaVex.Tests
             Assert.True(phones[0].IsDefault && replacement.IsDefault);
             editor.PhoneGroup.SetOptions(null);
             Assert.Empty(editor.PhoneGroup.Items);
+        }
+
+        /// <summary>Until a load answers, the details are the constructor's empty record and are not sent.</summary>
+        [Fact]
+        public void SavingBeforeTheDetailsHaveLoadedSendsNothing()
+        {
+            Func<Type, string, object> previous = IoC.GetInstance;
+            IoC.GetInstance = (type, key) => throw new InvalidOperationException("sent");
+            try
+            {
+                new EditMyDetailsViewModel { FirstName = "Ann" }.SaveClientInfo();
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
         }
     }
 }

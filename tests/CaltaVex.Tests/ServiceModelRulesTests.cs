@@ -85,6 +85,14 @@ namespace CaltaVex.Tests
         }
 
         [Fact]
+        public void EveryMspPrefixedRouteBindsTheMsp()
+        {
+            foreach (System.Type type in typeof(ChatRoom).Assembly.GetTypes())
+                foreach (ServiceStack.RouteAttribute route in type.GetCustomAttributes(typeof(ServiceStack.RouteAttribute), false))
+                    if (route.Path.StartsWith("/msp/")) Assert.StartsWith("/msp/{Msp}/", route.Path);
+        }
+
+        [Fact]
         public void StatesTranslateToTextAndUnknownOtherwise()
         {
             Assert.Equal("Offline", Constants.TranslateState(Constants.StateOffline));

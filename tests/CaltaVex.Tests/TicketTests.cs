@@ -119,6 +119,9 @@ namespace CaltaVex.Tests
         {
             using (new RunningPlatform())
             {
+                // A detail without a ticket has nothing to load.
+                Assert.True(((IActivate)new TicketViewModel()).ActivateAsync().Wait(1000));
+
                 var tickets = new TicketsViewModel { IsSearchMode = true };
                 Assert.Equal(0, PageAsked(tickets, () => ((IActivate)tickets).ActivateAsync()));
                 Assert.False(tickets.IsSearchMode);
@@ -134,6 +137,8 @@ namespace CaltaVex.Tests
                 Assert.Null(PageAsked(tickets, () => tickets.MoveToNextPage()));
                 tickets.SearchText = "printer";
                 Assert.Equal(0, PageAsked(tickets, tickets.Search));
+                // Back to the normal list, which search mode emptied.
+                Assert.Equal(0, PageAsked(tickets, () => tickets.IsSearchMode = false));
             }
         }
 

@@ -52,9 +52,12 @@ namespace CaltaVex.Classes
         /// </summary>
         internal static int BrowserEmulationCheck()
         {
-            var openRegKey = Registry.LocalMachine.OpenSubKeyRead(FeatureBrowserEmulation);
-            if (openRegKey == null) return -1;
-            var appVersion = openRegKey.GetIntValue(AppName);
+            int? appVersion;
+            using (var openRegKey = Registry.LocalMachine.OpenSubKeyRead(FeatureBrowserEmulation))
+            {
+                if (openRegKey == null) return -1;
+                appVersion = openRegKey.GetIntValue(AppName);
+            }
             if (!appVersion.HasValue) return -1;
             const int warpToMajor = 1000;
             appVersion = appVersion.Value / warpToMajor;
@@ -103,10 +106,12 @@ namespace CaltaVex.Classes
             // emulation mode.
             try
             {
-                var keypath = root.CreateSubKey(FeatureBrowserEmulation,
-                    RegistryKeyPermissionCheck.ReadWriteSubTree);
-                if (keypath == null) return;
-                keypath.SetValue(appName, level);
+                using (var keypath = root.CreateSubKey(FeatureBrowserEmulation,
+                    RegistryKeyPermissionCheck.ReadWriteSubTree))
+                {
+                    if (keypath == null) return;
+                    keypath.SetValue(appName, level);
+                }
             }
             catch (Exception ex)
             {

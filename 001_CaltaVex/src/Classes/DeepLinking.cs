@@ -121,10 +121,6 @@ namespace CaltaVex.Classes {
         if (string.IsNullOrWhiteSpace(value))
           return;
 
-        // This decodes the already-decoded value a second time, so a literal '%' or '+' in the id
-        // is changed again.
-        value = HttpUtility.UrlDecode(value);
-
         svm.NavigateToLearning(value);
       };
 
@@ -171,8 +167,6 @@ namespace CaltaVex.Classes {
         value = value?.Trim();
         if (string.IsNullOrWhiteSpace(value))
           return;
-
-        value = HttpUtility.UrlDecode(value);
 
         svm.NavigateToInvoiceId(value);
       };

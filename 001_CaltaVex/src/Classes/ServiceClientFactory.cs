@@ -196,7 +196,7 @@ namespace CaltaVex.Classes
                                                   ? InternetSetCookieEx(
                                                       domain,
                                                       item.Name,
-                                                      item.Value + "; Expires = " + item.Expires.ToString("R"),
+                                                      item.Value + "; Expires = " + item.Expires.ToUniversalTime().ToString("R"),
                                                       0,
                                                       IntPtr.Zero)
                                                   : InternetSetCookieEx(domain, item.Name, item.Value, 0, IntPtr.Zero);

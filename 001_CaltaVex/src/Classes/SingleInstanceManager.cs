@@ -134,9 +134,10 @@ namespace CaltaVex.Classes
 
                         Log.Debug(@"Argument Recieved");
                         var arguments = new List<string>();
-                        while (pipeServer.IsConnected)
+                        string line;
+                        while (pipeServer.IsConnected && (line = sr.ReadLine()) != null)
                         {
-                            arguments.Add(sr.ReadLine());
+                            arguments.Add(line);
                         }
 
                         var localCopy = MessageReceived;
@@ -158,7 +159,9 @@ namespace CaltaVex.Classes
             }
             finally
             {
-                if (!failed) ListenForArguments();
+                // A fresh task listens for the next instance, so the stack does not grow per
+                // connection.
+                if (!failed) Task.Factory.StartNew(ListenForArguments);
             }
         }
 

@@ -388,12 +388,11 @@ namespace CaltaVex.Controls {
                 return CreateNormalSystemMessage(message);
             var splits = message.Split(new[] { tokenLink.Token }, StringSplitOptions.None);
             var paragraph = new Paragraph { Margin = ParagraphThickness };
-            Inline content = CreateUrlInline(tokenLink.LinkText, tokenLink.BroadcastObj);
             var icon = new Run(string.Format("{0}  ", InfoChar)).ApplyFont(FontWeights.Normal, LightGray, FontAwesome);
             paragraph.Inlines.Add(icon);
             var splitLength = splits.Length;
             for (var i = 0; i < splitLength; i++) {
-                if (i > 0) paragraph.Inlines.Add(content);
+                if (i > 0) paragraph.Inlines.Add(CreateUrlInline(tokenLink.LinkText, tokenLink.BroadcastObj));
                 var split = splits[i];
                 var inline = new Run(split).ApplyFont(FontWeights.Normal, LightGray);
                 paragraph.Inlines.Add(inline);
@@ -542,7 +541,7 @@ namespace CaltaVex.Controls {
         private static bool IsValidLink(this string message, BroadcastLink link) {
             if (!link.IsValid()) return false;
             if (string.IsNullOrEmpty(message)) return false;
-            return message.IndexOf(link.Token, StringComparison.InvariantCulture) > 0;
+            return message.IndexOf(link.Token, StringComparison.InvariantCulture) >= 0;
         }
 
         private static bool IsValid(this BroadcastLink link) {

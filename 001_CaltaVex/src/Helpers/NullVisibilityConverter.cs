@@ -105,14 +105,13 @@ namespace CaltaVex.Helpers
                 return para;
             }
 
+            useHidden = true;
             if (length == 1)
             {
-                useHidden = true;
                 return null;
             }
             
-            // "Hidden x" returns "x" but leaves useHidden false, so the caller falls back to
-            // Collapsed with inversion.
+            // "Hidden x" returns "x" with useHidden set, so the caller hides with inversion.
             return paraArray[1];
         }
 

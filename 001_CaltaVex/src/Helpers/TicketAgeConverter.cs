@@ -45,9 +45,7 @@ namespace CaltaVex.Helpers
             var now = DateTime.Now;
             var timespan = now.Subtract(utc);
 
-            // This compares local now with the unconverted value, not with the converted time used
-            // for the span.
-            if (now < ticketDate) { return "Now"; }
+            if (now < utc) { return "Now"; }
             
             if (timespan.TotalMinutes <= 1) { return "A few moments ago"; }
 

@@ -17,7 +17,7 @@ namespace CaltaVex.Helpers
         /// Pack URI into this application's own Image/Service resources; the file name is filled
         /// into the placeholder.
         /// </summary>
-        private const string Formatstring = "pack://application:,,/Image/Service/{0}";
+        private const string Formatstring = "pack://application:,,,/Image/Service/{0}";
 
         #region Public Methods and Operators
 

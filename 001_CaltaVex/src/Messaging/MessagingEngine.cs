@@ -190,6 +190,7 @@ namespace CaltaVex.Messaging
         public void Start(bool restart = false)
         {
             if (_starting) return;
+            _starting = true;
             Task.Factory.StartNew(() => StartSseClient(restart))
                 .ContinueWith(t =>
                 {
@@ -239,13 +240,12 @@ namespace CaltaVex.Messaging
         }
 
         /// <summary>
-        /// Runs on a pool thread started by Start; _starting stays true until the continuation
-        /// there clears it, so overlapping Start calls return early.
+        /// Runs on a pool thread started by Start, which sets _starting before queuing it; the flag
+        /// stays true until the continuation there clears it, so overlapping Start calls return
+        /// early.
         /// </summary>
         private void StartSseClient(bool restart)
         {
-            _starting = true;
-
             var config = _config.Messaging;
             if (!config.IsValid()) return;
 
@@ -526,6 +526,10 @@ namespace CaltaVex.Messaging
                         if (HttpUtils.IsNotFound(wex))
                         {
                             IncrementUpdateStateError();
+                        }
+                        else if (!HttpUtils.IsUnauthorized(wex))
+                        {
+                            Log.Error("[SyncState] request fail", wex);
                         }
                     }
                     catch (Exception ex)

@@ -493,19 +493,19 @@ namespace CaltaVex.ViewModels
 		{
 			if (RoomId != message.ToRoomId) return Task.CompletedTask;
 
-			// Typing from a user not in Subs is logged and dropped.
-			var user = Subs.FirstOrDefault(sub => sub.UserId == message.FromUserId);
-			if (user == null)
-			{
-				Log.WarnFormat("Typing event received for room {0}, but user does not exist within room's subscription list {1}", message.ToRoomId, message.FromUserId);
-				return Task.CompletedTask;
-			}
-
 			// The key pairs the sender with the UTC time in round-trip format, so two events from
 			// the same user still give different keys.
 			var key = string.Format("{0}:{1:o}", message.FromUserId, DateTime.UtcNow);
 			Execute.BeginOnUIThread(() =>
 				{
+					// Subs is read on the UI thread, where it changes. Typing from a user not in
+					// Subs is logged and dropped.
+					var user = Subs.FirstOrDefault(sub => sub.UserId == message.FromUserId);
+					if (user == null)
+					{
+						Log.WarnFormat("Typing event received for room {0}, but user does not exist within room's subscription list {1}", message.ToRoomId, message.FromUserId);
+						return;
+					}
 					_typingKey = key;
 					_typingThrottle.OnNext(key);
 					TypingName = user.Name;

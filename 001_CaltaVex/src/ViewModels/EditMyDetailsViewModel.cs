@@ -25,10 +25,11 @@ namespace CaltaVex.ViewModels
 
         private ClientInfo _info;
         private RadioGroup<PhoneDetailViewModel> _phoneGroup;
+        private bool _loaded;
 
         /// <summary>
-        /// These setters change _info directly, so edits are kept even if the load replaces _info
-        /// later, and then they are lost.
+        /// These setters change _info directly; edits typed before the first load answers are
+        /// carried into the loaded record.
         /// </summary>
         public string FirstName
         {
@@ -94,6 +95,13 @@ namespace CaltaVex.ViewModels
         /// </summary>
         private void PopulateClientInfo(ClientInfo info)
         {
+            if (info != null && !_loaded)
+            {
+                info.FirstName = _info.FirstName ?? info.FirstName;
+                info.LastName = _info.LastName ?? info.LastName;
+                info.Title = _info.Title ?? info.Title;
+            }
+            _loaded = _loaded || info != null;
             _info = info ?? new ClientInfo();
             if (_info.Phones == null) _info.Phones = PhoneDetail.EmptyArray;
 
@@ -141,9 +149,9 @@ namespace CaltaVex.ViewModels
 
         private void SaveClientInfoAsync()
         {
-            // The load failing still leaves the empty ClientInfo made in the constructor, so in
-            // that case an empty record would be sent.
-            if (_info == null) return;
+            // Until a load has answered, _info is the empty ClientInfo made in the constructor, which
+            // must not overwrite the details on the server.
+            if (_info == null || !_loaded) return;
 
             var serverApi = IoC.Get<HttpGeneralApi>();
             serverApi.UpdateClientInfoAsync(new UpdateClientInfoRequest{Info = _info})

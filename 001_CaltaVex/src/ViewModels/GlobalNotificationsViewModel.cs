@@ -101,7 +101,7 @@ namespace CaltaVex.ViewModels
 
             if (res.Globals.IsEmpty())
             {
-                NotifyOfPropertyChange(()=>Warnings);
+                NotifyNotificationsChanged();
 
                 return;
             }

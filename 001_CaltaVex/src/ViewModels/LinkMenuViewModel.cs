@@ -139,10 +139,11 @@ namespace CaltaVex.ViewModels
             var client=IoC.Get<HttpGeneralApi>();
 
             // The success handler runs only for a completed task, and the error handler only for a
-            // faulted one.
+            // faulted one; a cancelled one (such as a timeout) only clears IsBusy.
             client.GetClientLinkAsync(Id)
                 .Success(Onsuccess, false, TaskContinuationOptions.OnlyOnRanToCompletion)
-                .Error(OnError, false, TaskContinuationOptions.OnlyOnFaulted);
+                .Error(OnError, false, TaskContinuationOptions.OnlyOnFaulted)
+                .ContinueWith(t => { if (t.IsCanceled) IsBusy = false; });
         }
 
         private void OnError(Exception ex)
@@ -154,7 +155,7 @@ namespace CaltaVex.ViewModels
             Execute.OnUIThread(() => IsBusy = false);
         }
 
-        private static readonly ILog Log = LogManager.GetLogger(typeof(ConnectBoosterViewModel));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(LinkMenuViewModel));
         private void Onsuccess(GetClientLinkMenuResponse res)
         {
             IsBusy = false;

@@ -470,10 +470,10 @@ namespace CaltaVex.ViewModels {
         #region Password Reset
 
         /// <summary>
-        /// Unlike the other actions, there is no IsBusy guard, so repeated clicks can send several
-        /// reset requests.
+        /// As the other actions, nothing is sent while a request is in flight.
         /// </summary>
         public void ShowRequestPassword() {
+            if (IsBusy) return;
             if (!ValidateEmail()) return;
 
             IsBusy = true;

@@ -228,10 +228,11 @@ namespace CaltaVex.ViewModels
 
         private void OnCreateTicketSuccess(CreateTicketResponse response)
         {
-            // A null response or a ticket id of zero or less counts as failure: nothing is
-            // uploaded and there is no navigation.
+            // A null response or a ticket id of zero or less counts as failure: the form is freed,
+            // nothing is uploaded and there is no navigation.
             if (response == null || response.TicketID <= 0)
             {
+                IsBusy = false;
                 Log.Error("Create Ticket success but response is invalid Check Server side log");
                 return;
             }

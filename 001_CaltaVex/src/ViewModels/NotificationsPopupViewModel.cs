@@ -112,7 +112,8 @@ namespace CaltaVex.ViewModels
 			// 3-second tick and a 10-second deadline, an entry added at t=0 goes between t=10 and
 			// about t=13.
 			if (DateTime.UtcNow < CloseTimeUtc || IsMouseOver) return;
-			RemoveNonGlobal();
+			// The list is read and changed on the UI thread only.
+			Execute.BeginOnUIThread(RemoveNonGlobal);
 		}
 
 		/// -------------------------------------------------------------------------------------------------

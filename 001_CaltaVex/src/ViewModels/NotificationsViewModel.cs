@@ -63,6 +63,8 @@ namespace CaltaVex.ViewModels
 
         private bool _canLoadMore;
 
+        private bool _refreshPending;
+
         #endregion
 
         #region constructors
@@ -79,8 +81,8 @@ namespace CaltaVex.ViewModels
             // timer
             TimerCallback callback = SessionCallback;
             // The first tick comes 5 seconds after construction and then every 5 minutes. The
-            // callback runs on a thread-pool thread, not the UI thread, so CountPolling must only
-            // queue work.
+            // callback runs on a thread-pool thread, not the UI thread, so it queues CountPolling
+            // there, where every request starts.
             _timer = new Timer(callback, null, TimeSpan.FromSeconds(5), TimeSpan.FromMinutes(5));
 
             UiRefresh();
@@ -88,7 +90,7 @@ namespace CaltaVex.ViewModels
 
         private void SessionCallback(object state)
         {
-            CountPolling();
+            Execute.BeginOnUIThread(CountPolling);
         }
 
         public NotificationsViewModel(IEventAggregator eventAggregator, GlobalNotificationsViewModel global) 
@@ -208,6 +210,14 @@ namespace CaltaVex.ViewModels
 
         public void ListRefresh()
         {
+            // A refresh asked for while a request is in flight waits for it to end
+            // (RefreshIfPending), so that request's page cannot land in the fresh list.
+            if (IsBusy)
+            {
+                _refreshPending = true;
+                return;
+            }
+
             // Paging state is reset before the first page is requested, so results from the new
             // request start a fresh list.
             RequireRefresh = false;
@@ -255,7 +265,7 @@ namespace CaltaVex.ViewModels
         private void GetNotificationsAsync(ClientNotifications req)
         {
             // Only one request runs at a time. A poll or page request that arrives while another
-            // is in flight is dropped, not queued.
+            // is in flight is dropped, not queued (a refresh waits, see ListRefresh).
             if (IsBusy) return;
             IsBusy = true;
  
@@ -270,7 +280,11 @@ namespace CaltaVex.ViewModels
             // IsBusy is cleared before the UI work is queued, so the next request can start right
             // away.
             IsBusy = false;
-            if (response == null) return;
+            if (response == null)
+            {
+                Execute.BeginOnUIThread(RefreshIfPending);
+                return;
+            }
 
             Execute.BeginOnUIThread(() =>
             {
@@ -294,7 +308,15 @@ namespace CaltaVex.ViewModels
                 PublishNotificationCount();
                 // pop global notification once after login
                 PopUnviewedSupportNotifications(response);
+                RefreshIfPending();
             });
+        }
+
+        private void RefreshIfPending()
+        {
+            if (!_refreshPending) return;
+            _refreshPending = false;
+            ListRefresh();
         }
 
         private void PopUnviewedSupportNotifications(ClientNotificationsResponse response)
@@ -314,6 +336,7 @@ namespace CaltaVex.ViewModels
         private void OnGetNotificationsError(Exception ex)
         {
             IsBusy = false;
+            Execute.BeginOnUIThread(RefreshIfPending);
             NetEx.ErrorByTask(Log, "Get notifications fail", ex);
         }
 
@@ -431,6 +454,7 @@ namespace CaltaVex.ViewModels
                 if (!ShowRead)
                 {
                     Notifications.RemoveRange(children);
+                    PublishNotificationCount();
                 }
                 else
                 {
@@ -477,6 +501,7 @@ namespace CaltaVex.ViewModels
                 if (!ShowRead)
                 {
                     Notifications.Clear();
+                    PublishNotificationCount();
                 }
                 else
                 {

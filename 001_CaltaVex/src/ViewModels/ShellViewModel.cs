@@ -327,7 +327,7 @@ namespace CaltaVex.ViewModels
 					// only when the server reports CanCreate; if creation fails, sign-in fails.
 					if (!result.Result)
 					{
-						if (result.CanCreate && !CreateContact()) return false;
+						if (!result.CanCreate || !CreateContact()) return false;
 						result = api.Login(ActiveDirectoryUser.EmailAddress, ActiveDirectoryUser.Sid.Value, true);
 						if (result == null || !result.Result) return false;
 					}

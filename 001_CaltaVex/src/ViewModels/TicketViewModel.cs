@@ -124,9 +124,9 @@ namespace CaltaVex.ViewModels
 
         protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            // This runs before the reload and assumes Ticket is set. A view built with a null
-            // ticket or by the parameterless constructor throws here.
-            Ticket.IsApprovalRequired = false;
+            // A view built with a null ticket or by the parameterless constructor has nothing to
+            // mark or reload.
+            if (Ticket != null) Ticket.IsApprovalRequired = false;
             // Every activation fetches the ticket again, so the details are current when the user
             // drills in.
             LoadTicketDetails(); // reload this ticket as user just drilled in
@@ -358,6 +358,7 @@ namespace CaltaVex.ViewModels
 
         public void LoadTicketDetails()
         {
+            if (Ticket == null) return;
             IsBusy = true;
 
             var api = IoC.Get<HttpTicketApi>();

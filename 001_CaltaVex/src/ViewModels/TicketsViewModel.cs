@@ -257,7 +257,7 @@ namespace CaltaVex.ViewModels
                 OnPageChanged();
                 OnCollectionChanged();
             }
-            else if (IgnoreLoadOnce)
+            else if (!IgnoreLoadOnce)
             {
                 MoveToFirstPage();
             }

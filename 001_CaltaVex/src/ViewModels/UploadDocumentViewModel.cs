@@ -304,7 +304,12 @@ namespace CaltaVex.ViewModels
             {
                 // IsBusy must be cleared before TryClose, because CanClose refuses while busy.
                 ProgressValue = 100;
-                ProgressMessage = "Complete";
+                ProgressMessage = args.Error == null ? "Complete" : "Failed";
+                if (args.Error != null)
+                {
+                    Log.Error("Upload files to ticket fail.", args.Error);
+                    AppBootstrapper.ShowInformationDialog("Upload Files to Ticket", args.Error.Message);
+                }
                 IsBusy = false;
                 TryCloseAsync();
             };

@@ -54,7 +54,7 @@ namespace CaltaVex.Views
                 MessageText.Text = MessageText.Text == null
                     ? Environment.NewLine
                     : MessageText.Text.Insert(MessageText.CaretIndex, Environment.NewLine);
-                MessageText.CaretIndex = caretIndex + 1;
+                MessageText.CaretIndex = caretIndex + Environment.NewLine.Length;
             }
             else if (e.Key == Key.Return)
             {

@@ -23,14 +23,17 @@ namespace CaltaVex.Views
 
             if (mouseOverDesc != null)
             {
-                mouseOverDesc.AddValueChanged(this, (param0, param1) =>
+                System.EventHandler onMouseOver = (param0, param1) =>
                 {
                     var m = DataContext as ViewModels.NotificationsPopupViewModel;
 
                     if(m == null) return;
 
                     m.IsMouseOver = IsMouseOver;
-                });
+                };
+                mouseOverDesc.AddValueChanged(this, onMouseOver);
+                // The descriptor holds its listeners strongly, so a closed window lets go of it.
+                Closed += (param0, param1) => mouseOverDesc.RemoveValueChanged(this, onMouseOver);
             }
         }
 

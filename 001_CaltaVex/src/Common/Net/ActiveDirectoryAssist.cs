@@ -73,11 +73,13 @@ namespace CaltaVex.Common.Net
         private static string GetDomainContext()
         {
             try {
-                var rootDse = new DirectoryEntry("LDAP://RootDSE");
-                // defaultNamingContext is the domain's root container, used to scope the principal
-                // search.
-                var result = rootDse.Properties["defaultNamingContext"].Value as string;
-                return result;
+                using (var rootDse = new DirectoryEntry("LDAP://RootDSE"))
+                {
+                    // defaultNamingContext is the domain's root container, used to scope the
+                    // principal search.
+                    var result = rootDse.Properties["defaultNamingContext"].Value as string;
+                    return result;
+                }
             }
             catch (Exception ex) {
                 Log.Warn("Retrieve DomainContext through DirectoryEntry 'LDAP://RootDSE' fail.", ex);

@@ -91,7 +91,7 @@ namespace CaltaVex.Repository.Server
             // text.
             query.Add("IsSs", true.ToString());
 
-            query.Add("Lang", CultureInfo.CurrentCulture.Name);
+            query.Add("Lang", CultureInfo.CurrentUICulture.Name);
 
             Uri queryUri = PathConfig.GetQueryUri(query);
             return queryUri;

@@ -161,6 +161,7 @@ namespace CaltaVex.Repository.Server
             catch (Exception ex)
             {
                 Log.Error("Save ticket note fail.", ex);
+                throw;
             }
         }
 
