@@ -38,13 +38,14 @@ namespace CaltaVex
 
         /// <summary>
         /// Runs the action with the exception when the task faulted: the single inner exception of
-        /// its AggregateException, or the AggregateException itself when it holds several.
+        /// its AggregateException, or the AggregateException itself when it holds several. A
+        /// cancelled task (such as an HTTP timeout) fails too, with a TaskCanceledException.
         /// </summary>
         public static Task<T> Error<T>(this Task<T> task, Action<Exception> action, bool executeSynchronously = true, TaskContinuationOptions options = TaskContinuationOptions.OnlyOnFaulted)
         {
             return task.ContinueWith(t =>
             {
-                if (t.IsFaulted) action(Unwrap(t.Exception));
+                if (t.IsFaulted || t.IsCanceled) action(Unwrap(t));
                 return t;
             }, CancellationToken.None, ContinuationOptions(executeSynchronously, options), TaskScheduler.Default).Unwrap();
         }
@@ -54,14 +55,15 @@ namespace CaltaVex
         {
             return task.ContinueWith(t =>
             {
-                if (t.IsFaulted) action(Unwrap(t.Exception));
+                if (t.IsFaulted || t.IsCanceled) action(Unwrap(t));
                 return t;
             }, CancellationToken.None, ContinuationOptions(executeSynchronously, options), TaskScheduler.Default).Unwrap();
         }
 
-        private static Exception Unwrap(AggregateException aex)
+        private static Exception Unwrap(Task task)
         {
-            AggregateException flat = aex.Flatten();
+            if (task.IsCanceled) return new TaskCanceledException(task);
+            AggregateException flat = task.Exception.Flatten();
             return flat.InnerExceptions.Count == 1 ? flat.InnerExceptions[0] : flat;
         }
 

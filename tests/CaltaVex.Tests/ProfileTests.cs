@@ -20,6 +20,7 @@ namespace CaltaVex.Tests
         public void SelectingAPhoneMakesItTheOnlyDefaultInTheSavedDetails()
         {
             var editor = new EditMyDetailsViewModel();
+            Assert.Equal("Phone", editor.PhoneGroup.GroupName);
             Assert.Empty(editor.PhoneGroup.Items);
             var phones = new[] { new PhoneDetail { IsDefault = true }, new PhoneDetail(), new PhoneDetail() };
             editor.PhoneGroup.SetOptions(phones.Select(p => new PhoneDetailViewModel(p)));

@@ -29,7 +29,7 @@ namespace CaltaVex.Repository
         private static string _etag;
         private static string _lang;
         /// <summary>
-        /// Resolved once from the current culture and reused, so later culture changes are not
+        /// Resolved once from the current UI culture and reused, so later culture changes are not
         /// picked up.
         /// </summary>
         public static string Lang
@@ -38,7 +38,7 @@ namespace CaltaVex.Repository
             {
                 if (_lang != null) return _lang;
 
-                _lang = CultureInfo.CurrentCulture.ThreeLetterISOLanguageName;
+                _lang = CultureInfo.CurrentUICulture.ThreeLetterISOLanguageName;
                 return _lang;
             }
         }

@@ -138,12 +138,11 @@ namespace CaltaVex.ViewModels
 
             var client=IoC.Get<HttpGeneralApi>();
 
-            // The success handler runs only for a completed task, and the error handler only for a
-            // faulted one; a cancelled one (such as a timeout) only clears IsBusy.
+            // The success handler runs only for a completed task, and the error handler for a
+            // faulted or cancelled one.
             client.GetClientLinkAsync(Id)
                 .Success(Onsuccess, false, TaskContinuationOptions.OnlyOnRanToCompletion)
-                .Error(OnError, false, TaskContinuationOptions.OnlyOnFaulted)
-                .ContinueWith(t => { if (t.IsCanceled) IsBusy = false; });
+                .Error(OnError, false, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private void OnError(Exception ex)
