@@ -454,7 +454,6 @@ namespace CaltaVex.ViewModels
                 if (!ShowRead)
                 {
                     Notifications.RemoveRange(children);
-                    PublishNotificationCount();
                 }
                 else
                 {
@@ -462,8 +461,8 @@ namespace CaltaVex.ViewModels
                     {
                         child.Viewed = true;
                     }
-                    PublishNotificationCount();
                 }
+                PublishNotificationCount();
             });
         }
 
@@ -501,7 +500,6 @@ namespace CaltaVex.ViewModels
                 if (!ShowRead)
                 {
                     Notifications.Clear();
-                    PublishNotificationCount();
                 }
                 else
                 {
@@ -509,8 +507,8 @@ namespace CaltaVex.ViewModels
                     {
                         child.Viewed = true;
                     }
-                    PublishNotificationCount();
                 }
+                PublishNotificationCount();
             });
         }
 

@@ -304,9 +304,10 @@ namespace CaltaVex.ViewModels
             {
                 // IsBusy must be cleared before TryClose, because CanClose refuses while busy.
                 ProgressValue = 100;
-                ProgressMessage = args.Error == null ? "Complete" : "Failed";
+                ProgressMessage = "Complete";
                 if (args.Error != null)
                 {
+                    ProgressMessage = "Failed";
                     Log.Error("Upload files to ticket fail.", args.Error);
                     AppBootstrapper.ShowInformationDialog("Upload Files to Ticket", args.Error.Message);
                 }
