@@ -7,9 +7,9 @@ namespace BrideMex.Messaging.ServiceModel
     /// <summary>
     /// Both routes bind to the same request; without a path segment Channel stays null.
     /// </summary>
-    [RouteAttribute("/dashboard", "GET", Summary = "This service is for test purpose")]
-    [RouteAttribute("/dashboard/{Channel}", "GET", Summary = "This service is for test purpose")]
-    [RestrictAttribute(VisibilityTo = RequestAttributes.InternalNetworkAccess)]
+    [Route("/dashboard", "GET", Summary = "This service is for test purpose")]
+    [Route("/dashboard/{Channel}", "GET", Summary = "This service is for test purpose")]
+    [Restrict(VisibilityTo = RequestAttributes.InternalNetworkAccess)]
     public class Dashboard : IReturn<DashboardResponse>
     {
         public string Channel { get; set; }

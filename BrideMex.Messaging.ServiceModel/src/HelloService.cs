@@ -5,9 +5,9 @@ namespace BrideMex.Messaging.ServiceModel
     /// <summary>
     /// The three routes share this request; Name is null on "/hello".
     /// </summary>
-    [RouteAttribute("/hello")]
-    [RouteAttribute("/hello/{Name}")]
-    [RouteAttribute("/hello/{Name}/test")]
+    [Route("/hello")]
+    [Route("/hello/{Name}")]
+    [Route("/hello/{Name}/test")]
     public class Hello : IReturn<HelloResponse>
     {
         public string Name { get; set; }

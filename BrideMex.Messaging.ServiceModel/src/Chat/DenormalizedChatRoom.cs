@@ -14,34 +14,34 @@ namespace BrideMex.Messaging.ServiceModel.Chat
         /// Short wire names keep payloads small; renaming a DataMember Name breaks existing
         /// clients.
         /// </summary>
-        [ApiMemberAttribute(Description = "Room Id")]
+        [ApiMember(Description = "Room Id")]
         [DataMember(Name = "rid", EmitDefaultValue = false)]
         public string RoomId { get; set; }
 
-        [ApiMemberAttribute(Description = "Room short display name. Ticket Id for ticket chat room")]
+        [ApiMember(Description = "Room short display name. Ticket Id for ticket chat room")]
         [DataMember(Name = "dn", EmitDefaultValue = false)]
         public string DisplayName { get; set; }
 
-        [ApiMemberAttribute(Description = "Room's summary")]
+        [ApiMember(Description = "Room's summary")]
         [DataMember(Name = "s", EmitDefaultValue = false)]
         public string Summary { get; set; }
 
-        [ApiMemberAttribute(Description = "Company Name")]
+        [ApiMember(Description = "Company Name")]
         [DataMember(Name = "cn", EmitDefaultValue = false)]
         public string CompanyName { get; set; }
 
         /// <summary>
         /// Only the ticket room type is documented as allowed.
         /// </summary>
-        [ApiAllowableValuesAttribute("RoomType", Constants.RoomTicketType)]
-        [ApiMemberAttribute(Description = "Room type")]
+        [ApiAllowableValues("RoomType", Constants.RoomTicketType)]
+        [ApiMember(Description = "Room type")]
         [DataMember(Name = "t", EmitDefaultValue = false)]
         public string Type { get; set; }
 
         /// <summary>
         /// TypeId of zero is omitted from the payload.
         /// </summary>
-        [ApiMemberAttribute(Description = "Room type's id. (ticket id)")]
+        [ApiMember(Description = "Room type's id. (ticket id)")]
         [DataMember(Name = "tid", EmitDefaultValue = false)]
         public int TypeId { get; set; }
     }

@@ -4,7 +4,7 @@ using ServiceStack;
 
 namespace BrideMex.Messaging.ServiceModel.Notify
 {
-    [ApiAttribute("New notification arrive")]
+    [Api("New notification arrive")]
     [DataContract]
     public class NewNotification: IServerEventDto
     {
@@ -19,14 +19,14 @@ namespace BrideMex.Messaging.ServiceModel.Notify
         /// <summary>
         /// New notification object.
         /// </summary>
-        [ApiMemberAttribute(Description = "New notification object")]
+        [ApiMember(Description = "New notification object")]
         [DataMember(Name = "n")]
         public Notification New { get; set; }
 
         /// <summary>
         /// Timeout before notifiation popup
         /// </summary>
-        [ApiMemberAttribute(Description = "Timeout on notification popup. (timeout for non-special notification.")]
+        [ApiMember(Description = "Timeout on notification popup. (timeout for non-special notification.")]
         [DataMember(Name = "to", EmitDefaultValue = false)]
         public int? Timeout { get; set; }
         #endregion

@@ -8,44 +8,44 @@ namespace BrideMex.Messaging.ServiceModel.Notify
     [DataContract]
     public class Notification
     {
-        [ApiMemberAttribute(Description = "Notification Id")]
+        [ApiMember(Description = "Notification Id")]
         [DataMember(Name = "id")]
         public string Id { get; set; }
 
-        [ApiMemberAttribute(Description = "Create UTC")]
+        [ApiMember(Description = "Create UTC")]
         [DataMember(Name = "dt")]
         public DateTime CreateUtc { get; set; }
 
-        [ApiMemberAttribute(Description = "Notification type")]
-        [ApiAllowableValuesAttribute("Type", "0 default", "1 ticket", "2 ticket note", "20 global")]
+        [ApiMember(Description = "Notification type")]
+        [ApiAllowableValues("Type", "0 default", "1 ticket", "2 ticket note", "20 global")]
         [DataMember(Name = "t")]
         public int Type { get; set; }
 
-        [ApiMemberAttribute(Description = "Type Id, (ticket id for type as ticket)")]
+        [ApiMember(Description = "Type Id, (ticket id for type as ticket)")]
         [DataMember(Name = "tId")]
         public int TypeId { get; set; }
 
-        [ApiMemberAttribute(Description = "message")]
+        [ApiMember(Description = "message")]
         [DataMember(Name = "msg")]
         public string Message { get; set; }
 
-        [ApiMemberAttribute(Description = "Hyper link for notification")]
+        [ApiMember(Description = "Hyper link for notification")]
         [DataMember(Name = "url")]
         public string Link { get; set; }
 
         /// <summary>
         /// Sent only when true, so a missing "v" means not viewed.
         /// </summary>
-        [ApiMemberAttribute(Description = "If user is viewd, it should be false")]
+        [ApiMember(Description = "If user is viewd, it should be false")]
         [DataMember(Name = "v", EmitDefaultValue = false)]
         public bool Viewed { get; set; }
 
-        [ApiMemberAttribute(Description = "Notification priority.")]
-        [ApiAllowableValuesAttribute("Priority", "0 None", "1 Dismiss", "2 Support")]
+        [ApiMember(Description = "Notification priority.")]
+        [ApiAllowableValues("Priority", "0 None", "1 Dismiss", "2 Support")]
         [DataMember(Name = "p")]
         public int Priority { get; set; }
 
-        [ApiMemberAttribute(Description = "Expire time in UTC")]
+        [ApiMember(Description = "Expire time in UTC")]
         [DataMember(Name = "exp")]
         public DateTime? ExpiresUtc { get; set; }
     }

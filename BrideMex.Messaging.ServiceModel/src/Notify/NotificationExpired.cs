@@ -5,7 +5,7 @@ using ServiceStack;
 
 namespace BrideMex.Messaging.ServiceModel.Notify
 {
-    [ApiAttribute("Notification expired. It happens to global notifications, remove those notifications from list if there is.")]
+    [Api("Notification expired. It happens to global notifications, remove those notifications from list if there is.")]
     [DataContract]
     public class NotificationExpired: IServerEventDto
     {
@@ -19,7 +19,7 @@ namespace BrideMex.Messaging.ServiceModel.Notify
         /// <summary>
         /// Expired notification's id.
         /// </summary>
-        [ApiMemberAttribute(Description = "Notification's id")]
+        [ApiMember(Description = "Notification's id")]
         [DataMember(Name = "id")]
         public string Id { get; set; }
         #endregion
