@@ -50,14 +50,13 @@ namespace CaltaVex.Common.Net
             var subnetId = GetIpV4SubnetId(byteGateway, byteSubnetMask);
             var broadcastId = GetIpV4BroadcastId(subnetId, byteSubnetMask);
 
-            var detail = new SubnetDetail
+            return new SubnetDetail
             {
                 HostAddress = gateway,
                 SubnetMask = subnetMask,
                 SubnetId = new IPAddress(subnetId),
                 BroadcastAddress = new IPAddress(broadcastId)
             };
-            return detail;
         }
 
         public static bool IsIpInRange(this SubnetDetail detail, IPAddress address)
