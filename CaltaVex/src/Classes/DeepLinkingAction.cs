@@ -15,10 +15,10 @@ namespace CaltaVex.Classes
             this.Value = value;
             this.Action = action;
         }
-        public void Excute(ShellViewModel svm, Boolean startAction = false)
+        public void Execute(ShellViewModel svm, Boolean startAction = false)
         {
             // The callback runs only when neither it nor the view model is reported null.
-            if (!(NetEx.AnyNull(this.Action, svm)))
+            if (!NetEx.AnyNull(this.Action, svm))
                 this.Action(this.Value, svm, startAction);
         }
         public bool IsMinimize()
@@ -28,7 +28,7 @@ namespace CaltaVex.Classes
         public bool IsPasswordless()
         {
             // Plain string.Equals: ordinal and case-sensitive, and a null Key throws here.
-            return ((this.Key).Equals("passwordless"));
+            return this.Key.Equals("passwordless");
         }
     }
 }

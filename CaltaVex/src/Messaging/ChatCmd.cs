@@ -37,7 +37,7 @@ namespace CaltaVex.Messaging
 
                 foreach (var link in actions)
                 {
-                    link.Excute(shell, false);
+                    link.Execute(shell, false);
                 }
             });
         }

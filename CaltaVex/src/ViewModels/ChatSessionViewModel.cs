@@ -115,14 +115,14 @@ namespace CaltaVex.ViewModels
 		}
 		private bool _noMoreHistory;
 
-		public string LastEvaludatedId
+		public string LastEvaluatedId
 		{
 			get { return _lastEvaluatedId; }
 			set
 			{
 				if (_lastEvaluatedId == value) return;
 				_lastEvaluatedId = value;
-				NotifyOfPropertyChange(() => LastEvaludatedId);
+				NotifyOfPropertyChange(() => LastEvaluatedId);
 				NotifyOfPropertyChange(() => CanLoadHistory);
 				NotifyOfPropertyChange(() => LoadHistoryVisible);
 			}
@@ -133,8 +133,8 @@ namespace CaltaVex.ViewModels
 		{
 			get
 			{
-				// Once Initialized, a null LastEvaludatedId means the history is exhausted.
-				return !IsBusy && Initialized && LastEvaludatedId != null;
+				// Once Initialized, a null LastEvaluatedId means the history is exhausted.
+				return !IsBusy && Initialized && LastEvaluatedId != null;
 			}
 		}
 		public bool LoadHistoryVisible
@@ -731,13 +731,13 @@ namespace CaltaVex.ViewModels
 		{
 			if (IsBusy) return;
 			// After the first page, a null LastEvaluatedId means the server has no older messages.
-			if (Initialized && LastEvaludatedId == null) return; //no more history
+			if (Initialized && LastEvaluatedId == null) return; //no more history
 
 			var request = new GetChatRoom
 			{
 				Type = Type,
 				TypeId = TypeId,
-				LastEvaluatedId = LastEvaludatedId,
+				LastEvaluatedId = LastEvaluatedId,
 				NumMessages = limit,
 				RoomDetail = includeDetail
 			};
@@ -785,9 +785,9 @@ namespace CaltaVex.ViewModels
 			// Only reached when a view exists. Without a view Initialized stays false, so the next
 			// activation repeats the full load.
 			Initialized = true;
-			LastEvaludatedId = messages.LastEvaluatedId;
+			LastEvaluatedId = messages.LastEvaluatedId;
 			// For example, a page whose LastEvaluatedId is null hides Load History for good.
-			NoMoreHistory = LastEvaludatedId == null;
+			NoMoreHistory = LastEvaluatedId == null;
 		}
 
 		public void RefreshRoom(ChatRoom room)

@@ -112,7 +112,7 @@ namespace CaltaVex.ViewModels
             }
         }
 
-        public string LastEvaludatedId
+        public string LastEvaluatedId
         {
             get { return _lastEvaluatedId; }
             set
@@ -121,7 +121,7 @@ namespace CaltaVex.ViewModels
                 // CanLoadHistory and LoadHistoryVisible change with it.
                 if (_lastEvaluatedId == value) return;
                 _lastEvaluatedId = value;
-                NotifyOfPropertyChange(() => LastEvaludatedId);
+                NotifyOfPropertyChange(() => LastEvaluatedId);
                 NotifyOfPropertyChange(() => CanLoadHistory);
                 NotifyOfPropertyChange(() => LoadHistoryVisible);
             }
@@ -194,7 +194,7 @@ namespace CaltaVex.ViewModels
 
         public bool CanLoadHistory
         {
-            get { return !IsBusy && Initialized && LastEvaludatedId != null; }
+            get { return !IsBusy && Initialized && LastEvaluatedId != null; }
         }
 
         public bool LoadHistoryVisible
@@ -393,12 +393,12 @@ namespace CaltaVex.ViewModels
             });
         }
 
-        private void OnJoinRoomSuccess(ClientJoinTicketChatResponse obj)
+        private void OnJoinRoomSuccess(ClientJoinTicketChatResponse response)
         {
             // JoinChatBusy is cleared before the null check, so the join button is re-enabled even
             // when the response is empty.
             JoinChatBusy = false;
-            if (obj == null || obj.Room == null)
+            if (response == null || response.Room == null)
             {
                 Log.ErrorFormat("Join room success with result empty. Type: {0}, TypeId: {1}", Type, TypeId);
                 return;
@@ -406,9 +406,9 @@ namespace CaltaVex.ViewModels
 
             Execute.BeginOnUIThread(() =>
             {
-                RefreshRoom(obj.Room);
+                RefreshRoom(response.Room);
                 if (_eventAggregator == null) return;
-                _eventAggregator.PublishOnUIThreadAsync(obj);
+                _eventAggregator.PublishOnUIThreadAsync(response);
             });
         }
 
@@ -436,13 +436,13 @@ namespace CaltaVex.ViewModels
             // Only one request runs at a time. Before Initialized, a null cursor requests the
             // newest page; after it, a null cursor means history is exhausted.
             if (IsBusy) return;
-            if (Initialized && LastEvaludatedId == null) return;
+            if (Initialized && LastEvaluatedId == null) return;
 
             var request = new GetChatRoom
             {
                 Type = Type,
                 TypeId = TypeId,
-                LastEvaluatedId = LastEvaludatedId,
+                LastEvaluatedId = LastEvaluatedId,
                 NumMessages = limit,
                 RoomDetail = includeDetail
             };
@@ -479,8 +479,7 @@ namespace CaltaVex.ViewModels
 
         public void GetEngineerState()
         {
-            var engineer = Engine;
-            engineer.ServiceClient.ChannelStateAsync().Success(OnGetStateSuccess).Error(OnGetStateError);
+            Engine.ServiceClient.ChannelStateAsync().Success(OnGetStateSuccess).Error(OnGetStateError);
         }
 
         private static void OnGetStateError(Exception ex)
@@ -503,9 +502,9 @@ namespace CaltaVex.ViewModels
             // Initialized is set only when a view received the history. Without a view, the next
             // activation loads the first page again.
             Initialized = true;
-            LastEvaludatedId = messages.LastEvaluatedId;
+            LastEvaluatedId = messages.LastEvaluatedId;
             // A page with no LastEvaluatedId ends paging.
-            NoMoreHistory = LastEvaludatedId == null;
+            NoMoreHistory = LastEvaluatedId == null;
         }
 
         private bool ScrollViewerIsAtTop()
@@ -535,7 +534,7 @@ namespace CaltaVex.ViewModels
             // Clearing both Initialized and the cursor makes the next GetChatRoomAsync start again
             // from the newest messages instead of stopping.
             Initialized = false;
-            LastEvaludatedId = null;
+            LastEvaluatedId = null;
             var view = GetView() as IChatDocView;
             if (view == null) return;
             view.ClearChatDocument();

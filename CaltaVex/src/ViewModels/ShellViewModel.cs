@@ -76,7 +76,7 @@ namespace CaltaVex.ViewModels
 					}
 
 					foreach (DeepLinkingAction action in deepLinkingActions)
-						action.Excute(this, startAction: false);
+						action.Execute(this, startAction: false);
 
 					AppBootstrapper.ChangeRootViewStatus(WindowState.Normal, false);
 				});
@@ -294,7 +294,7 @@ namespace CaltaVex.ViewModels
       private void PasswordlessAction(DeepLinkingAction action)
 		{
             Execute.BeginOnUIThread(() => AppBootstrapper.WindowManager.ShowWindow(_loginViewModel));
-			action.Excute(this, startAction: false);
+			action.Execute(this, startAction: false);
 		}
 
 		private Task<bool> AttemptLoginAsync()
@@ -471,7 +471,7 @@ namespace CaltaVex.ViewModels
 			{
 				foreach (var action in _onStartActions)
 				{
-					action.Excute(this, startAction: true);
+					action.Execute(this, startAction: true);
 				}
 			}
 			_onStartActions = null;
@@ -505,7 +505,7 @@ namespace CaltaVex.ViewModels
 
 			if (config.UserConfig.ShowApproval) menus.Add(Items.OfType<ApprovalTicketsViewModel>().FirstOrDefault() ?? new ApprovalTicketsViewModel() { Parent = this });
 
-			menus.AddRange(GetLinkMenus(exist, config.MainMenus, 0));
+			menus.AddRange(GetLinkMenus(exist, config.MainMenus, Constants.MenuGroupMain));
 
 			if (config.UserConfig.ShowLearning)
 			{
@@ -513,11 +513,11 @@ namespace CaltaVex.ViewModels
 				menus.AddRange(GetLearningMenus(config.LearningTabs));
 			}
 
-			menus.AddRange(GetLinkMenus(exist, config.LearningMenus, 1));
+			menus.AddRange(GetLinkMenus(exist, config.LearningMenus, Constants.MenuGroupLearning));
 
 			if (config.UserConfig.ShowRecommendations) menus.Add(Items.OfType<RecommendationsViewModel>().FirstOrDefault() ?? new RecommendationsViewModel() { Parent = this });
 
-			menus.AddRange(GetLinkMenus(exist, config.RecommendationMenus, 2));
+			menus.AddRange(GetLinkMenus(exist, config.RecommendationMenus, Constants.MenuGroupRecommendation));
 
 			if (config.UserConfig.ShowInvoice)
 			{
@@ -527,7 +527,7 @@ namespace CaltaVex.ViewModels
 				else menus.Add(Items.OfType<InvoicesViewModel>().FirstOrDefault() ?? new InvoicesViewModel() { Parent = this });
 			}
 			
-			menus.AddRange(GetLinkMenus(exist, config.InvoiceMenus, 3));
+			menus.AddRange(GetLinkMenus(exist, config.InvoiceMenus, Constants.MenuGroupInvoices));
 
 			// Link menus still left in the dictionary were not matched by any server menu id and
 			// are disposed.
@@ -542,7 +542,7 @@ namespace CaltaVex.ViewModels
 				.ToArray();
 			foreach (var learningMenu in learningMenus)
 			{
-				var vm = exist.FirstOrDefault(exist1 => exist1.LearningCategory.Id == learningMenu.Id);
+				var vm = exist.FirstOrDefault(category => category.LearningCategory.Id == learningMenu.Id);
 				if (vm == null) yield return new LearningCategoryViewModel(learningMenu) { Parent = this };
 				else
 				{
@@ -592,9 +592,7 @@ namespace CaltaVex.ViewModels
 				Phone = ActiveDirectoryUser.Phone,
 				AccountSid = ActiveDirectoryUser.Sid.Value
 			};
-			bool result = api.CreateContact(request);
-
-			return result;
+			return api.CreateContact(request);
 		}
 
 		/// <summary>

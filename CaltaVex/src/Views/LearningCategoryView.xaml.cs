@@ -6,7 +6,7 @@ namespace CaltaVex.Views
 	public partial class LearningCategoryView : UserControl
 	{
 		/// <summary>
-		/// Code-behind only loads the XAML; its list box ListBoxInvoices shows the lessons (FilteredItems).
+		/// Code-behind only loads the XAML; its list box ListBoxLessons shows the lessons (FilteredItems).
 		/// </summary>
 		public LearningCategoryView()
 		{
