@@ -102,7 +102,7 @@ namespace CaltaVex
 
                 // The tray icon is created after the shell window, so that restoring from the tray
                 // has a main window to show.
-                CaltaVex.Classes.SystemTray.CreateTrayIcon();
+                SystemTray.CreateTrayIcon();
             }
         }
 
@@ -266,8 +266,8 @@ namespace CaltaVex
                 // Cached after the first successful load. A missing file returns null and is
                 // checked again on the next access.
                 if (_logo != null) return _logo;
-                var asm = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                var logoPath = Path.Combine(asm, LogoFilename);
+                var asmPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                var logoPath = Path.Combine(asmPath, LogoFilename);
 
                 if (!File.Exists(logoPath)) return null;
 

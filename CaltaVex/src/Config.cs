@@ -14,14 +14,12 @@ namespace CaltaVex {
         /// </summary>
         private static Key? ConvertToKey(int value)
         {
-            var key = (Key) value;
-            return key;
+            return (Key) value;
         }
 
         private static KeyModifier? ConvertToKeyModifier(int value)
         {
-            var keyModifier = (KeyModifier) value;
-            return keyModifier;
+            return (KeyModifier) value;
         }
 
         /// <summary>
@@ -106,7 +104,7 @@ namespace CaltaVex {
             using (var subKey = LocalMachineReadKey) {
                 // The value 2 is returned when the machine key has no RtmTransport value. Users
                 // cannot override this setting.
-                return subKey.GetValueEx(KeyRtmTransport, 2, value => value);
+                return subKey.GetValueEx(KeyRtmTransport, Constants.TransportAutoDetect, value => value);
             }
         }
 
@@ -128,7 +126,7 @@ namespace CaltaVex {
                 var value = subKey.GetStringValue(KeyLearningHeader);
                 return !string.IsNullOrWhiteSpace(value)
                            ? value
-                           : ClientUiSettingCache.GetMenuGroup(1).Name; //fallback to server settings
+                           : ClientUiSettingCache.GetMenuGroup(Constants.MenuGroupLearning).Name; //fallback to server settings
             }
         }
 
@@ -137,7 +135,7 @@ namespace CaltaVex {
                 var value = subKey.GetStringValue(KeyLearningName);
                 return !string.IsNullOrWhiteSpace(value)
                            ? value
-                           : ClientUiSettingCache.GetMenuItem(4).Name; //fallback to server settings
+                           : ClientUiSettingCache.GetMenuItem(Constants.MenuItemLearningCentre).Name; //fallback to server settings
             }
         }
 

@@ -29,10 +29,10 @@ namespace CaltaVex
 		/// </summary>
 		public static readonly IDictionary<int, IMenuInfo> DefaultMenuGroupInfos = new Dictionary<int, IMenuInfo>
 			                                                                          {
-				                                                                          { 0, new MenuInfo{ Name = "Service",         Icon = "icon-std-profile"   } },
-				                                                                          { 1, new MenuInfo{ Name = "Learning",        Icon = "icon-std-lightbulb" } },
-				                                                                          { 2, new MenuInfo{ Name = "Recommendations", Icon = "icon-std-map-pin"   } },
-				                                                                          { 3, new MenuInfo{ Name = "Invoices",        Icon = "icon-std-money"     } }
+				                                                                          { MenuGroupMain, new MenuInfo{ Name = "Service",         Icon = "icon-std-profile"   } },
+				                                                                          { MenuGroupLearning, new MenuInfo{ Name = "Learning",        Icon = "icon-std-lightbulb" } },
+				                                                                          { MenuGroupRecommendation, new MenuInfo{ Name = "Recommendations", Icon = "icon-std-map-pin"   } },
+				                                                                          { MenuGroupInvoices, new MenuInfo{ Name = "Invoices",        Icon = "icon-std-money"     } }
 			                                                                          };
 
 		/// <summary>
@@ -40,16 +40,16 @@ namespace CaltaVex
 		/// </summary>
 		public static readonly IDictionary<int, IMenuInfo> DefaultMenuItemInfos = new Dictionary<int, IMenuInfo>
 			                                                                             {
-				                                                                             { 0, new MenuInfo{ Name = "My profile",         Icon = "icon-std-profile"     } },
-				                                                                             { 1, new MenuInfo{ Name = "Request support",    Icon = "icon-std-ticket"      } },
-				                                                                             { 2, new MenuInfo{ Name = "View tickets",       Icon = "icon-std-list"        } },
-				                                                                             { 3, new MenuInfo{ Name = "Approvals",          Icon = "icon-std-approve" } },
-				                                                                             { 4, new MenuInfo{ Name = "Learning center",    Icon = "icon-std-lightbulb" } },
-				                                                                             { 5, new MenuInfo{ Name = "Category search",    Icon = "icon-std-lightbulb"     } },
-				                                                                             { 6, new MenuInfo{ Name = "Recommendations",    Icon = "icon-std-map-pin"     } },
-				                                                                             { 7, new MenuInfo{ Name = "View invoices",      Icon = "icon-std-money"       } },
-				                                                                             { 8, new MenuInfo{ Name = "View invoices",      Icon = "icon-std-money"       } },
-				                                                                             { 9, new MenuInfo{ Name = "Notifications",      Icon = "icon-std-alarm-bell"  } }
+				                                                                             { MenuItemProfile, new MenuInfo{ Name = "My profile",         Icon = "icon-std-profile"     } },
+				                                                                             { MenuItemRequest, new MenuInfo{ Name = "Request support",    Icon = "icon-std-ticket"      } },
+				                                                                             { MenuItemTickets, new MenuInfo{ Name = "View tickets",       Icon = "icon-std-list"        } },
+				                                                                             { MenuItemApproval, new MenuInfo{ Name = "Approvals",          Icon = "icon-std-approve" } },
+				                                                                             { MenuItemLearningCentre, new MenuInfo{ Name = "Learning center",    Icon = "icon-std-lightbulb" } },
+				                                                                             { MenuItemLearningCate, new MenuInfo{ Name = "Category search",    Icon = "icon-std-lightbulb"     } },
+				                                                                             { MenuItemOpp, new MenuInfo{ Name = "Recommendations",    Icon = "icon-std-map-pin"     } },
+				                                                                             { MenuItemInvoices, new MenuInfo{ Name = "View invoices",      Icon = "icon-std-money"       } },
+				                                                                             { MenuItemConnectBooster, new MenuInfo{ Name = "View invoices",      Icon = "icon-std-money"       } },
+				                                                                             { MenuItemNotifications, new MenuInfo{ Name = "Notifications",      Icon = "icon-std-alarm-bell"  } }
 			                                                                             };
 
 		/// <summary>

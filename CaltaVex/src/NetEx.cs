@@ -121,8 +121,8 @@ namespace CaltaVex
         {
             if (uri == null) return null;
 
-            var s = new UriBuilder { Scheme = uri.Scheme, Host = uri.Host };
-            return s.Uri;
+            var builder = new UriBuilder { Scheme = uri.Scheme, Host = uri.Host };
+            return builder.Uri;
         }
         #endregion
 

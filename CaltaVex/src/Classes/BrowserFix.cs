@@ -37,10 +37,10 @@ namespace CaltaVex.Classes
         internal static void BrowserCheck()
         {
             var majorVersion = BrowserMajorVersion();
-            var checkBrowser = BrowserEmulationCheck();
+            var emulatedVersion = BrowserEmulationCheck();
             // The emulation level is rewritten only when no value was found or when its major
             // version differs from the installed browser.
-            if (checkBrowser == -1 || checkBrowser != majorVersion)
+            if (emulatedVersion == -1 || emulatedVersion != majorVersion)
             {
                 SetBrowserEmulation(majorVersion);
             }

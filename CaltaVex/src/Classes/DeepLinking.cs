@@ -249,20 +249,20 @@ namespace CaltaVex.Classes {
 
         // Only the text after the first colon is kept. An argument with no origin prefix whose
         // value holds a colon therefore loses everything up to and including that colon.
-        var comma = deepLink.IndexOf(':');
-        var lengthLess1 = deepLink.Length;
+        var colon = deepLink.IndexOf(':');
+        var length = deepLink.Length;
 
         string start;
 
-        if (comma < 0) {                 // no action, though string may not be empty.
+        if (colon < 0) {                 // no action, though string may not be empty.
           start = deepLink;
         }
-        else if (comma == lengthLess1 - 1) {        // origin: (empty)
+        else if (colon == length - 1) {        // origin: (empty)
           // A trailing colon, as in "scheme:", leaves nothing to run.
           start = string.Empty;
         }
         else {
-          start = deepLink.Substring(comma + 1);          // trim off origin portion: and convert back to a key value pair.
+          start = deepLink.Substring(colon + 1);          // trim off origin portion: and convert back to a key value pair.
         }
 
         // Strips the URI punctuation around the pair. This also removes any trailing '=', '/' or

@@ -39,9 +39,9 @@ namespace CaltaVex.Classes
             // MouseAction is read once here, so changing it after attach leaves the handler on the
             // old event; OnDetaching must see the same value to unhook it.
             if (MouseAction == MouseEventAction.MouseUp)
-                AssociatedObject.MouseUp += OnKeyPress;
+                AssociatedObject.MouseUp += OnMousePress;
             else if (MouseAction == MouseEventAction.MouseDown)
-                AssociatedObject.MouseDown += OnKeyPress;
+                AssociatedObject.MouseDown += OnMousePress;
             else
                 throw new ArgumentOutOfRangeException("KeyAction", string.Format("{0} is not support.", MouseAction));
         }
@@ -50,9 +50,9 @@ namespace CaltaVex.Classes
         {
             base.OnDetaching();
             if (MouseAction == MouseEventAction.MouseUp)
-                AssociatedObject.MouseUp -= OnKeyPress;
+                AssociatedObject.MouseUp -= OnMousePress;
             else if (MouseAction == MouseEventAction.MouseDown)
-                AssociatedObject.MouseDown -= OnKeyPress;
+                AssociatedObject.MouseDown -= OnMousePress;
             else
                 throw new ArgumentOutOfRangeException("KeyAction", string.Format("{0} is not support.", MouseAction));
         }
@@ -60,15 +60,15 @@ namespace CaltaVex.Classes
         /// <summary>
         /// Gesture values that are not a MouseGesture never fire the actions.
         /// </summary>
-        private void OnKeyPress(object sender, MouseEventArgs args)
+        private void OnMousePress(object sender, MouseEventArgs args)
         {
-            var keyGesture = Gesture as MouseGesture;
-            if (keyGesture == null)
+            var mouseGesture = Gesture as MouseGesture;
+            if (mouseGesture == null)
                 return;
 
             // Matches gets a null target because the gesture is checked against the event args
             // alone.
-            if (keyGesture.Matches(null, args))
+            if (mouseGesture.Matches(null, args))
                 InvokeActions(null);
         }
     }

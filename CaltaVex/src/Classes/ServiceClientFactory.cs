@@ -106,8 +106,7 @@ namespace CaltaVex.Classes
 
             // Each cookie becomes "name=value" joined by ";", the same shape ParseCookies splits,
             // so the string can be fed back in.
-            var cookieString = string.Join(";", cookies.Cast<Cookie>().Select(cookie => cookie.ToString()));
-            return cookieString;
+            return string.Join(";", cookies.Cast<Cookie>().Select(cookie => cookie.ToString()));
         }
 
         /// <summary>
@@ -187,8 +186,8 @@ namespace CaltaVex.Classes
             var domain = uri.Scheme + Uri.SchemeDelimiter + uri.Host;
             var hostUri = new Uri(domain);
 
-            var cookie = cache.Cookies.GetCookies(hostUri);
-            foreach (Cookie item in cookie)
+            var cookies = cache.Cookies.GetCookies(hostUri);
+            foreach (Cookie item in cookies)
             {
                 // A cookie with no expiry is passed without an Expires attribute and so stays a
                 // session cookie in the browser; otherwise the expiry goes in RFC 1123 form.

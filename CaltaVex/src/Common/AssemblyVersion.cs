@@ -20,9 +20,7 @@ namespace CaltaVex.Common
             // Empty string when no version is found.
             if (version == null) return string.Empty;
 
-            var buildString = version.ToString();
-
-            return buildString;
+            return version.ToString();
         }
 
         private static Version GetAssemblyVersion()

@@ -34,11 +34,11 @@ namespace CaltaVex.Common
 
         public void Initialize()
         {
-            Assembly currentAssemble = Assembly.GetExecutingAssembly();
+            Assembly currentAssembly = Assembly.GetExecutingAssembly();
             try {
                 // WPF compiles XAML and images into the "<assembly>.g" resource set, so its keys
                 // are the packed resource paths.
-                var resources = new ResourceManager(currentAssemble.GetName().Name + ".g", currentAssemble);
+                var resources = new ResourceManager(currentAssembly.GetName().Name + ".g", currentAssembly);
                 ResourceSet rs = resources.GetResourceSet(CultureInfo.CurrentCulture, true, true);
                 // Keys that are not standard icons map to null and are dropped; any failure leaves
                 // an empty set instead of null.
@@ -88,8 +88,7 @@ namespace CaltaVex.Common
         public BitmapImage GetIcon(string token, string def)
         {
             // The fallback is only tried when the token yields no image.
-            var bitmapImage = GetIcon(token) ?? GetIcon(def);
-            return bitmapImage;
+            return GetIcon(token) ?? GetIcon(def);
         }
 
         private static BitmapImage GetIcon(string name)

@@ -98,8 +98,7 @@ namespace CaltaVex.Common {
 			try {
 				// Only a DWORD unboxes to int; a QWORD or string value returns null, so the
 				// caller's default applies.
-				var value = key.GetValue(name, null) as int?;
-				return value;
+				return key.GetValue(name, null) as int?;
 			}
 			catch (Exception e) {
 				Log.Warn("Get Value from RegistryKey Error", e);

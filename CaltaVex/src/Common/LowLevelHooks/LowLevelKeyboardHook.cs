@@ -144,8 +144,7 @@ namespace CaltaVex.Common.LowLevelHooks
             try {
                 var hookStruct = (KBDLLHOOKSTRUCT) Marshal.PtrToStructure(lParam, typeof (KBDLLHOOKSTRUCT));
                 var key = KeyInterop.KeyFromVirtualKey(hookStruct.VkCode);
-                var message = new KeyMsg {Key = key, KeyboardEventName = eventName};
-                return message;
+                return new KeyMsg {Key = key, KeyboardEventName = eventName};
             }
             catch (Exception ex) {
                 Log.Warn("Convert to key message fail. lParam: " + lParam, ex);

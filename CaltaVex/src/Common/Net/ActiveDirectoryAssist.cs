@@ -77,8 +77,7 @@ namespace CaltaVex.Common.Net
                 {
                     // defaultNamingContext is the domain's root container, used to scope the
                     // principal search.
-                    var result = rootDse.Properties["defaultNamingContext"].Value as string;
-                    return result;
+                    return rootDse.Properties["defaultNamingContext"].Value as string;
                 }
             }
             catch (Exception ex) {

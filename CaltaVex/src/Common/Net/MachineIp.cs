@@ -79,8 +79,8 @@ namespace CaltaVex.Common.Net
         {
             NetworkInterface[] interfaceList = NetworkInterface.GetAllNetworkInterfaces();
 
-            foreach (var networkInterest in interfaceList) {
-                IPInterfaceProperties ipProperty = networkInterest.GetIPProperties();
+            foreach (var networkInterface in interfaceList) {
+                IPInterfaceProperties ipProperty = networkInterface.GetIPProperties();
                 GatewayIPAddressInformationCollection gatewayInformations = ipProperty.GatewayAddresses;
                 UnicastIPAddressInformationCollection unicastInformations = ipProperty.UnicastAddresses;
                 var gatewayAddress = FindIpv4GatewayAddress(gatewayInformations);
@@ -88,7 +88,7 @@ namespace CaltaVex.Common.Net
 
                 // Interfaces that are down or lack an IPv4 gateway or mask are skipped; the first
                 // usable one wins.
-                if (networkInterest.OperationalStatus != OperationalStatus.Up || NetEx.AnyNull(gatewayAddress, subnetMask)) continue;
+                if (networkInterface.OperationalStatus != OperationalStatus.Up || NetEx.AnyNull(gatewayAddress, subnetMask)) continue;
 
                 var result = NetworkAssist.GetSubnetDetail(gatewayAddress, subnetMask);
                 if (result != null) return result;
