@@ -25,8 +25,8 @@ namespace CaltaVex.Messaging
     public class MessagingEngine : IHandle<NetworkAvailable>, IHandle<IdleCheckResult>
     {
         private const int OfflineState = 0;
-        private const int AvailableState = 1;
-        private const int ActiveState = 2;
+        private const int AwayState = 1;
+        private const int AvailableState = 2;
 
         private readonly ICache _cache;
         private readonly ServerConfig _config;
@@ -116,8 +116,7 @@ namespace CaltaVex.Messaging
         public Task HandleAsync(IdleCheckResult message, CancellationToken cancellationToken)
         {
             IsUserActive = message.IsUserActive;
-            int newState = CalculateState(IsConnected());
-            State = newState;
+            State = CalculateState(IsConnected());
             return Task.CompletedTask;
         }
 
@@ -134,8 +133,7 @@ namespace CaltaVex.Messaging
                 return Task.CompletedTask;
             }
 
-            bool connected = IsConnected();
-            if (connected) return Task.CompletedTask;
+            if (IsConnected()) return Task.CompletedTask;
             Start(false);
             return Task.CompletedTask;
         }
@@ -433,19 +431,18 @@ namespace CaltaVex.Messaging
         /// State is set before meta and the explicit notification, so the server receives the
         /// recalculated state for this connection.
         /// </summary>
-        private void OnConnect(ServerEventConnect obj)
+        private void OnConnect(ServerEventConnect connect)
         {
-            bool connected = IsConnected();
-            State = CalculateState(connected);
+            State = CalculateState(IsConnected());
             UpdateMeta();
             OnStateChanged();
-            if (obj == null) return;
-            Log.Info($"[Messaging] OnConnect, Id: {obj.Id}, Heartbeat Interval: {obj.HeartbeatIntervalMs}, Idle Interval: {obj.IdleTimeoutMs}");
+            if (connect == null) return;
+            Log.Info($"[Messaging] OnConnect, Id: {connect.Id}, Heartbeat Interval: {connect.HeartbeatIntervalMs}, Idle Interval: {connect.IdleTimeoutMs}");
         }
 
-        private void OnUpdateStateSuccess(UpdateUserStateResponse obj)
+        private void OnUpdateStateSuccess(UpdateUserStateResponse res)
         {
-            if (obj == null)
+            if (res == null)
                 Log.WarnFormat("Update state success with response equal to null, SubscriptionId: {0}, isConnected: {1}",
                     _client == null ? null : _client.SubscriptionId,
                     IsConnected());
@@ -455,8 +452,8 @@ namespace CaltaVex.Messaging
                     return;
 
                 Log.DebugFormat("Update state success. Duration: {0}, State: {1}",
-                    obj.Duration,
-                    obj.State);
+                    res.Duration,
+                    res.State);
                 LogCookie("stateUpdate");
             }
         }
@@ -624,7 +621,7 @@ namespace CaltaVex.Messaging
         }
 
         /// <summary>
-        /// Connected users are active or available depending on idle detection; any disconnected
+        /// Connected users are available or away depending on idle detection; any disconnected
         /// state is offline.
         /// </summary>
         private int CalculateState(bool isConnected)
@@ -633,8 +630,8 @@ namespace CaltaVex.Messaging
                 return OfflineState;
 
             return IsUserActive
-                ? ActiveState
-                : AvailableState;
+                ? AvailableState
+                : AwayState;
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace CaltaVex.Messaging
     public static class MessagingGateWay
     {
         private const string DdGetChatRoomPath = "/api/Messaging/GetChatRoom";
-        private const string ChannelState = "/api/Messaging/ChannelState";
+        private const string ChannelStatePath = "/api/Messaging/ChannelState";
 
         /// <summary>
         /// Posts a presence update using the route the client resolves for the request type; a null
@@ -59,7 +59,7 @@ namespace CaltaVex.Messaging
             if  (client == null)
                 return TaskAsyncHelper.FromError<ChannelStateResponse>(new ArgumentNullException("client"));
 
-            Uri uri = Config.GetServiceUrl().ToUriWithPath(ChannelState);
+            Uri uri = Config.GetServiceUrl().ToUriWithPath(ChannelStatePath);
             return client.GetAsync<ChannelStateResponse>(uri.ToString());
         }
     

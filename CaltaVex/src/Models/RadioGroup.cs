@@ -19,7 +19,7 @@ namespace CaltaVex.Models
             set
             {
                 _GroupName = value;
-                this.NotifyOfPropertyChange(() => GroupName);
+                NotifyOfPropertyChange(() => GroupName);
             }
         } 
 

@@ -41,8 +41,7 @@ namespace CaltaVex.Repository
             try
             {
                 var content = File.ReadAllText(file.FullName);
-                var s = JsonConvert.DeserializeObject<ClientUiSettings>(content);
-                return s;
+                return JsonConvert.DeserializeObject<ClientUiSettings>(content);
             }
             catch (Exception ex)
             {

@@ -28,7 +28,7 @@ namespace CaltaVex.Repository
   /// </summary>
   public class ServerConfig
   {
-    private static readonly ServiceStack.Logging.ILog Log = ServiceStack.Logging.LogManager.GetLogger(typeof(ServerConfig));
+    private static readonly ILog Log = LogManager.GetLogger(typeof(ServerConfig));
 
     private readonly IEventAggregator _eventAggregator;
     private readonly Timer _timer;
@@ -66,16 +66,15 @@ namespace CaltaVex.Repository
       // there.
       if(Execute.InDesignMode)return;
       TimeSpan span = TimeSpan.FromMinutes(refresh);
-      TimerCallback cb = CallBack;
       // The first refresh fires one full period after construction, not at once; the period is the
       // configured refresh rate in minutes.
-      _timer = new Timer(cb, null, span, span);
+      _timer = new Timer(OnRefreshTimer, null, span, span);
       // Messaging keys are re-fetched every 5 minutes, first after 5, separately from the settings
       // refresh.
       _apiKeyTimer = new Timer(SyncApiKey, null, TimeSpan.FromMinutes(5), TimeSpan.FromMinutes(5));
     }
 
-    private void CallBack(object stateInfo)
+    private void OnRefreshTimer(object stateInfo)
     {
       // Timer ticks before sign-in, or after the cache is no longer authenticated, do nothing.
       if(!_cache.Authenticated)return;

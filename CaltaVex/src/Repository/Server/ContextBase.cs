@@ -36,8 +36,7 @@ namespace CaltaVex.Repository.Server
         {
             // Parsing an empty string gives an empty, writable collection that produces a
             // URL-encoded query string.
-            NameValueCollection query = HttpUtility.ParseQueryString(String.Empty);
-            return query;
+            return HttpUtility.ParseQueryString(String.Empty);
         }
 
     }

@@ -75,8 +75,7 @@ namespace CaltaVex.Repository.Server
 
             // This blocks the calling thread until the server answers, and any HTTP error is
             // thrown to the caller. It is not turned into a null result.
-            ClientConfigResponse response = _contextBase.ServiceClient.Get<ClientConfigResponse>(queryUri.ToString());
-            return response;
+            return _contextBase.ServiceClient.Get<ClientConfigResponse>(queryUri.ToString());
         }
 
         /// <summary>
@@ -93,8 +92,7 @@ namespace CaltaVex.Repository.Server
 
             query.Add("Lang", CultureInfo.CurrentUICulture.Name);
 
-            Uri queryUri = PathConfig.GetQueryUri(query);
-            return queryUri;
+            return PathConfig.GetQueryUri(query);
         }
 
         private void LogCookie(Uri queryUri)
@@ -175,8 +173,7 @@ namespace CaltaVex.Repository.Server
 
             try
             {
-                var bytes = queryUri.ToString().GetBytesFromUrl("*/*", RequestFilter);
-                return bytes;
+                return queryUri.ToString().GetBytesFromUrl("*/*", RequestFilter);
             }
             catch (Exception ex)
             {
@@ -190,11 +187,11 @@ namespace CaltaVex.Repository.Server
         /// would carry no session cookies and would not be authenticated the way ServiceClient
         /// calls are.
         /// </summary>
-        private static void RequestFilter(System.Net.Http.HttpRequestMessage obj)
+        private static void RequestFilter(System.Net.Http.HttpRequestMessage request)
         {
             var cache = IoC.Get<ICache>();
-            string cookies = cache.Cookies.GetCookieHeader(obj.RequestUri);
-            if (cookies.Length > 0) obj.Headers.Add("Cookie", cookies);
+            string cookies = cache.Cookies.GetCookieHeader(request.RequestUri);
+            if (cookies.Length > 0) request.Headers.Add("Cookie", cookies);
         }
 
         public Task<GetClientUiResponse> GetClientUiSettingsAsync(GetClientUiRequest req)
