@@ -32,7 +32,7 @@ namespace CaltaVex.ViewModels
 
         #region imenugroup
         
-        private int _menuGroup = 0;
+        private int _menuGroup = Constants.MenuGroupMain;
         public override string IconName { get { return ClientUiSettingCache.GetMenuItem(Constants.MenuItemApproval).Icon; } }
         public override string DefaultIconName { get { return Constants.DefaultMenuItemInfos[Constants.MenuItemApproval].Icon; } }
 

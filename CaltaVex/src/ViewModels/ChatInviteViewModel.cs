@@ -168,21 +168,21 @@ namespace CaltaVex.ViewModels
             Log.Error(msg);
         }
 
-        private void OnJoinRoomSuccess(ClientJoinTicketChatResponse obj)
+        private void OnJoinRoomSuccess(ClientJoinTicketChatResponse response)
         {
             // Busy is cleared before the response checks, so the user can try again after an empty
             // response.
             Busy = false;
 
-            if (obj == null || obj.Room == null)
+            if (response == null || response.Room == null)
             {
-                Log.Error("Client join ticket chat success but response is empty. Msg: " + (obj == null ? null : obj.FailMessage));
+                Log.Error("Client join ticket chat success but response is empty. Msg: " + (response == null ? null : response.FailMessage));
                 return;
             }
 
             if (Aggregator == null) return;
 
-            Aggregator.PublishOnUIThreadAsync(obj);
+            Aggregator.PublishOnUIThreadAsync(response);
             TryCloseAsync();
             // Restores the main window after joining. This is queued on the UI thread because the
             // callback may arrive on another thread.

@@ -164,8 +164,8 @@ namespace CaltaVex.ViewModels
             
             if (newItem != null)
             {
-                var existingItem = Items.IndexOf(newItem);
-                if (existingItem == -1) //new item
+                var existingIndex = Items.IndexOf(newItem);
+                if (existingIndex == -1) //new item
                 {
                     Items.Add(newItem);
                 }
@@ -192,7 +192,7 @@ namespace CaltaVex.ViewModels
             var session = context as ChatSessionViewModel;
             if (session == null)
             {
-                Log.Warn("Chat sessions select session fail, context is not session. Type: " + (context == null ? (Type)null : context.GetType()));
+                Log.Warn("Chat sessions select session fail, context is not session. Type: " + (context == null ? null : context.GetType()));
                 return;
             }
 
@@ -308,7 +308,7 @@ namespace CaltaVex.ViewModels
             {
                 // A room not yet in Items gets a new session, which EnsureItem adds when it is
                 // activated.
-                var item = Items.FirstOrDefault(item1 => item1.RoomId == message.Room.RoomId)
+                var item = Items.FirstOrDefault(session => session.RoomId == message.Room.RoomId)
                     ?? new ChatSessionViewModel(message.Room, _aggregator, Engine, Config);
 
                 item.PopulateQueueState(message);

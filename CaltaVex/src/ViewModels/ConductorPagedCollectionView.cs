@@ -77,8 +77,8 @@ namespace CaltaVex.ViewModels
             get
             {
                 // Ceiling division, e.g. 101 items at 50 per page gives 3 pages.
-                var num = Math.DivRem(TotalItemCount, PageSize, out var tmp);
-                return tmp > 0 ? num + 1 : num;
+                var pages = Math.DivRem(TotalItemCount, PageSize, out var remainder);
+                return remainder > 0 ? pages + 1 : pages;
             }
         }
 
@@ -132,7 +132,7 @@ namespace CaltaVex.ViewModels
         public void ResetCollection()
         {
             // Clears the active item before reloading from page zero.
-            ActiveItem = default(T);
+            ActiveItem = null;
             MoveToFirstPage();
         }
 

@@ -30,7 +30,7 @@ namespace CaltaVex.ViewModels
         private string _connectBoosterUrl;
         private bool _isBusy;
 
-        private int _menuGroup = 3;
+        private int _menuGroup = Constants.MenuGroupInvoices;
         
         public ConnectBoosterViewModel()
         {

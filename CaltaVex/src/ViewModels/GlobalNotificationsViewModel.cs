@@ -126,9 +126,9 @@ namespace CaltaVex.ViewModels
             if (!Constants.IsGlobal(notification))
                 return false;
 
-            var toExist=Notifications.FirstOrDefault(vm => vm.Id == notification.Id);
+            var existing=Notifications.FirstOrDefault(vm => vm.Id == notification.Id);
 
-            if (toExist != null)
+            if (existing != null)
                 return true;
 
             Notifications.Add(new NotificationViewModel(notification));

@@ -223,7 +223,7 @@ namespace CaltaVex.ViewModels
             }
         }
 
-        private int _menuGroup = 1;
+        private int _menuGroup = Constants.MenuGroupLearning;
         public int MenuGroup
         {
             get { return _menuGroup; }
@@ -240,7 +240,7 @@ namespace CaltaVex.ViewModels
         public string DefaultIconName
         {
             // Slot 5 is the default icon used when the category gives no IconName.
-            get { return Constants.DefaultMenuItemInfos[5].Icon; }
+            get { return Constants.DefaultMenuItemInfos[Constants.MenuItemLearningCate].Icon; }
         }
         public IIcon Icon
         {

@@ -141,7 +141,7 @@ namespace CaltaVex.ViewModels
             // The success handler runs only for a completed task, and the error handler for a
             // faulted or cancelled one.
             client.GetClientLinkAsync(Id)
-                .Success(Onsuccess, false, TaskContinuationOptions.OnlyOnRanToCompletion)
+                .Success(OnSuccess, false, TaskContinuationOptions.OnlyOnRanToCompletion)
                 .Error(OnError, false, TaskContinuationOptions.OnlyOnFaulted);
         }
 
@@ -155,7 +155,7 @@ namespace CaltaVex.ViewModels
         }
 
         private static readonly ILog Log = LogManager.GetLogger(typeof(LinkMenuViewModel));
-        private void Onsuccess(GetClientLinkMenuResponse res)
+        private void OnSuccess(GetClientLinkMenuResponse res)
         {
             IsBusy = false;
 

@@ -305,11 +305,11 @@ namespace CaltaVex.ViewModels {
                 .Error(LoginOnError, false, TaskContinuationOptions.OnlyOnFaulted);
         }
 
-        private void LoginOnSuccess(AuthResponse success) {
+        private void LoginOnSuccess(AuthResponse response) {
             Execute.BeginOnUIThread(() => {
                 IsBusy = false;
                 // A null response counts as a failed login.
-                LoginResult = success != null && success.Result;
+                LoginResult = response != null && response.Result;
 
                 if (!LoginResult) {
                     ErrorMessage = "Invalid username or password";

@@ -50,9 +50,7 @@ namespace CaltaVex.ViewModels
 
             var uri = new UriBuilder(url) {Path = path, Query = _query}.Uri;
 
-            var result = uri.ToString();
-
-            return result;
+            return uri.ToString();
         }
 
         private string AdditionalQuery(string query)
@@ -99,8 +97,7 @@ namespace CaltaVex.ViewModels
         {
             // _query is set only by GetBrideMexUrl, so this returns null until the screen has been
             // activated with a usable service address, path and query.
-            var query = _query;
-            return query;
+            return _query;
         }
     }
 }

@@ -151,7 +151,7 @@ namespace CaltaVex.ViewModels
             // before the capture runs on the worker thread.
             Execute.OnUIThread(() => AppBootstrapper.ChangeRootViewStatus(WindowState.Minimized));
             var worker = new BackgroundWorker();
-            worker.DoWork += (param0, param1) =>
+            worker.DoWork += (o, args) =>
             {
                 Thread.Sleep(1000);
                 var jpg = ScreenshotHelper.PrintScreenToJpeg();

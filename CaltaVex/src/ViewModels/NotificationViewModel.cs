@@ -81,7 +81,7 @@ c1.699-1.699,1.582-4.479-0.267-6.328L25.236,19.543z
                     // exist or this indexer throws.
                     return Constants.NotificationTypeInfos.TryGetValue(_value.Type, out info)
                         ? info.Vector
-                        : Constants.NotificationTypeInfos[0].Vector;
+                        : Constants.NotificationTypeInfos[Constants.TypeDefault].Vector;
                 }
             }
         }
@@ -96,7 +96,7 @@ c1.699-1.699,1.582-4.479-0.267-6.328L25.236,19.543z
                 NotificationInfo info;
                 return Constants.NotificationTypeInfos.TryGetValue(_value.Type, out info)
                     ? info.Tooltip
-                    : Constants.NotificationTypeInfos[0].Tooltip;
+                    : Constants.NotificationTypeInfos[Constants.TypeDefault].Tooltip;
             }
         }
         public String SideColor
@@ -106,7 +106,7 @@ c1.699-1.699,1.582-4.479-0.267-6.328L25.236,19.543z
                 NotificationInfo info;
                 return Constants.NotificationTypeInfos.TryGetValue(_value.Type, out info)
                     ? info.SideColor
-                    : Constants.NotificationTypeInfos[0].SideColor;
+                    : Constants.NotificationTypeInfos[Constants.TypeDefault].SideColor;
             }
         }
         public String AlertColor
@@ -116,7 +116,7 @@ c1.699-1.699,1.582-4.479-0.267-6.328L25.236,19.543z
                 NotificationInfo info;
                 return Constants.NotificationTypeInfos.TryGetValue(_value.Type, out info)
                     ? info.AlertColor
-                    : Constants.NotificationTypeInfos[0].AlertColor;
+                    : Constants.NotificationTypeInfos[Constants.TypeDefault].AlertColor;
             }
         }
         public String AlertBackground
@@ -126,7 +126,7 @@ c1.699-1.699,1.582-4.479-0.267-6.328L25.236,19.543z
                 NotificationInfo info;
                 return Constants.NotificationTypeInfos.TryGetValue(_value.Type, out info)
                     ? info.AlertBackground
-                    : Constants.NotificationTypeInfos[0].AlertBackground;
+                    : Constants.NotificationTypeInfos[Constants.TypeDefault].AlertBackground;
             }
         }
         public String AlertBorder
@@ -136,7 +136,7 @@ c1.699-1.699,1.582-4.479-0.267-6.328L25.236,19.543z
                 NotificationInfo info;
                 return Constants.NotificationTypeInfos.TryGetValue(_value.Type, out info)
                     ? info.AlertBorder
-                    : Constants.NotificationTypeInfos[0].AlertBorder;
+                    : Constants.NotificationTypeInfos[Constants.TypeDefault].AlertBorder;
             }
         }
         public Boolean RequireDismiss

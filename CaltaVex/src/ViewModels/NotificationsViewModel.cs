@@ -31,11 +31,11 @@ namespace CaltaVex.ViewModels
     {
         #region consts etc
 
-        private static readonly ServiceStack.Logging.ILog Log = ServiceStack.Logging.LogManager.GetLogger(typeof(NotificationsViewModel));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(NotificationsViewModel));
 
         private const int DefaultTake = 50;
 
-        private int _menuGroup = 0;
+        private int _menuGroup = Constants.MenuGroupMain;
         private readonly Timer _timer;
         private bool _disposed;
 
@@ -387,7 +387,7 @@ namespace CaltaVex.ViewModels
             {
                 // Without a link, only types 1 and 2 navigate, using TypeId as the ticket id.
                 // Every other type does nothing.
-                if (type != 1 && type != 2) return;
+                if (type != Constants.TypeTicket && type != Constants.TypeTicketNote) return;
 
                 var shell = Application.Current.MainWindow.DataContext as ShellViewModel;
                 if (shell == null) return;

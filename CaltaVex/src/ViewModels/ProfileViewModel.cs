@@ -43,13 +43,13 @@ namespace CaltaVex.ViewModels
                 NotifyOfPropertyChange(() => MenuGroup);
             }
         }
-        private int _menuGroup = 0;
+        private int _menuGroup = Constants.MenuGroupMain;
 
         /// <summary>
         /// Menu item 0 is this screen's entry, both in the cached UI settings and in the defaults.
         /// </summary>
-        public string IconName { get { return ClientUiSettingCache.GetMenuItem(0).Icon; } }
-        public string DefaultIconName { get { return Constants.DefaultMenuItemInfos[0].Icon; } }
+        public string IconName { get { return ClientUiSettingCache.GetMenuItem(Constants.MenuItemProfile).Icon; } }
+        public string DefaultIconName { get { return Constants.DefaultMenuItemInfos[Constants.MenuItemProfile].Icon; } }
         public IIcon Icon { get { return this; } }
         /// <summary>
         /// The local help-disable setting overrides the server. Otherwise help is enabled only when
@@ -67,7 +67,7 @@ namespace CaltaVex.ViewModels
 
         public ProfileViewModel(IEventAggregator eventAggregator)
         {
-            DisplayName = ClientUiSettingCache.GetMenuItem(0).Name;
+            DisplayName = ClientUiSettingCache.GetMenuItem(Constants.MenuItemProfile).Name;
             _editMyDetailVm = new EditMyDetailsViewModel { Parent = this };
             if (eventAggregator != null)
                 eventAggregator.SubscribeOnPublishedThread(this);
@@ -258,7 +258,7 @@ namespace CaltaVex.ViewModels
             NotifyOfPropertyChange(() => EnableHelp);
             NotifyOfPropertyChange(() => IconName);
 
-            DisplayName = ClientUiSettingCache.GetMenuItem(0).Name;
+            DisplayName = ClientUiSettingCache.GetMenuItem(Constants.MenuItemProfile).Name;
         }
 
         public Task HandleAsync(NetworkAvailable message, CancellationToken cancellationToken)

@@ -27,7 +27,7 @@ namespace CaltaVex.ViewModels
 	    }
 
 	    private Filter _selectedFilter;
-	    private int _menuGroup = 2;
+	    private int _menuGroup = Constants.MenuGroupRecommendation;
 
 		public RecommendationsViewModel()
 		{
@@ -49,11 +49,11 @@ namespace CaltaVex.ViewModels
 		}
 		public string IconName
 		{
-			get { return ClientUiSettingCache.GetMenuItem(6).Icon; }
+			get { return ClientUiSettingCache.GetMenuItem(Constants.MenuItemOpp).Icon; }
 		}
 		public string DefaultIconName
 		{
-			get { return Constants.DefaultMenuItemInfos[6].Icon; }
+			get { return Constants.DefaultMenuItemInfos[Constants.MenuItemOpp].Icon; }
 		}
 		public IIcon Icon
 		{
@@ -222,7 +222,7 @@ namespace CaltaVex.ViewModels
         public void UiRefresh(bool heavy = false)
 		{
             // Slot 6 is the menu entry this screen shares with IconName.
-            DisplayName = ClientUiSettingCache.GetMenuItem(6).Name;
+            DisplayName = ClientUiSettingCache.GetMenuItem(Constants.MenuItemOpp).Name;
             NotifyOfPropertyChange(() => IconName);
         }
     }

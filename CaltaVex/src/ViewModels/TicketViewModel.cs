@@ -85,8 +85,7 @@ namespace CaltaVex.ViewModels
 
                 // The previous chat is closed before being replaced, so only one chat screen stays
                 // open per ticket view.
-                var chat = _ticketChat;
-                chat?.TryCloseAsync();
+                _ticketChat?.TryCloseAsync();
 
                 _ticketChat = value;
                 NotifyOfPropertyChange(() => TicketChat);
@@ -99,8 +98,8 @@ namespace CaltaVex.ViewModels
 
             // Only alert types 1 and 2 concern tickets, and any other type is ignored even if its
             // TypeId matches.
-            if (message.New.Type != 1 &&
-                message.New.Type != 2) return Task.CompletedTask;
+            if (message.New.Type != Constants.TypeTicket &&
+                message.New.Type != Constants.TypeTicketNote) return Task.CompletedTask;
 
             if (_ticket == null) return Task.CompletedTask;
 
@@ -269,9 +268,9 @@ namespace CaltaVex.ViewModels
 
             // Only the timeline or the chat of this view can be selected. Anything else is logged
             // and ignored.
-            bool isChat = context == TimeLine || context == TicketChat;
+            bool isTimelineOrChat = context == TimeLine || context == TicketChat;
 
-            if (!isChat)
+            if (!isTimelineOrChat)
             {
                 Log.Warn("Ticket detail child select fail, context is not chat, nor timeline. Type: " + context.GetType());
                 return;
@@ -524,8 +523,8 @@ namespace CaltaVex.ViewModels
         private void SubmitApproval(bool isApprovalGranted, string note)
         {
             IsBusy = true;
-            var ticket = IoC.Get<HttpTicketApi>();
-            ticket.ApproveTicketAsync(new ApproveTicketRequest
+            var api = IoC.Get<HttpTicketApi>();
+            api.ApproveTicketAsync(new ApproveTicketRequest
             {
                 TicketId = Ticket.TicketId,
                 Note = note,
@@ -552,9 +551,9 @@ namespace CaltaVex.ViewModels
         public void UpdateParentApprovalCount()
         {
             // Only an approvals list parent keeps a count, so other parents are skipped.
-            var parentApu = Parent as ApprovalTicketsViewModel;
+            var approvalsParent = Parent as ApprovalTicketsViewModel;
 
-            parentApu?.UpdateApprovalTicketCount(true);
+            approvalsParent?.UpdateApprovalTicketCount(true);
         }
 
         public void FlagTicket()
@@ -594,8 +593,7 @@ namespace CaltaVex.ViewModels
         public override Task TryCloseAsync(bool? dialogResult = null)
         {
             // The chat is closed first, so its resources are released along with this view.
-            var chat = TicketChat;
-            chat?.TryCloseAsync();
+            TicketChat?.TryCloseAsync();
 
             return base.TryCloseAsync(dialogResult);
         }

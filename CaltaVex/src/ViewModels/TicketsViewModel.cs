@@ -64,7 +64,7 @@ namespace CaltaVex.ViewModels
 
         #region imenugroup
 
-        private int _menuGroup = 0;
+        private int _menuGroup = Constants.MenuGroupMain;
 
         public virtual int MenuGroup
         {
@@ -350,8 +350,7 @@ namespace CaltaVex.ViewModels
                     // The page index comes from the server's Skipped, for example Skipped 60 with
                     // PageSize 20 gives page 3. This keeps the index consistent with what was
                     // actually returned.
-                    var newpageindex = result.Skipped / PageSize;
-                    PageIndex = newpageindex;
+                    PageIndex = result.Skipped / PageSize;
                     // A missing total count is treated as 0.
                     ItemCount = result.Count ?? 0;
                     CountOnMenu = ItemCount;

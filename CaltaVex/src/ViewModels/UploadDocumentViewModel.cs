@@ -183,9 +183,9 @@ namespace CaltaVex.ViewModels
             NotifyOfPropertyChange(() => CanSend);
         }
 
-        public void RemoveFile(FileInfo filename)
+        public void RemoveFile(FileInfo file)
         {
-            FilesCollection.Remove(filename);
+            FilesCollection.Remove(file);
             NotifyOfPropertyChange(() => CanSend);
         }
 
@@ -202,27 +202,27 @@ namespace CaltaVex.ViewModels
 
         /// <summary>
         /// A missing file returns false with no error recorded. Only IOException messages go into
-        /// errros. Other exceptions are only logged, so the file is listed as failed with no
+        /// errors. Other exceptions are only logged, so the file is listed as failed with no
         /// matching error line.
         /// </summary>
-        private static bool UploadFile(FileInfo filename, int ticketid, List<string> errros)
+        private static bool UploadFile(FileInfo file, int ticketid, List<string> errors)
         {
-            if (!filename.Exists) return false;
+            if (!file.Exists) return false;
             try
             {
                 var fileAttachRequest = new FileAttachRequest
                 {
                     Id = ticketid,
-                    FullName = filename.FullName
+                    FullName = file.FullName
                 };
                 var ticketApi = IoC.Get<HttpTicketApi>();
-                ticketApi.UploadFileToTicket(fileAttachRequest, filename);
+                ticketApi.UploadFileToTicket(fileAttachRequest, file);
                 return true;
             }
             catch (IOException exio)
             {
-                Log.Error("Trouble on upload file: " + filename.FullName, exio);
-                errros.Add(exio.Message);
+                Log.Error("Trouble on upload file: " + file.FullName, exio);
+                errors.Add(exio.Message);
                 return false;
             }
             catch (Exception ex)
@@ -282,8 +282,7 @@ namespace CaltaVex.ViewModels
                 for (int i = 0; i < count; ++i)
                 {
                     var fileInfo = FilesCollection[i];
-                    var progressvalue = donecount * 100 / total;
-                    worker.ReportProgress(progressvalue, string.Format("Uploading: {0}", fileInfo.Name));
+                    worker.ReportProgress(donecount * 100 / total, string.Format("Uploading: {0}", fileInfo.Name));
                     if (UploadFile(fileInfo, ticketid, errors))
                         success.Add(fileInfo.Name);
                     else
@@ -291,7 +290,7 @@ namespace CaltaVex.ViewModels
                     donecount++;
                 }
                 // Runs on the worker thread, so the note is sent before RunWorkerCompleted fires.
-                ProessResult(ticketid, success, failed, errors);
+                ProcessResult(ticketid, success, failed, errors);
             };
 
             worker.ProgressChanged += (o, args) =>
@@ -318,7 +317,7 @@ namespace CaltaVex.ViewModels
             worker.RunWorkerAsync();
         }
 
-        private static void ProessResult(int ticketId, List<string> success, List<string> fail, List<string> errors)
+        private static void ProcessResult(int ticketId, List<string> success, List<string> fail, List<string> errors)
         {
             var note = ConstructProcessResult(success, fail, errors);
             // A ticket note is created only when at least one item uploaded. The summary dialog is
