@@ -190,10 +190,10 @@ namespace CaltaVex.Controls {
             return lookup.TryGetValue(userId, out pair) ? pair : null;
         }
 
-        private static Dictionary<string, UserIdNamePair> ToLookup(this UserIdNamePair[] paris) {
+        private static Dictionary<string, UserIdNamePair> ToLookup(this UserIdNamePair[] pairs) {
             var lookup = new Dictionary<string, UserIdNamePair>();
-            if (paris.IsEmpty()) return lookup;
-            foreach (var pair in paris) {
+            if (pairs.IsEmpty()) return lookup;
+            foreach (var pair in pairs) {
                 lookup[pair.UserId] = pair;
             }
             return lookup;
@@ -527,11 +527,11 @@ namespace CaltaVex.Controls {
             link.RequestNavigate += (send, e) => {
                 var hyperlink = send as Hyperlink;
                 if (hyperlink == null) return;
-                var obj = hyperlink.Tag;
-                if (obj == null) return;
+                var broadcastObj = hyperlink.Tag;
+                if (broadcastObj == null) return;
                 var ea = IoC.Get<IEventAggregator>();
                 if (ea == null) return;
-                ea.PublishOnUIThreadAsync(obj);
+                ea.PublishOnUIThreadAsync(broadcastObj);
                 e.Handled = true;
             };
             link.Foreground = MemberBrush;

@@ -21,7 +21,7 @@ namespace CaltaVex.Helpers
         {
             if (!(value is bool)) return DefaultIconChar;
             var charPair = Deserialize(parameter as string);
-            return (bool)value ? charPair.TrueChar : (object)charPair.FalseChar;
+            return (bool)value ? charPair.TrueChar : charPair.FalseChar;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -19,8 +19,8 @@ namespace CaltaVex.Helpers
             switch (state)
             {
                 // State 2 is green, states 1 and 3 are yellow, and all other states are gray.
-                case 2: return "#FF5dd255";
-                case 1: case 3: return "#FFffd200";
+                case BrideMex.Messaging.ServiceModel.Constants.StateAvailable: return "#FF5dd255";
+                case BrideMex.Messaging.ServiceModel.Constants.StateAway: case BrideMex.Messaging.ServiceModel.Constants.StateDoNotDisturb: return "#FFffd200";
                 default: return "#828790";
             }
         }

@@ -23,17 +23,17 @@ namespace CaltaVex.Helpers
         private static object GetName(int groupValue)
         {
             // Group 1 takes its name from Config and does not look at the cache.
-            if (groupValue == 1) return Config.GetGroupLearningName();
+            if (groupValue == Constants.MenuGroupLearning) return Config.GetGroupLearningName();
             var group = Repository.ClientUiSettingCache.GetMenuGroup(groupValue);
             return group != null ? group.Name : "Others";
         }
 
         private static object GetIcon(int groupValue)
         {
-            var iconManater = IoC.Get<IconResourceManager>();
+            var iconManager = IoC.Get<IconResourceManager>();
             var group = Repository.ClientUiSettingCache.GetMenuGroup(groupValue);
             // Groups not in the cache use the standard document icon.
-            return iconManater.GetIcon(null, group != null ? group.Icon : "icon-std-document");
+            return iconManager.GetIcon(null, group != null ? group.Icon : "icon-std-document");
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

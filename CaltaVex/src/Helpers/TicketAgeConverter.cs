@@ -41,11 +41,11 @@ namespace CaltaVex.Helpers
 
             // The value is treated as UTC and moved to local time before being compared with local
             // now.
-            var utc = ticketDate.Value.ToLocalTime();
+            var localTime = ticketDate.Value.ToLocalTime();
             var now = DateTime.Now;
-            var timespan = now.Subtract(utc);
+            var timespan = now.Subtract(localTime);
 
-            if (now < utc) { return "Now"; }
+            if (now < localTime) { return "Now"; }
             
             if (timespan.TotalMinutes <= 1) { return "A few moments ago"; }
 

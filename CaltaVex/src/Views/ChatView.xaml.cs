@@ -165,7 +165,7 @@ namespace CaltaVex.Views
             ChatDocumentEx.AddChatMessage(ChatDoc.Document, message);
 
             //Scroll the new message into view unless the user is scrolled up reading previous messages
-            if (isAtBottom || message.MsgType == 0) ChatScrollToBottom();
+            if (isAtBottom || message.MsgType == BrideMex.Messaging.ServiceModel.Constants.MsgTypeDefault) ChatScrollToBottom();
         }
 
         public void AddSystemMessage(ChatMessageToRoom message, BroadcastLink tokenLink)

@@ -23,7 +23,7 @@ namespace CaltaVex.Views
 
             if (mouseOverDesc != null)
             {
-                System.EventHandler onMouseOver = (param0, param1) =>
+                System.EventHandler onMouseOver = (sender, e) =>
                 {
                     var m = DataContext as ViewModels.NotificationsPopupViewModel;
 
@@ -33,7 +33,7 @@ namespace CaltaVex.Views
                 };
                 mouseOverDesc.AddValueChanged(this, onMouseOver);
                 // The descriptor holds its listeners strongly, so a closed window lets go of it.
-                Closed += (param0, param1) => mouseOverDesc.RemoveValueChanged(this, onMouseOver);
+                Closed += (sender, e) => mouseOverDesc.RemoveValueChanged(this, onMouseOver);
             }
         }
 
@@ -52,11 +52,11 @@ namespace CaltaVex.Views
             if (source == null || source.CompositionTarget == null) return;
 
             var transform = source.CompositionTarget.TransformFromDevice;
-            var mouse = transform.Transform(screen.TopRight);
+            var topRight = transform.Transform(screen.TopRight);
 
             // The window starts at the work area's right edge, 100 below its top.
-            Left = mouse.X;
-            Top = mouse.Y + 100;
+            Left = topRight.X;
+            Top = topRight.Y + 100;
 
             var targetWidth = ActualWidth;
             // Example: with width 300 and Left 1920, Left moves to 1620 while Width grows 0 to
