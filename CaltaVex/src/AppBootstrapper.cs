@@ -36,7 +36,7 @@ namespace CaltaVex
         private const String LogoFilename = "logo.png";
         public const String IconFilename = "icon.ico";
 
-        private static readonly ServiceStack.Logging.ILog Log = ServiceStack.Logging.LogManager.GetLogger(typeof (AppBootstrapper));
+        private static readonly ILog Log = LogManager.GetLogger(typeof (AppBootstrapper));
         
         public static SingleInstanceManager SingleInstanceManager = new SingleInstanceManager();
         private static InfoModalViewModel _infoViewModel;

@@ -22,14 +22,14 @@ namespace CaltaVex.Messaging
         private readonly IEventAggregator _aggregator;
         private readonly Subject<ForceChangeState> _forceChangeStateSubject;
 
-        private readonly Subject<object> _generalMsgPulishSubject;
+        private readonly Subject<object> _generalMsgPublishSubject;
 
         public NonBlockPublisher(MessagingEngine engine,IEventAggregator aggregator)
         {
             _engine = engine;
             _aggregator = aggregator;
             _forceChangeStateSubject = new Subject<ForceChangeState>();
-            _generalMsgPulishSubject = new Subject<object>();
+            _generalMsgPublishSubject = new Subject<object>();
             // Each forced state change is handed to the engine on a new thread; null changes are
             // dropped.
             _forceChangeStateSubject.Where(obj => obj != null).ObserveOn(NewThreadScheduler.Default)
@@ -37,13 +37,13 @@ namespace CaltaVex.Messaging
 
             // General messages also go out on new threads, so their order of delivery is not
             // guaranteed.
-            _generalMsgPulishSubject.Where(obj => obj != null).ObserveOn(NewThreadScheduler.Default).Subscribe(Publish);
+            _generalMsgPublishSubject.Where(obj => obj != null).ObserveOn(NewThreadScheduler.Default).Subscribe(Publish);
 
         }
 
         public void Post(object obj)
         {
-            _generalMsgPulishSubject.OnNext(obj);
+            _generalMsgPublishSubject.OnNext(obj);
         }
 
 

@@ -31,7 +31,7 @@ namespace CaltaVex.ViewModels
     /// </summary>
     public class UploadDocumentViewModel : Screen
     {
-        private static readonly ServiceStack.Logging.ILog Log = ServiceStack.Logging.LogManager.GetLogger(typeof(UploadDocumentViewModel));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(UploadDocumentViewModel));
 
         /// <summary>
         /// Compared with strict greater-than, so a file of exactly 4 MB (4,194,304 bytes) is

@@ -21,7 +21,7 @@ namespace CaltaVex.Views
         /// Code-behind for the chat document and the message box. The Add and Clear methods act
         /// only on the UI thread; calls from other threads are logged and dropped.
         /// </summary>
-        private static readonly ServiceStack.Logging.ILog Log = ServiceStack.Logging.LogManager.GetLogger(typeof(ChatSessionView));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(ChatSessionView));
         public ChatSessionView()
         {
             InitializeComponent();
