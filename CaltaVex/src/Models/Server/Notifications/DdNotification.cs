@@ -32,12 +32,12 @@ namespace CaltaVex.Models.Server.Notifications
         {
             // Priority is a bit set: bit 1 means dismiss and bit 2 means support, so Priority 3
             // requires both.
-            return (Priority & 1) == 1;
+            return (Priority & Constants.PriorityDismiss) == Constants.PriorityDismiss;
         }
 
         public bool IsRequireSupport()
         {
-            return (Priority & 2) == 2;
+            return (Priority & Constants.PrioritySupport) == Constants.PrioritySupport;
         }
 
         public bool IsExpired()

@@ -8,13 +8,13 @@ namespace CaltaVex.Models.Server.Notifications
     {
       // Bit 0 of Priority marks dismissal; other bits are ignored, so a priority of 3 also counts.
       // A null notification yields false.
-      return notification != null && (notification.Priority & 1) == 1;
+      return notification != null && (notification.Priority & Constants.PriorityDismiss) == Constants.PriorityDismiss;
     }
 
     public static bool IsRequireSupport(this Notification notification)
     {
       // Bit 1 (value 2) marks support; it is tested independently of bit 0.
-      return notification != null && (notification.Priority & 2) == 2;
+      return notification != null && (notification.Priority & Constants.PrioritySupport) == Constants.PrioritySupport;
     }
   }
 }
