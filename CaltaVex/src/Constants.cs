@@ -45,8 +45,8 @@ namespace CaltaVex
 				                                                                             { MenuItemTickets, new MenuInfo{ Name = "View tickets",       Icon = "icon-std-list"        } },
 				                                                                             { MenuItemApproval, new MenuInfo{ Name = "Approvals",          Icon = "icon-std-approve" } },
 				                                                                             { MenuItemLearningCentre, new MenuInfo{ Name = "Learning center",    Icon = "icon-std-lightbulb" } },
-				                                                                             { MenuItemLearningCate, new MenuInfo{ Name = "Category search",    Icon = "icon-std-lightbulb"     } },
-				                                                                             { MenuItemOpp, new MenuInfo{ Name = "Recommendations",    Icon = "icon-std-map-pin"     } },
+				                                                                             { MenuItemLearningCategory, new MenuInfo{ Name = "Category search",    Icon = "icon-std-lightbulb"     } },
+				                                                                             { MenuItemRecommendations, new MenuInfo{ Name = "Recommendations",    Icon = "icon-std-map-pin"     } },
 				                                                                             { MenuItemInvoices, new MenuInfo{ Name = "View invoices",      Icon = "icon-std-money"       } },
 				                                                                             { MenuItemConnectBooster, new MenuInfo{ Name = "View invoices",      Icon = "icon-std-money"       } },
 				                                                                             { MenuItemNotifications, new MenuInfo{ Name = "Notifications",      Icon = "icon-std-alarm-bell"  } }
@@ -68,8 +68,8 @@ namespace CaltaVex
 		public const int MenuItemTickets = 2;
 		public const int MenuItemApproval = 3;
 		public const int MenuItemLearningCentre = 4;
-		public const int MenuItemLearningCate = 5;
-		public const int MenuItemOpp = 6;
+		public const int MenuItemLearningCategory = 5;
+		public const int MenuItemRecommendations = 6;
 		public const int MenuItemInvoices = 7;
 		public const int MenuItemConnectBooster = 8;
 		public const int MenuItemNotifications = 9;

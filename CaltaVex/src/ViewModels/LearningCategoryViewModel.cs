@@ -240,7 +240,7 @@ namespace CaltaVex.ViewModels
         public string DefaultIconName
         {
             // Slot 5 is the default icon used when the category gives no IconName.
-            get { return Constants.DefaultMenuItemInfos[Constants.MenuItemLearningCate].Icon; }
+            get { return Constants.DefaultMenuItemInfos[Constants.MenuItemLearningCategory].Icon; }
         }
         public IIcon Icon
         {

@@ -49,11 +49,11 @@ namespace CaltaVex.ViewModels
 		}
 		public string IconName
 		{
-			get { return ClientUiSettingCache.GetMenuItem(Constants.MenuItemOpp).Icon; }
+			get { return ClientUiSettingCache.GetMenuItem(Constants.MenuItemRecommendations).Icon; }
 		}
 		public string DefaultIconName
 		{
-			get { return Constants.DefaultMenuItemInfos[Constants.MenuItemOpp].Icon; }
+			get { return Constants.DefaultMenuItemInfos[Constants.MenuItemRecommendations].Icon; }
 		}
 		public IIcon Icon
 		{
@@ -222,7 +222,7 @@ namespace CaltaVex.ViewModels
         public void UiRefresh(bool heavy = false)
 		{
             // Slot 6 is the menu entry this screen shares with IconName.
-            DisplayName = ClientUiSettingCache.GetMenuItem(Constants.MenuItemOpp).Name;
+            DisplayName = ClientUiSettingCache.GetMenuItem(Constants.MenuItemRecommendations).Name;
             NotifyOfPropertyChange(() => IconName);
         }
     }
